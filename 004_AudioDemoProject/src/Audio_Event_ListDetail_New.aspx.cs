@@ -1,0 +1,542 @@
+using Audio_DemoProject.Business;
+using Audio_DemoProject.ObjectLibrary;
+using Newtonsoft.Json;
+using NAudio.Wave;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Xml;
+using System.Xml.Linq;
+using System.IO;
+using iTextSharp.text.pdf;
+using iTextSharp.text;
+using System.Net;
+using System.Security.Cryptography;
+
+
+namespace Audio_Demo_Project
+{
+    public partial class Audio_Event_ListDetail_New : System.Web.UI.Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+            if (!Page.IsPostBack)
+            {
+                if (Session["UserId"] != null)
+                {
+                    string userId = Session["UserId"].ToString();
+                    if ((Request.Form["event"] != null) && (Request.Form["event"] == "Export"))
+                    {
+                        Response.Clear();
+                        Response.Write(AudioDetails());
+                        Response.End();
+                        return;
+                    }
+                }
+                else
+                {
+                    Response.Redirect("~/Login.aspx");
+                }
+            }
+        }
+
+        private static string GetPathWithin(string baseDirectory, string relativePath)
+        {
+            string root = Path.GetFullPath(baseDirectory).TrimEnd(Path.DirectorySeparatorChar);
+            string fullPath = Path.GetFullPath(Path.Combine(root + Path.DirectorySeparatorChar, relativePath));
+            if (!fullPath.StartsWith(root + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase)
+                && !string.Equals(fullPath, root, StringComparison.OrdinalIgnoreCase))
+            {
+                throw new InvalidOperationException("Invalid path.");
+            }
+            return fullPath;
+        }
+
+        private static void AddDataTableColumns(DataTable dtFileInfo)
+        {
+            dtFileInfo.Columns.Add("EventId");
+            dtFileInfo.Columns.Add("EventId1");
+            dtFileInfo.Columns.Add("AudioEventType");
+            dtFileInfo.Columns.Add("Pad1");
+            dtFileInfo.Columns.Add("Pad2");
+            dtFileInfo.Columns.Add("StartTime");
+            dtFileInfo.Columns.Add("StartOffset");
+            dtFileInfo.Columns.Add("EndOffset");
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string BindXMlDataToList(string refId)
+        {
+            DataSet ds = new DataSet();
+            DataTable dtFileInfo = new DataTable();
+            AddDataTableColumns(dtFileInfo);
+            try
+            {
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.Load(GetPathWithin(System.Web.HttpContext.Current.Server.MapPath("/Upload/"), refId + ".xml"));
+                foreach (XmlNode node in xmlDoc.SelectSingleNode("/sidecar").SelectSingleNode("Events").ChildNodes)
+                {
+
+                    dtFileInfo.Rows.Add((node["EventId"]).InnerText.ToString(), (node["EventId"]).InnerText.ToString(), (node["AudioEventType"]).InnerText.ToString(),
+                        (node["Pad1"]).InnerText.ToString(), (node["Pad2"]).InnerText.ToString(), (node["StartTime"]).InnerText.ToString(),
+                        (node["StartOffset"]).InnerText.ToString(), (node["EndOffset"]).InnerText.ToString());
+                }
+
+                DataTable dtcolumn = dtFileInfo.DefaultView.ToTable(true, "AudioEventType");
+
+                ds.Tables.Add(dtFileInfo);
+                ds.Tables.Add(dtcolumn);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message.ToString());
+            }
+            return JsonConvert.SerializeObject(ds);
+        }
+
+        public string AudioDetails()
+        {
+            string param = string.Empty;
+            try
+            {
+                string folder = Request.Form["Folder"];
+                List<string> lstSelEvents = Request.Form["SelectedEvents"].Split(',').ToList();
+                List<int> selectedEventArray = lstSelEvents.Select(int.Parse).ToList();
+                selectedEventArray.Sort();
+              
+                string strwavfile = Request.Form["AudioEvent"];
+                List<AudioEvents> _lstAudio = new List<AudioEvents>();
+                XDocument xDoc = XDocument.Load(GetPathWithin(System.Web.HttpContext.Current.Server.MapPath("/Upload/"), strwavfile + ".xml"));
+                string Audiofile = xDoc.Root.Element("Preamble").Element("AudioFileSpec").Value;
+                for (int i = 0; i < selectedEventArray.Count; i++)
+                {
+                    IEnumerable<XElement> actors = xDoc.Descendants("Event").Where(xml => (string)xml.Element("EventId") == selectedEventArray[i].ToString());
+                    AudioEvents _lst = new AudioEvents();
+                    foreach (XElement xElement in actors.Elements())
+                    {
+                        if (xElement.Name.ToString() == "EventId")
+                        {
+                            _lst.EventId = xElement.Value;
+                        }
+                        else if (xElement.Name.ToString() == "StartOffset")
+                        {
+                            _lst.Startoffset = xElement.Value;
+                        }
+                        else if (xElement.Name.ToString() == "EndOffset")
+                        {
+                            _lst.Endoffset = xElement.Value;
+                        }
+                    }
+                    _lstAudio.Add(_lst);
+
+                }
+                param = GetEventNode(Audiofile, _lstAudio, folder);
+            }
+            catch (Exception e)
+            {
+                param = e.Message.ToString();
+            }
+            return param;
+        }
+
+        private string GetEventNode(string wavFileName, List<AudioEvents> audioEventList, string foldername)
+        {
+
+            string outputFilePath = string.Empty;
+
+            if (foldername == "")
+            {
+                outputFilePath = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
+            }
+            else
+            {
+                outputFilePath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
+            }
+
+            string chemin = HttpContext.Current.Server.MapPath("/Upload/TempDir");
+            string structureAudio = wavFileName;
+            int i = 1;
+            Directory.CreateDirectory(chemin);
+            if (!Directory.Exists(outputFilePath))
+            {
+                Directory.CreateDirectory(outputFilePath);
+            }
+            for (int selevtIndex = 0; selevtIndex < audioEventList.Count; selevtIndex++)
+            {
+                string pathFossile5 = chemin + "\\" + i + ".wav";
+                TimeSpan startingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[selevtIndex].Startoffset));
+                TimeSpan endingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[selevtIndex].Endoffset) - Convert.ToDouble(audioEventList[selevtIndex].Startoffset));
+                using (var reader = new WaveFileReader(GetPathWithin(HttpContext.Current.Server.MapPath("/Upload/"), structureAudio)))
+                {
+                    reader.CurrentTime = startingOffset;
+                    // calculate the number of bytes for the requested duration
+                    int bytesRequired = (int)(reader.WaveFormat.AverageBytesPerSecond * endingOffset.TotalSeconds);
+                    // round down so it is an integral number of blocks
+                    bytesRequired -= bytesRequired % reader.WaveFormat.BlockAlign;
+                    byte[] buffer = new byte[reader.WaveFormat.AverageBytesPerSecond * 4];
+
+                    using (WaveFileWriter writer = new WaveFileWriter(pathFossile5, reader.WaveFormat))
+                    {
+                        int bytesRead = 0;
+                        while (bytesRead < bytesRequired)
+                        {
+                            int bytesToRead = Math.Min(buffer.Length, bytesRequired - bytesRead);
+                            int read = reader.Read(buffer, 0, bytesToRead);
+                            if (read == 0)
+                            {
+                                break;
+                            }
+                            writer.Write(buffer, 0, read);
+                            bytesRead += read;
+                        }
+                        i = i + 1;
+                    }
+                }
+            }
+            string[] pathFossile4 = new string[i];
+            List<Object> filedata = new List<Object>();
+            IEnumerable<string> concatenated = new string[] { };
+            for (int k = 1; k < i; k++)
+            {
+                pathFossile4[k - 1] = chemin + "\\" + k + ".wav";
+                filedata.Add(chemin + "\\" + k + ".wav");
+                concatenated = concatenated.Concat(new[] { (chemin + "\\" + k + ".wav") });
+            }
+            string AudioFilename = Concatenate(outputFilePath, concatenated, foldername);
+
+            string allowRename = Request.Form["AllowRename"];
+            string FtpAddress = Request.Form["FtpAddress"];
+            string FtpUsername = Request.Form["FtpUsername"];
+            string FtpPassword = Request.Form["FtpPassword"];
+            string StartingDirectory = Request.Form["StartingDirectory"];
+
+            if ((FtpAddress != "") && (FtpUsername != null) && (FtpPassword != "undefined"))
+            {
+                string sFile = AudioFilename.Replace("\\", "");
+                string filepath = outputFilePath + AudioFilename;
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(FtpAddress + "/" + StartingDirectory + "/" + sFile);
+                request.Credentials = new NetworkCredential(FtpUsername, FtpPassword);
+                request.KeepAlive = true;
+                request.UseBinary = true;
+                request.Method = WebRequestMethods.Ftp.UploadFile;
+                FileStream stream = File.OpenRead(filepath);
+                byte[] buffer = new byte[stream.Length];
+                stream.Read(buffer, 0, buffer.Length);
+                stream.Close();
+                Stream reqStream = request.GetRequestStream();
+                reqStream.Write(buffer, 0, buffer.Length);
+                reqStream.Close();
+            }
+
+            Directory.Delete(chemin, true);
+            return AudioFilename;
+        }
+
+        public static void DeletefileDownload(string filename, string foldername)
+        {
+            string filepath = string.Empty;
+            if (foldername == "")
+            {
+                filepath = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
+            }
+            else
+            {
+                filepath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
+            }
+
+            var dir = new DirectoryInfo(filepath);
+            foreach (var file in dir.GetFiles("*.wav"))
+            {
+                // only delete file if it is at least 2 days old.
+                if (DateTime.UtcNow - file.CreationTimeUtc > TimeSpan.FromDays(2))
+                {
+                    file.Delete();
+                }
+            }
+        }
+
+        public static string Concatenate(string outputFile, IEnumerable<string> sourceFiles, string foldername)
+        {
+            byte[] buffer = new byte[1024];
+            WaveFileWriter waveFileWriter = null;
+            string filename = string.Empty;
+            try
+            {
+                foreach (string source in sourceFiles)
+                {
+                    using (WaveFileReader waveFileReader = new WaveFileReader(source))
+                    {
+                        if (waveFileWriter == null)
+                        {
+                            filename = "\\File_" + DateTime.Now.Hour + "_" + DateTime.Now.Minute + "_" + DateTime.Now.Second + ".wav";
+                            DeletefileDownload("", foldername);
+                            // first time in create new Writer 
+                            waveFileWriter = new WaveFileWriter(outputFile + filename, waveFileReader.WaveFormat);
+                        }
+                        else
+                        {
+                            if (!waveFileReader.WaveFormat.Equals(waveFileWriter.WaveFormat))
+                            {
+                                throw new InvalidOperationException("Can't concatenate WAV Files that don't share the same format");
+                            }
+                        }
+                        int read;
+                        while ((read = waveFileReader.Read(buffer, 0, buffer.Length)) > 0)
+                        {
+                            waveFileWriter.WriteData(buffer, 0, read);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                if (waveFileWriter != null)
+                {
+                    waveFileWriter.Dispose();
+                }
+            }
+            return filename;
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string ExportFTPPDFGenerate(List<ExportList> ExportPdf, List<FTPServerAddress> FtpServer, string name, string foldername)
+        {
+            string filename = string.Empty;
+            string fileName = "";
+
+            if (ExportPdf.Count > 0)
+            {
+                DataTable exportTable = new DataTable();
+                //Add Columns in datatable  
+                exportTable.Columns.Add("EventId", typeof(string));
+                exportTable.Columns.Add("EventType", typeof(string));
+                exportTable.Columns.Add("Pad", typeof(string));
+                exportTable.Columns.Add("StartTime", typeof(string));
+                exportTable.Columns.Add("StartOffset", typeof(string));
+                exportTable.Columns.Add("EndOffset", typeof(string));
+                //Add Rows in datatable  
+
+                for (int i = 0; i < ExportPdf.Count; i++)
+                {
+                    DataRow row = exportTable.NewRow();
+                    row["EventId"] = ExportPdf[i].EventId;
+                    row["EventType"] = ExportPdf[i].EventType;
+                    row["Pad"] = ExportPdf[i].Pad;
+                    row["StartTime"] = ExportPdf[i].StartTime;
+                    row["StartOffset"] = ExportPdf[i].StartOffset;
+                    row["EndOffset"] = ExportPdf[i].EndOffset;
+                    exportTable.Rows.Add(row);
+                }
+
+                Document doc = new Document();
+                if (name != "")
+                {
+                    fileName = name + "_" + DateTime.Now.ToString("HH.mm.ss") + ".pdf";                   
+                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                }
+                else
+                {
+                    fileName = "ExportPDF_" + DateTime.Now.ToString("HH.mm.ss") + ".pdf";
+                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                }
+
+                if (foldername != "")
+                {
+                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
+                }
+                else
+                {
+                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
+                }
+
+                PdfWriter.GetInstance(doc, new FileStream(filename, FileMode.Create));
+                doc.Open();
+                iTextSharp.text.Font font5 = iTextSharp.text.FontFactory.GetFont(FontFactory.HELVETICA, 10);
+                PdfPTable table = new PdfPTable(exportTable.Columns.Count);
+                float[] widths = new float[] { 4f, 4f, 4f, 4f, 4f, 4f };
+                table.SetWidths(widths);
+                table.WidthPercentage = 100;
+                PdfPCell cell = new PdfPCell(new Phrase("Products"));
+                cell.Colspan = exportTable.Columns.Count;
+                foreach (DataColumn c in exportTable.Columns)
+                {
+                    table.AddCell(new Phrase(c.ColumnName, font5));
+                }
+
+                foreach (DataRow r in exportTable.Rows)
+                {
+                    if (exportTable.Rows.Count > 0)
+                    {
+                        table.AddCell(new Phrase(r[0].ToString(), font5));
+                        table.AddCell(new Phrase(r[1].ToString(), font5));
+                        table.AddCell(new Phrase(r[2].ToString(), font5));
+                        table.AddCell(new Phrase(r[3].ToString(), font5));
+                        table.AddCell(new Phrase(r[4].ToString(), font5));
+                        table.AddCell(new Phrase(r[5].ToString(), font5));
+                    }
+                }
+                doc.Add(table);
+                doc.Close();
+                if (FtpServer.Count > 0)
+                {
+                    string ftpPath = FtpServer[0].Address;
+                    string ftpUserName = FtpServer[0].Username;
+                    string ftpPassword = FtpServer[0].Password;
+                    string fileToUpload = FtpServer[0].StartingDirectory;
+                    string FtpFilename = System.IO.Path.GetFileName(filename);
+
+                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + fileToUpload + "/" + FtpFilename);
+                    ftpreq.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
+                    ftpreq.KeepAlive = true;
+                    ftpreq.UseBinary = true;
+
+                    ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
+
+                    FileStream stream = File.OpenRead(filename);
+                    byte[] buffer = new byte[stream.Length];
+                    stream.Read(buffer, 0, buffer.Length);
+                    stream.Close();
+                    Stream reqStream = ftpreq.GetRequestStream();
+                    reqStream.Write(buffer, 0, buffer.Length);
+                    reqStream.Close();
+                }
+            }
+
+            return "PDF Success," + fileName;
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string ExportCSVGenerate(List<ExportList> ExportPdf, List<FTPServerAddress> FtpServer, string name, string foldername)
+        {
+            string filename = string.Empty;
+            string fileName = "";
+            if (ExportPdf.Count > 0)
+            {
+
+
+                DataTable exportTable = new DataTable();
+                //Add Columns in datatable  
+                exportTable.Columns.Add("EventId", typeof(string));
+                exportTable.Columns.Add("EventType", typeof(string));
+                exportTable.Columns.Add("Pad", typeof(string));
+                exportTable.Columns.Add("StartTime", typeof(string));
+                exportTable.Columns.Add("StartOffset", typeof(string));
+                exportTable.Columns.Add("EndOffset", typeof(string));
+                //Add Rows in datatable  
+
+                for (int i = 0; i < ExportPdf.Count; i++)
+                {
+                    DataRow row = exportTable.NewRow();
+                    row["EventId"] = ExportPdf[i].EventId;
+                    row["EventType"] = ExportPdf[i].EventType;
+                    row["Pad"] = ExportPdf[i].Pad;
+                    row["StartTime"] = ExportPdf[i].StartTime;
+                    row["StartOffset"] = ExportPdf[i].StartOffset;
+                    row["EndOffset"] = ExportPdf[i].EndOffset;
+                    exportTable.Rows.Add(row);
+                }
+
+
+                if (name != "")
+                {
+                    fileName = name + "_" + DateTime.Now.ToString("HH.mm.ss") + ".csv";
+                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                }
+                else
+                {
+                    fileName = "ExportCSV_" + DateTime.Now.ToString("HH.mm.ss") + ".csv";
+                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                }
+
+                if (foldername != "")
+                {
+                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
+                }
+                else
+                {
+                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
+                }
+
+                string content = string.Empty;
+                    for (int k = 0; k < exportTable.Columns.Count; k++)
+                    {
+                        content = content + exportTable.Columns[k].ColumnName + ",";
+                    }
+                    content += "\r\n";
+                    foreach (DataRow rows in exportTable.Rows)
+                    {
+                        for (int i = 0; i < exportTable.Columns.Count; i++)
+                        {
+                            content = content + rows[i].ToString().Replace(",", ";") + ",";
+                        }
+                        content += "\r\n";
+                    }
+                    System.IO.File.WriteAllText(filename, content);
+
+                if (FtpServer.Count > 0)
+                {
+                    string ftpPath = FtpServer[0].Address;
+                    string ftpUserName = FtpServer[0].Username;
+                    string ftpPassword = FtpServer[0].Password;
+                    string fileToUpload = FtpServer[0].StartingDirectory;
+                    string FtpFilename = System.IO.Path.GetFileName(filename);
+
+                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + fileToUpload + "/" + FtpFilename);
+                    ftpreq.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
+                    ftpreq.KeepAlive = true;
+                    ftpreq.UseBinary = true;
+
+                    ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
+
+                    FileStream stream = File.OpenRead(filename);
+                    byte[] buffer = new byte[stream.Length];
+                    stream.Read(buffer, 0, buffer.Length);
+                    stream.Close();
+                    Stream reqStream = ftpreq.GetRequestStream();
+                    reqStream.Write(buffer, 0, buffer.Length);
+                    reqStream.Close();
+                }
+            }
+
+            return "CSV Success," + fileName;
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string GetAllowReName(string Friendlyname)
+        {
+            BO bo = new BO();
+            DataSet die = new DataSet();
+            try
+            {
+                die = bo.GetAllowReName(Friendlyname);
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message.ToString());
+            }
+            return JsonConvert.SerializeObject(die);
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string GetFriendlyName()
+        {
+            BO bo = new BO();
+            DataSet die = new DataSet();
+            try
+            {
+                die = bo.GetFriendlyName();
+            }
+            catch (Exception ex)
+            {
+                throw new Exception(ex.Message.ToString());
+            }
+            return JsonConvert.SerializeObject(die);
+        }
+    }
+
+}

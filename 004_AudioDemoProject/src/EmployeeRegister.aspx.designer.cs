@@ -1,0 +1,7 @@
+namespace Audio_Demo_Project
+{
+    public partial class EmployeeRegister
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl divEmployee;
+    }
+}

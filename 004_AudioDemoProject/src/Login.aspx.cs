@@ -1,0 +1,47 @@
+using Audio_DemoProject.Business;
+using Audio_DemoProject.ObjectLibrary;
+using Newtonsoft.Json;
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.HtmlControls;
+
+namespace Audio_Demo_Project
+{
+    public partial class Login : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+
+
+        }
+
+        [System.Web.Services.WebMethod]
+        public static string ValidateUser(CustomSearch arrdata)
+        {
+
+            if (new Login().CheckUserLogin(arrdata)==true)
+            {
+                return "Success";
+            }
+            else
+            {
+                return "Fail";
+            }
+        }
+
+        private bool CheckUserLogin(CustomSearch objLogin)
+        {
+            BO businessLayer = new BO();
+            EmployeeInfo employee1 = new EmployeeInfo();
+            employee1.Username = objLogin.param1;
+            employee1.Password = objLogin.param2;
+            EmployeeInfo employee = businessLayer.ValidateUser(employee1);
+            if (employee.HasError == false)
+            { Session["UserId"] = employee.UserRole; return true; }
+            else
+                return false;
+        }
+    }
+}

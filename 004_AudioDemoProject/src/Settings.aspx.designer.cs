@@ -1,0 +1,7 @@
+namespace Audio_Demo_Project
+{
+    public partial class Settings
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlGenericControl divEmployee;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Web.UI;
+
+namespace Audio_Demo_Project
+{
+    public partial class TestPage : Page
+    {
+        protected void Page_Load(object sender, EventArgs e)
+        {
+
+        }
+    }
+}

@@ -1,0 +1,92 @@
+using System.Data;
+using System.Data.SqlClient;
+using Audio_DemoProject.DataAccess;
+using Audio_DemoProject.ObjectLibrary;
+
+namespace Audio_DemoProject.DataLayer
+{
+   /// <summary>
+   /// Each query opens a connection through Connect and never calls Disconnect here.
+   /// </summary>
+   public class LoginDataManager : DAO
+    {
+        /// <summary>
+        /// Returns null when the catch is taken, so callers must check before reading rows.
+        /// </summary>
+        public DataTable ValidateUser(EmployeeInfo userObj)
+        {
+            DataTable Loginuser = null;
+            DataSet user = null;
+            try
+            {
+                Connect();
+                using (SqlCommand cmd = GetNewCommand())
+                {
+                    AddStringParameter(cmd, "@UserName", userObj.Username);
+                    AddStringParameter(cmd, "@Password", userObj.Password);
+                    cmd.CommandText = "Qry_ValidateUser";
+                    user = ExecuteQuery(cmd);
+                }
+                // Takes only the first result set; an empty DataSet throws IndexOutOfRange, which
+                // is not a MyException and so propagates.
+                Loginuser = user.Tables[0];
+
+
+            }
+            catch (MyException myex)
+            {
+                // The formatted string is discarded, so the failure is swallowed and null is
+                // returned.
+                myex.CallError(myex.Message);
+            }
+
+            return Loginuser;
+        }
+        /// <summary>
+        /// Returns null if a MyException is caught; other exceptions propagate.
+        /// </summary>
+        public DataSet Get_Audio_Details()
+        {
+            DataSet user = null;
+            try
+            {
+                Connect();
+                using (SqlCommand cmd = GetNewCommand())
+                {                    
+                    cmd.CommandText = "Qry_GetAudio_WebList";
+                    user = ExecuteQuery(cmd);
+                }
+            }
+            catch (MyException myex)
+            {
+                myex.CallError(myex.Message);
+            }
+            return user;
+        }
+        /// <summary>
+        /// The id is sent as a string parameter, not converted to a number.
+        /// </summary>
+        public DataSet GetAudio_XmlData(string Audio_Id)
+        {
+            DataSet user = null;
+            try
+            {
+                Connect();
+                using (SqlCommand cmd = GetNewCommand())
+                {   
+                    AddStringParameter(cmd, "@AudioId", Audio_Id);                    
+                    cmd.CommandText = "QRY_LoadAudioXml_ByAudioId";
+                    user = ExecuteQuery(cmd);
+                }
+            }
+            catch (MyException myex)
+            {
+                myex.CallError(myex.Message);
+            }
+            return user;
+        }
+
+
+
+    }
+}
