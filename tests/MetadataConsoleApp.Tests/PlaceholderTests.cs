@@ -1,2 +1,0 @@
-using Xunit;
-namespace AudioSuite.Tests { public class PlaceholderTests { [Fact] public void Runs() { Assert.True(true); } } }
