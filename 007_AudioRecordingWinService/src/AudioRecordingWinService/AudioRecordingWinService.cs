@@ -62,11 +62,16 @@ namespace AudioRecordingWinService
 
 
         /// <summary>
-        /// StartRecording runs only while this is false, and LicenseCheck sets it to true when the
+        /// StartRecording runs only while this is true, and LicenseCheck sets it to true when the
         /// license is valid or within its grace period.
         /// </summary>
         public static bool SideCAR_licensed = false;
         public static List<string> uploadList = new List<string>();
+
+        public AudioRecordingWinService()
+        {
+            InitializeComponent();
+        }
 
         private static void Main()
         {
@@ -204,7 +209,7 @@ namespace AudioRecordingWinService
         /// </summary>
         public static async void StartRecording()
         {
-            if (!SideCAR_licensed)
+            if (SideCAR_licensed)
             {
                 try
                 {
@@ -248,7 +253,7 @@ namespace AudioRecordingWinService
                     AppendLog("Exception in StartRecording : " + err.Message);
                 }
             }
-            else if(SideCAR_licensed)
+            else if(!SideCAR_licensed)
             {
                 AppendLog("Task failed due to unlicensed state: licensed == " + SideCAR_licensed.ToString());
             }
