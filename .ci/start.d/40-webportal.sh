@@ -1,0 +1,8 @@
+#!/usr/bin/env bash
+# Hosts the web portal (004) on http://127.0.0.1:8004/ (fastcgi 9004), with the folders its pages
+# write into. Idempotent; returns when the site answers.
+set -e
+cd "$(dirname "$0")/../.."
+site=004_AudioDemoProject/src
+mkdir -p "$site/Upload/OutPutDir" "$site/UploadFiles" "$site/WebSideCAR/LocalFTPFiles" "$site/FCC OPIF PORTAL"
+bash scripts/host-site.sh "$site" 8004 9004

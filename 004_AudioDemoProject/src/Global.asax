@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Audio_Demo_Project.Global" Language="C#" %>
