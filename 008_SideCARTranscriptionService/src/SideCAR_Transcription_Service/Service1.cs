@@ -5,7 +5,6 @@ using System.ServiceProcess;
 using System.IO;
 using AWSComprehend;
 using System.Threading;
-using AWSComprehend.S3;
 using System.Net;
 using System.Xml;
 using System.Windows.Forms;
