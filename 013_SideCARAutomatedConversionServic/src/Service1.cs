@@ -87,9 +87,10 @@ namespace SideCAR_Automated_Conversion_Service
 
                     //Load and Parse XML document, and thereby gathering criteria.
                     XmlDocument xDoc = new XmlDocument();
-                    xDoc.Load(ScanDir + @"\" + fileEntry.ToString());
+                    // Name, not ToString(): Mono's ToString() gives the full path, .NET's the name.
+                    xDoc.Load(ScanDir + @"\" + fileEntry.Name);
 
-                    AppendLog(ScanDir + @"\" + fileEntry.ToString());
+                    AppendLog(ScanDir + @"\" + fileEntry.Name);
                     foreach (XmlNode xNode in xDoc.SelectNodes(@"/sidecar/Preamble"))
                     {
                         string Expiration = xNode["Expiration"].InnerText;
@@ -283,8 +284,13 @@ namespace SideCAR_Automated_Conversion_Service
             var methodName = "Convert";
             var Parameters = new object[] { Filespec_In, Filespec_Out, format };
 
-            var metadataExchangeClient = new MetadataExchangeClient(url, mode) { ResolveMetadataReferences = true };
-            var metaData = metadataExchangeClient.GetMetadata();
+            // MetadataExchangeClient ignores HttpGet mode on Mono, so the WSDL is read with a GET, without
+            // the import of the XML Schema namespace itself that Mono's WSDL carries.
+            var wsdl = System.Web.Services.Description.ServiceDescription.Read(new System.Net.WebClient().OpenRead(url));
+            foreach (System.Xml.Schema.XmlSchema schema in wsdl.Types.Schemas)
+                foreach (var import in schema.Includes.OfType<System.Xml.Schema.XmlSchemaImport>().Where(i => i.Namespace == "http://www.w3.org/2001/XMLSchema").ToList())
+                    schema.Includes.Remove(import);
+            var metaData = new MetadataSet(new[] { MetadataSection.CreateFromServiceDescription(wsdl) });
 
             var importer = new WsdlImporter(metaData);
             var contracts = importer.ImportAllContracts();
@@ -309,7 +315,8 @@ namespace SideCAR_Automated_Conversion_Service
 
             var results = codeDomProvider.CompileAssemblyFromDom(compilerParameters, generator.TargetCompileUnit);
 
-            if (results.Errors.Count > 0)
+            // Errors also lists warnings (mcs warns on the Task types Mono's WSDL describes).
+            if (results.Errors.HasErrors)
                 throw new Exception("There were errors during generated code compilation");
 
 

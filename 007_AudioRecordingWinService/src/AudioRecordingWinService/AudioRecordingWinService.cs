@@ -299,9 +299,13 @@ namespace AudioRecordingWinService
                                             ,Convert.ToInt32(row["Channel"].ToString()),row["OutputFilepath"].ToString()
                                             ,row["Audio_Device_GUID"].ToString(),Convert.ToInt32(row["Limit_in_seconds"].ToString()), fileGuid};
 
-            var client = new MetadataExchangeClient(url, mode);
-            client.ResolveMetadataReferences = true;
-            var metaDocs = client.GetMetadata();
+            // MetadataExchangeClient ignores HttpGet mode on Mono, so the WSDL is read with a GET, without
+            // the import of the XML Schema namespace itself that Mono's WSDL carries.
+            var wsdl = System.Web.Services.Description.ServiceDescription.Read(new System.Net.WebClient().OpenRead(url));
+            foreach (System.Xml.Schema.XmlSchema schema in wsdl.Types.Schemas)
+                foreach (var import in schema.Includes.OfType<System.Xml.Schema.XmlSchemaImport>().Where(i => i.Namespace == "http://www.w3.org/2001/XMLSchema").ToList())
+                    schema.Includes.Remove(import);
+            var metaDocs = new MetadataSet(new[] { MetadataSection.CreateFromServiceDescription(wsdl) });
 
             var importer = new WsdlImporter(metaDocs);
 
@@ -336,7 +340,8 @@ namespace AudioRecordingWinService
             parameters.GenerateInMemory = true;
 
             var results = icc.CompileAssemblyFromDom(parameters, ccu);
-            if (results.Errors.Count > 0)
+            // Errors also lists warnings (mcs warns on the Task types Mono's WSDL describes).
+            if (results.Errors.HasErrors)
             {
                 AppendLog("There were errors during generated code compilation for Recording Id : " + row["Id"].ToString());
                 return Task.FromResult("Error");
