@@ -11,6 +11,7 @@ port=$2; fport=$3
 run=${SITES_RUN:-/tmp/audiosuite-sites}
 mkdir -p "$run/sites" "$run/logs" "$run/tmp"
 export MONO_IOMAP=all
+exec 9>"$run/lock"; flock 9   # one call at a time
 
 answers() { curl -s -o /dev/null --max-time 5 "http://127.0.0.1:$1/"; }
 listens() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
