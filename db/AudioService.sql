@@ -188,6 +188,7 @@ $$;
 CREATE OR REPLACE FUNCTION dbo."QRY_LoadAudioXml_ByAudioId"("AudioId" text)
 RETURNS SETOF refcursor
 LANGUAGE plpgsql AS $$
+#variable_conflict use_column
 DECLARE a refcursor := 'audio'; e refcursor := 'events';
 BEGIN
     OPEN a FOR SELECT "AudioId", "Title", "Artist", "Album", "Reference", "CreatedOn"

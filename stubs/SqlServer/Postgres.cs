@@ -20,13 +20,14 @@ namespace SqlServerStandIn
             public string Name;
             public string[] Args, Modes, Types;
             public bool Cursors, Void;
+            public int Defaults;
         }
 
         Proc Procedure(string name)
         {
             const string sql = @"SELECT p.proname, coalesce(p.proargnames, '{}'::text[]), coalesce(p.proargmodes::text[], '{}'::text[]),
   array(SELECT format_type(u.t, NULL) FROM unnest(coalesce(p.proallargtypes, p.proargtypes::oid[])) WITH ORDINALITY u(t, n) ORDER BY u.n),
-  p.prorettype = 'refcursor'::regtype, p.prorettype = 'void'::regtype
+  p.prorettype = 'refcursor'::regtype, p.prorettype = 'void'::regtype, p.pronargdefaults::int
 FROM pg_proc p JOIN pg_namespace s ON s.oid = p.pronamespace
 WHERE s.nspname = 'dbo' AND lower(p.proname) = lower(@n) ORDER BY p.proname = @n DESC LIMIT 1";
             using (var cmd = new NpgsqlCommand(sql, db))
@@ -35,7 +36,7 @@ WHERE s.nspname = 'dbo' AND lower(p.proname) = lower(@n) ORDER BY p.proname = @n
                 using (var r = cmd.ExecuteReader())
                 {
                     if (!r.Read()) return null;
-                    var p = new Proc { Name = r.GetString(0), Args = (string[])r[1], Modes = (string[])r[2], Types = (string[])r[3], Cursors = r.GetBoolean(4), Void = r.GetBoolean(5) };
+                    var p = new Proc { Name = r.GetString(0), Args = (string[])r[1], Modes = (string[])r[2], Types = (string[])r[3], Cursors = r.GetBoolean(4), Void = r.GetBoolean(5), Defaults = r.GetInt32(6) };
                     if (p.Modes.Length == 0) p.Modes = p.Types.Select(t => "i").ToArray();
                     if (p.Args.Length == 0) p.Args = p.Types.Select(t => "").ToArray();
                     return p;
@@ -66,11 +67,20 @@ WHERE s.nspname = 'dbo' AND lower(p.proname) = lower(@n) ORDER BY p.proname = @n
                     return;
                 }
                 if (p.Output) outs.Add(p);
-                if (proc.Modes[i] == "o") continue;
+                if (proc.Modes[i] == "o" || p.Default) continue;
                 string pn = "p" + args.Count;
                 args.Add("\"" + proc.Args[i] + "\" => CAST(@" + pn + " AS " + proc.Types[i] + ")");
                 cmd.Parameters.Add(new NpgsqlParameter(pn, NpgsqlDbType.Text) { Value = (object)Text(p.Value) ?? DBNull.Value });
             }
+            // Input arguments without a default must be given, as SQL Server asks for its parameters.
+            var inputs = Enumerable.Range(0, proc.Args.Length).Where(i => proc.Modes[i] != "o" && proc.Modes[i] != "t").ToList();
+            foreach (int i in inputs.Take(inputs.Count - proc.Defaults))
+                if (!ps.Any(p => !p.Default && string.Equals(p.Name, proc.Args[i], StringComparison.OrdinalIgnoreCase)))
+                {
+                    w.Error(201, 16, "Procedure or function '" + name + "' expects parameter '@" + proc.Args[i] + "', which was not supplied.");
+                    w.Done(done, 2, 0);
+                    return;
+                }
             cmd.CommandText = "SELECT * FROM dbo.\"" + proc.Name + "\"(" + string.Join(", ", args) + ")";
             var returns = new TdsWriter();
             int status = 0;

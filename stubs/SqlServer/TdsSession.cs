@@ -13,7 +13,7 @@ namespace SqlServerStandIn
     class Param
     {
         public string Name;
-        public bool Output;
+        public bool Output, Default;
         public TdsType Type;
         public object Value;
     }
@@ -179,7 +179,9 @@ namespace SqlServerStandIn
             while (r.More)
             {
                 var p = new Param { Name = r.BVarChar().TrimStart('@') };
-                p.Output = (r.Byte() & 1) != 0;
+                byte status = r.Byte();
+                p.Output = (status & 1) != 0;
+                p.Default = (status & 2) != 0;
                 p.Type = r.Type();
                 p.Value = r.Value(p.Type);
                 ps.Add(p);
