@@ -20,6 +20,7 @@ using System.Data.OleDb;
 
 namespace XMLWcfService
 {
+    [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.PerCall)]
     public class XMLService : IXMLService
     {
         private XmlWriterSettings settings;
