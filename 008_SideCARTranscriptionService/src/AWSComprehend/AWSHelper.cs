@@ -78,10 +78,10 @@ namespace AWSComprehend
                 if(bestSplit >= 0)
                 {
                     if (distance < (value.Length - lastSplit))
+                    {
                      yield return value.Substring(lastSplit, bestSplit - lastSplit);
-                    // If the pending cut is not emitted, moving lastSplit past it still drops the
-                    // text before it.
                     lastSplit = bestSplit + 1;
+                    }
                 }
                     
                 if (lastSplit < value.Length)

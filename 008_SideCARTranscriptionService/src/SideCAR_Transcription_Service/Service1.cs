@@ -152,8 +152,8 @@ namespace SideCAR_Transcription_Service
                         AppendLog(f.ToString());
 
                         XmlDocument xdPreamble = new XmlDocument();
-                        xdPreamble.Load(path + "\\" + f.ToString());
-                        AppendLog(path + "\\" + f.ToString());
+                        xdPreamble.Load(path + "\\" + f.Name);
+                        AppendLog(path + "\\" + f.Name);
 
                         // retrieve preabmle xml section
                         XmlNodeList xnlPreamble = xdPreamble.SelectNodes("/sidecar/Preamble");
@@ -169,8 +169,8 @@ namespace SideCAR_Transcription_Service
 
                         //file must be explicit in location to open, current working location is not the xml file path.
                         XmlDocument xmlEvent = new XmlDocument();
-                        xmlEvent.Load(path + "\\" + f.ToString());
-                        AppendLog(path + "\\" + f.ToString());
+                        xmlEvent.Load(path + "\\" + f.Name);
+                        AppendLog(path + "\\" + f.Name);
 
                         XmlNodeList xnlEvent = xmlEvent.SelectNodes("/sidecar/Events/Event");
 
