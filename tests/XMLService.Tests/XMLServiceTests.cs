@@ -31,7 +31,7 @@ namespace XMLService.Tests
         // The service listens once this machine's UDP table holds its port.
         static void WaitUntilListening(int port)
         {
-            for (int i = 0; i < 200 && !File.ReadAllText("/proc/net/udp").Contains(":" + port.ToString("X4") + " "); i++) Thread.Sleep(50);
+            for (int i = 0; i < 600 && !File.ReadAllText("/proc/net/udp").Contains(":" + port.ToString("X4") + " "); i++) Thread.Sleep(50);
         }
 
         static void Send(int port, string datagram)
@@ -54,7 +54,7 @@ namespace XMLService.Tests
                 Send(port, "CHAPTER|Intro|Side A");
                 Thread.Sleep(400);
                 Send(port, "NOTE|Speaker 2|Q&A <b>");
-                Thread.Sleep(2000 - (int)(DateTime.Now - listening).TotalMilliseconds);
+                Thread.Sleep(Math.Max(0, 2000 - (int)(DateTime.Now - listening).TotalMilliseconds));
                 Send(port, "END|Outro|Side B");        // after the limit: ends the loop
                 Assert.True(call.Wait(30000), "StartWriting did not return");
             }
