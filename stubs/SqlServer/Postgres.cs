@@ -70,7 +70,7 @@ WHERE s.nspname = 'dbo' AND lower(p.proname) = lower(@n) ORDER BY p.proname = @n
                 if (proc.Modes[i] == "o" || p.Default) continue;
                 string pn = "p" + args.Count;
                 args.Add("\"" + proc.Args[i] + "\" => CAST(@" + pn + " AS " + proc.Types[i] + ")");
-                cmd.Parameters.Add(new NpgsqlParameter(pn, NpgsqlDbType.Text) { Value = (object)Text(p.Value) ?? DBNull.Value });
+                cmd.Parameters.Add(new NpgsqlParameter(pn, NpgsqlDbType.Text) { Value = (object)Empty(Text(p.Value), proc.Types[i]) ?? DBNull.Value });
             }
             // Input arguments without a default must be given, as SQL Server asks for its parameters.
             var inputs = Enumerable.Range(0, proc.Args.Length).Where(i => proc.Modes[i] != "o" && proc.Modes[i] != "t").ToList();
@@ -206,6 +206,15 @@ WHERE s.nspname = 'dbo' AND lower(p.proname) = lower(@n) ORDER BY p.proname = @n
             if (rows != null)
                 return "{" + string.Join(",", rows.Select(row => Quote("(" + string.Join(",", row.Select(f => f == null ? "" : Quote(Text(f)))) + ")"))) + "}";
             return Convert.ToString(v, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>An empty string converts to a number, bit or date as SQL Server converts it: 0, false, 1900-01-01.</summary>
+        static string Empty(string v, string type)
+        {
+            if (v == null || v.Trim() != "") return v;
+            if (type == "boolean") return "false";
+            if (type.StartsWith("timestamp") || type == "date") return "1900-01-01";
+            return new[] { "integer", "smallint", "bigint", "real", "double precision" }.Contains(type) || type.StartsWith("numeric") ? "0" : v;
         }
 
         static string Quote(string s) { return "\"" + s.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""; }
