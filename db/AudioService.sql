@@ -2,9 +2,15 @@
 -- One function in schema dbo per stored procedure the programs call, named exactly as called, with
 -- arguments named as the programs' SqlParameters without '@'. A function with OUT arguments answers
 -- the output parameters; one that RETURNS SETOF refcursor answers one result set per cursor.
--- Re-runnable: tables and types are created when missing, functions replaced.
+-- Re-runnable: tables and types are created when missing, the functions dropped and created again.
 
 CREATE SCHEMA IF NOT EXISTS dbo;
+
+DO $$ DECLARE f regprocedure; BEGIN
+    FOR f IN SELECT p.oid FROM pg_proc p JOIN pg_namespace n ON n.oid = p.pronamespace WHERE n.nspname = 'dbo' LOOP
+        EXECUTE 'DROP FUNCTION ' || f;
+    END LOOP;
+END $$;
 
 -- Tables -----------------------------------------------------------------------------------------
 

@@ -13,7 +13,7 @@ for i in $(seq 1 50); do pg_isready -q -h 127.0.0.1 -p 5432 && break; sleep 0.2;
 # The stand-in's own PostgreSQL role (stubs/SqlServer/App.config) owns the database.
 pgsu "psql -qtAc \"SELECT 1 FROM pg_roles WHERE rolname = 'sqlserver'\" | grep -q 1 || psql -qc \"CREATE ROLE sqlserver LOGIN PASSWORD 'sqlserver'\""
 pgsu "psql -qtAc \"SELECT 1 FROM pg_database WHERE datname = 'AudioService'\" | grep -q 1 || createdb -O sqlserver AudioService"
-PGPASSWORD=sqlserver PGOPTIONS="-c client_min_messages=warning" psql -q -h 127.0.0.1 -U sqlserver -d AudioService -v ON_ERROR_STOP=1 -f db/AudioService.sql >/dev/null
+PGPASSWORD=sqlserver PGOPTIONS="-c client_min_messages=warning" psql -q -h 127.0.0.1 -U sqlserver -d AudioService -v ON_ERROR_STOP=1 --single-transaction -f db/AudioService.sql >/dev/null
 
 answers() { (exec 3<>/dev/tcp/127.0.0.1/1433) 2>/dev/null; }
 answers && exit 0
