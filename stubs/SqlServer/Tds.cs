@@ -235,7 +235,7 @@ namespace SqlServerStandIn
             else if (t == typeof(DateTime))
             {
                 var d = (DateTime)v;
-                var ticks = (long)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3);
+                var ticks = Math.Min((long)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3), 25919999);
                 Byte(8); Int((d.Date - new DateTime(1900, 1, 1)).Days); Int((int)ticks);
             }
             else
