@@ -16,6 +16,7 @@ namespace Audio_Demo_Project
     {
         protected void Page_Load(object sender, EventArgs e)
         {
+            BindTableData();
         }
 
         private static void AddDataTableColumns(DataTable dtFileInfo)

@@ -27,7 +27,7 @@
             $('Span3').textContent = tableOf(d, 1).map(function (t) { return t.AudioEventType; }).join(', ');
         });
         callPage(page, 'GetFriendlyName', {}, function (d) {
-            tableOf(d).forEach(function (r) { var n = r[Object.keys(r)[0]]; $('ftp').add(new Option(n, n)); });
+            tableOf(d).forEach(function (r) { var n = r.FriendlyName; $('ftp').add(new Option(n, n)); });
         });
         function chooseServer() {
             ['HdnFtpAddress', 'HdnUsername', 'HdnPassword', 'HdnStartingDirectory', 'allowRename'].forEach(function (id) { $(id).value = ''; });

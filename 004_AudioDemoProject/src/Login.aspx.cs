@@ -17,7 +17,7 @@ namespace Audio_Demo_Project
 
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string ValidateUser(CustomSearch arrdata)
         {
 
