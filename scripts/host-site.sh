@@ -19,7 +19,7 @@ listens() { (exec 3<>"/dev/tcp/127.0.0.1/$1") 2>/dev/null; }
 # fastcgi-mono-server4 for this site (one process per site).
 if ! listens "$fport"; then
   setsid nohup fastcgi-mono-server4 /applications=/:"$site" /socket=tcp:127.0.0.1:"$fport" \
-    >"$run/logs/fastcgi-$fport.log" 2>&1 </dev/null &
+    >"$run/logs/fastcgi-$fport.log" 2>&1 </dev/null 9>&- &   # the lock stays with this script
   echo $! >"$run/fastcgi-$fport.pid"
 fi
 
@@ -56,7 +56,7 @@ CONF
 if [ -s "$run/nginx.pid" ] && kill -0 "$(cat "$run/nginx.pid")" 2>/dev/null; then
   nginx -p "$run" -e "$run/logs/nginx-error.log" -c "$run/nginx.conf" -s reload || exit 1
 else
-  nginx -p "$run" -e "$run/logs/nginx-error.log" -c "$run/nginx.conf" || exit 1
+  nginx -p "$run" -e "$run/logs/nginx-error.log" -c "$run/nginx.conf" 9>&- || exit 1
 fi
 
 # Wait until the site answers (the first request also starts the Mono application).
