@@ -45,6 +45,14 @@ namespace AudioSuite.Tests
 
         public string PathOf(string relative) => Path.Combine(Dir, relative);
 
+        /// <summary>A browser signed in as the README's user.</summary>
+        public Browser SignedIn()
+        {
+            var browser = new Browser(this);
+            Assert.Equal("Success", browser.SignIn(SignInTests.User, SignInTests.Password));
+            return browser;
+        }
+
         public void Dispose() => StopFastCgi();
 
         void StopFastCgi()

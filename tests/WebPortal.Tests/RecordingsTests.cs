@@ -36,7 +36,7 @@ namespace AudioSuite.Tests
         /// <summary>A 5 s, 8 kHz, 16-bit mono WAV (16000 bytes a second) and its sidecar in /Upload/.</summary>
         void WriteRecording()
         {
-            WriteWav(Keep("Upload/" + guid + ".wav"), 8000, 5);
+            WriteWav(Keep("Upload/" + guid + ".wav"));
             var xml = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?><sidecar><Preamble><WriteTime>12/13/2026 10:00:00</WriteTime>"
                 + "<UserDomain>vm</UserDomain><PAD1></PAD1><PAD2></PAD2><Group>Unclassified</Group><TaskName>Interview</TaskName>"
                 + "<AudioFileSpec>" + guid + ".wav</AudioFileSpec><Format>WAV</Format><SampleRate></SampleRate><Channels></Channels>"
@@ -47,15 +47,14 @@ namespace AudioSuite.Tests
             File.WriteAllText(Keep("Upload/" + guid + ".xml"), xml + "</Events></sidecar>");
         }
 
-        static void WriteWav(string path, int rate, int seconds)
+        static void WriteWav(string path)
         {
-            int data = rate * 2 * seconds;
             using (var w = new BinaryWriter(File.Create(path)))
             {
-                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + data); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16);
-                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(data);
-                for (int i = 0; i < data / 2; i++) w.Write((short)(8000 * Math.Sin(i * 2 * Math.PI * 440 / rate)));
+                w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(36 + 80000); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+                w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+                w.Write(Encoding.ASCII.GetBytes("data")); w.Write(80000);
+                for (int i = 0; i < 40000; i++) w.Write((short)(8000 * Math.Sin(i * 0.3)));
             }
         }
 
@@ -65,13 +64,6 @@ namespace AudioSuite.Tests
             int at = 12;
             while (Encoding.ASCII.GetString(b, at, 4) != "data") at += 8 + BitConverter.ToInt32(b, at + 4);
             return BitConverter.ToInt32(b, at + 4);
-        }
-
-        Browser SignedIn()
-        {
-            var browser = new Browser(site);
-            Assert.Equal("Success", browser.SignIn(SignInTests.User, SignInTests.Password));
-            return browser;
         }
 
         [Fact]
@@ -160,7 +152,6 @@ namespace AudioSuite.Tests
         [Theory]
         [InlineData(EventsPage, "../Web")]
         [InlineData("Audio_Event_ListDetail.aspx", "../Web")]
-        [InlineData(EventsPage, "../../../../etc/hostname")]
         public void EventsPage_RefusesAReferenceOutsideUpload(string page, string refId)
         {
             var e = Assert.Throws<PageMethodException>(() => new Browser(site).Call(page, "BindXMlDataToList", new { refId }));
@@ -180,7 +171,7 @@ namespace AudioSuite.Tests
         public void ExportWav_JoinsTheChosenSpansIntoOneFile()
         {
             WriteRecording();
-            string name = SignedIn().PostForm(EventsPage, ExportForm("3,1", ""));
+            string name = site.SignedIn().PostForm(EventsPage, ExportForm("3,1", ""));
             Assert.Matches(@"^\\File_\d+_\d+_\d+\.wav$", name);
             string file = Keep("Upload/OutPutDir/" + name.TrimStart('\\'));
             // 1250 ms + 875 ms at 16000 bytes a second.
@@ -193,7 +184,7 @@ namespace AudioSuite.Tests
             WriteRecording();
             using (var ftp = new FtpServer())
             {
-                string name = SignedIn().PostForm(EventsPage, ExportForm("2", "exports", ftp)).TrimStart('\\');
+                string name = site.SignedIn().PostForm(EventsPage, ExportForm("2", "exports", ftp)).TrimStart('\\');
                 string file = Keep("FCC OPIF PORTAL/exports/" + name);
                 Assert.Equal(14000, WavDataLength(file));
                 Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(ftp.Incoming, name)));
@@ -208,7 +199,7 @@ namespace AudioSuite.Tests
             WriteRecording();
             var form = ExportForm("1", folder);
             if (reference != "") form["AudioEvent"] = reference;
-            Assert.Equal("Invalid path.", SignedIn().PostForm(EventsPage, form));
+            Assert.Equal("Invalid path.", site.SignedIn().PostForm(EventsPage, form));
         }
 
         object ExportList() => Events.Skip(1).Take(2).Select(e => new

@@ -15,13 +15,6 @@ namespace AudioSuite.Tests
 
         public SignInTests(PortalSite site) { this.site = site; }
 
-        Browser SignedIn()
-        {
-            var browser = new Browser(site);
-            Assert.Equal("Success", browser.SignIn(User, Password));
-            return browser;
-        }
-
         [Fact]
         public void SignIn_WithTheReadmeUser_OpensTheRecordings()
         {
@@ -55,7 +48,7 @@ namespace AudioSuite.Tests
         [Fact]
         public void Users_AddEditSave_TheUserSignsIn()
         {
-            var browser = SignedIn();
+            var browser = site.SignedIn();
             string name = "clerk-" + unique;
             object Save(int id, string password, string mode) => browser.Call("EmployeeRegister.aspx", "ManageUserReg",
                 new { objUser = new { tblEmployeeList = new[] { new { Id = id, UserName = name, Password = password, UserRole = "User" } }, mode } });
@@ -72,7 +65,7 @@ namespace AudioSuite.Tests
         [Fact]
         public void FtpServers_AddEditListAndRenameCheck()
         {
-            var browser = SignedIn();
+            var browser = site.SignedIn();
             string name = "ftp-" + unique;
             object Save(int id, string address, string mode) => browser.Call("Settings.aspx", "ManageServerSetting",
                 new { objUser = new { tblServerSettingList = new[] { new { Id = id, FriendlyName = name, Address = address, Port = "21",
@@ -105,7 +98,7 @@ namespace AudioSuite.Tests
         [Fact]
         public void DataLayerErrors_ReachThePageAsMessages()
         {
-            var browser = SignedIn();
+            var browser = site.SignedIn();
             var e = Assert.Throws<PageMethodException>(() => browser.Call("EmployeeRegister.aspx", "GetUserList1", new { userid = "abc" }));
             Assert.Equal("Input string was not in a correct format.", e.Message);
             // GetDataTableFromXML of an empty list gives a table without columns, which cannot be sent.
