@@ -58,7 +58,7 @@ namespace AudioSuite.Tests
         void StopFastCgi()
         {
             string pidFile = Path.Combine(Environment.GetEnvironmentVariable("SITES_RUN") ?? "/tmp/audiosuite-sites", "fastcgi-" + fastCgiPort + ".pid");
-            if (File.Exists(pidFile)) Bash("kill " + File.ReadAllText(pidFile).Trim() + " 2>/dev/null; sleep 1; true");
+            if (File.Exists(pidFile)) Bash("p=" + File.ReadAllText(pidFile).Trim() + "; grep -qs fastcgi /proc/$p/cmdline && kill $p && sleep 1; true");
         }
 
         public static string Bash(string command, string dir = null)
