@@ -150,6 +150,42 @@ LANGUAGE sql AS $$
     FROM dbo."tbl_AudioInputDevices" ORDER BY "Id";
 $$;
 
+-- One page (1-based) of the task grid; Id, Audio_Device_GUID and Machine_Id load a task back for editing.
+CREATE OR REPLACE FUNCTION dbo."Qry_GetAudioRecordingDetails"("PageIndex" int, "PageSize" int)
+RETURNS TABLE ("Id" int, "Task_Name" text, "Audio_Device_Name" text, "Audio_Device_GUID" text, "OutputFilepath" text,
+               "Samplerate" int, "Channel" int, "Format" text, "Limit_in_seconds" int, "Start_Time" text,
+               "Machine_Id" int, "Machine_Name" text, "PortNumber" int)
+LANGUAGE sql AS $$
+    SELECT r."Id", r."Task_Name", r."Audio_Device_Name", r."Audio_Device_GUID", r."OutputFilepath", r."Samplerate",
+           r."Channel", r."Format", r."Limit_in_seconds", r."Start_Time", r."Machine_Id", m."Machine_Name", r."PortNumber"
+    FROM dbo."tbl_RecordingDetails" r LEFT JOIN dbo."tbl_MachineDetails" m ON m."Id" = r."Machine_Id"
+    ORDER BY r."Id" OFFSET ($1 - 1) * $2 LIMIT $2;
+$$;
+
+-- mode: Add, Update or Delete (a delete sends only the Id). The numbers come as the form's texts.
+CREATE OR REPLACE FUNCTION dbo."SP_SaveRecordingDetails"(
+    "mode" text, "Id" int, "Task_Name" text, "Audio_Device_Name" text, "Audio_Device_GUID" text,
+    "OutputFilepath" text, "Samplerate" text, "Channel" text, "Format" text, "Limit_in_seconds" text,
+    "Start_Time" text, "Machine_Id" text, "PortNumber" text)
+RETURNS void
+LANGUAGE plpgsql AS $$
+BEGIN
+    IF $1 = 'Delete' THEN
+        DELETE FROM dbo."tbl_RecordingDetails" WHERE "Id" = $2;
+    ELSIF $1 = 'Add' THEN
+        INSERT INTO dbo."tbl_RecordingDetails" ("Task_Name", "Audio_Device_Name", "Audio_Device_GUID", "OutputFilepath",
+            "Samplerate", "Channel", "Format", "Limit_in_seconds", "Start_Time", "Machine_Id", "PortNumber")
+        VALUES ($3, $4, $5, $6, nullif($7, '')::int, nullif($8, '')::int, $9, nullif($10, '')::int, $11,
+            nullif($12, '')::int, nullif($13, '')::int);
+    ELSE
+        UPDATE dbo."tbl_RecordingDetails" SET "Task_Name" = $3, "Audio_Device_Name" = $4, "Audio_Device_GUID" = $5,
+            "OutputFilepath" = $6, "Samplerate" = nullif($7, '')::int, "Channel" = nullif($8, '')::int, "Format" = $9,
+            "Limit_in_seconds" = nullif($10, '')::int, "Start_Time" = $11, "Machine_Id" = nullif($12, '')::int,
+            "PortNumber" = nullif($13, '')::int
+        WHERE "Id" = $2;
+    END IF;
+END $$;
+
 -- Recording service (007) and business library (009/014) ------------------------------------------
 
 CREATE OR REPLACE FUNCTION dbo."Qry_GetRecordingDetails"()

@@ -1,0 +1,228 @@
+using System.Drawing;
+using System.Windows.Forms;
+using MetroFramework.Controls;
+
+namespace SideCARMultiChannel
+{
+    partial class Form1
+    {
+        /// <summary>Lays the cells out left to right, row by row; a null leaves a cell empty.</summary>
+        static TableLayoutPanel Table(TableLayoutPanel t, int cols, params Control[] cells)
+        {
+            t.Dock = DockStyle.Fill;
+            t.AutoSize = true;
+            t.ColumnCount = cols;
+            for (int i = 0; i < cells.Length; i++)
+                if (cells[i] != null) { cells[i].Dock = DockStyle.Fill; t.Controls.Add(cells[i], i % cols, i / cols); }
+            return t;
+        }
+
+        static DataGridView Grid(DataGridView g)
+        {
+            g.Dock = DockStyle.Fill;
+            g.AllowUserToAddRows = false;
+            g.ReadOnly = true;
+            g.BackgroundColor = Color.White;
+            g.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
+            return g;
+        }
+
+        private void InitializeComponent()
+        {
+            components = new System.ComponentModel.Container();
+            tableLayoutPanel1 = new TableLayoutPanel(); tableLayoutPanel2 = new TableLayoutPanel(); tableLayoutPanel3 = new TableLayoutPanel();
+            tableLayoutPanel4 = new TableLayoutPanel(); tableLayoutPanel5 = new TableLayoutPanel(); tableLayoutPanel6 = new TableLayoutPanel();
+            tableLayoutPanel7 = new TableLayoutPanel(); tableLayoutPanel8 = new TableLayoutPanel(); tableLayoutPanel9 = new TableLayoutPanel();
+            tableLayoutPanel10 = new TableLayoutPanel(); tableLayoutPanel11 = new TableLayoutPanel(); tableLayoutPanel12 = new TableLayoutPanel();
+            tableLayoutPanel13 = new TableLayoutPanel(); tableLayoutPanel14 = new TableLayoutPanel(); tableLayoutPanel15 = new TableLayoutPanel();
+            tableLayoutPanel16 = new TableLayoutPanel(); tableLayoutPanel17 = new TableLayoutPanel(); tableLayoutPanel18 = new TableLayoutPanel();
+            tableLayoutPanel20 = new TableLayoutPanel(); settingsubpanel = new TableLayoutPanel(); splitContainer1 = new SplitContainer();
+            filePathLBL = new MetroLabel(); channelsLBL = new MetroLabel(); formatLBL = new MetroLabel(); sampleRateLBL = new MetroLabel();
+            audioDevLBL = new MetroLabel(); taskNameLBL = new MetroLabel(); startTimeLBL = new MetroLabel(); limitLBL = new MetroLabel();
+            min_sec_lbl = new MetroLabel(); instanceLBL = new MetroLabel(); portLBL = new MetroLabel(); license_label = new MetroLabel();
+            metroLabel1 = new MetroLabel(); metroLabel2 = new MetroLabel(); metroLabel4 = new MetroLabel(); metroLabel9 = new MetroLabel();
+            metroLabel11 = new MetroLabel(); metroLabel12 = new MetroLabel(); exp_label = new MetroLabel(); lang_lbl = new MetroLabel();
+            support_header = new MetroLabel(); sales_header = new MetroLabel(); support_telephone = new MetroLabel(); sales_telephone = new MetroLabel();
+            support_email = new MetroLabel(); sales_email = new MetroLabel(); availDevsLBL = new MetroLabel(); notesLBL = new MetroLabel();
+            instancePortLBL = new MetroLabel(); serviceAddressLBL = new MetroLabel(); instanceNameLBL = new MetroLabel();
+            channels_combo = new MetroComboBox(); sampleRate_combo = new MetroComboBox(); format_combo = new MetroComboBox();
+            audioDevice_combo = new MetroComboBox(); cmbMachine = new MetroComboBox(); language_selector = new MetroComboBox();
+            filePath_txt = new MetroTextBox(); taskName_txt = new MetroTextBox(); cpuid_box = new MetroTextBox(); regfile_path = new MetroTextBox();
+            serial_text = new MetroTextBox(); portNo = new MetroTextBox(); txtRemarks = new MetroTextBox(); txtPortNumber = new MetroTextBox();
+            txtServiceURL = new MetroTextBox(); txtMachineName = new MetroTextBox(); metadataServiceUrlTxt = new MetroTextBox(); cliID = new MetroTextBox();
+            clearTask = new MetroButton(); deleteTask = new MetroButton(); addTask = new MetroButton(); browse = new MetroButton();
+            refreshDevs = new MetroButton(); reg_btn = new MetroButton(); browse4lic = new MetroButton(); copy2clipboard = new MetroButton();
+            metroButton1 = new MetroButton(); metroButton2 = new MetroButton(); manage_license_btn = new MetroButton(); deactivate_lic = new MetroButton();
+            activate_lic = new MetroButton(); cancel_btn_lic = new MetroButton(); btnCancel = new MetroButton(); btnSave = new MetroButton();
+            getRemDevs = new MetroButton(); learnCompliance = new MetroButton(); increaseChannels = new MetroButton(); upgradeCloud = new MetroButton();
+            stopsvc = new MetroButton(); strtsvc = new MetroButton();
+            runatlogin = new MetroCheckBox(); displaytlmetro = new MetroCheckBox(); showGUIDs = new MetroCheckBox(); defPortbox = new MetroCheckBox(); ASIenable = new MetroCheckBox();
+            error_semaphore = new MetroLink(); support_website_url = new MetroLink(); lblErrMsg = new MetroLink();
+            settingsTile = new MetroTile(); dashboardTile = new MetroTile(); taskListTile = new MetroTile(); helpTile = new MetroTile();
+            metroTabControl1 = new MetroTabControl(); metroTabPage1 = new MetroTabPage(); metroTabPage2 = new MetroTabPage(); metroTabPage3 = new MetroTabPage();
+            metroTabPage4 = new MetroTabPage(); metroTabPage5 = new MetroTabPage(); metroTabPage6 = new MetroTabPage(); metroTabPage7 = new MetroTabPage();
+            limit_numeric = new NumericUpDown(); startTime_picker = new DateTimePicker();
+            folderBrowserDialog1 = new FolderBrowserDialog(); REGFileDialog = new OpenFileDialog();
+            startImage = new PictureBox(); support_logo = new PictureBox();
+            dataTaskView = new DataGridView(); dgvMachineDetails = new DataGridView(); dgvInputDevices = new DataGridView(); dgvSelectedDevices = new DataGridView();
+            remoteDeviceList = new ListView(); columnHeader1 = new ColumnHeader(); columnHeader2 = new ColumnHeader(); columnHeader3 = new ColumnHeader();
+            storageMeter = new CircularProgressBar.CircularProgressBar(); channelsMeter = new CircularProgressBar.CircularProgressBar();
+            circularProgressBar2 = new CircularProgressBar.CircularProgressBar();
+            storageMeterCalc = new Timer(components); billingCal = new MonthCalendar(); groupBox1 = new GroupBox(); announcementBrowser = new WebBrowser();
+
+            // Top tiles and the tab control; the tiles and displayTL select pages by index:
+            // 0 home, 1 task list, 2 settings, 3 help & support, 4 recording instances, 5 dashboard, 6 licence.
+            foreach (var tile in new[] { dashboardTile, taskListTile, settingsTile, helpTile }) tile.Height = 70;
+            Table(tableLayoutPanel13, 4, dashboardTile, taskListTile, settingsTile, helpTile);
+            for (int i = 0; i < 4; i++) tableLayoutPanel13.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
+            Table(tableLayoutPanel1, 1, tableLayoutPanel13, metroTabControl1);
+            tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 80));
+            tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            metroTabControl1.TabPages.AddRange(new TabPage[] { metroTabPage2, metroTabPage1, metroTabPage3, metroTabPage6, metroTabPage7, metroTabPage4, metroTabPage5 });
+            string[] pageTexts = { "Home", "Task List", "Settings", "Help and Support", "Recording Instances", "Dashboard", "License" };
+            for (int i = 0; i < 7; i++) { var p = metroTabControl1.TabPages[i]; p.Name = "metroTabPage" + new[] { 2, 1, 3, 6, 7, 4, 5 }[i]; p.Text = pageTexts[i]; p.Padding = new Padding(8); }
+
+            // 0 Home
+            startImage.Image = Properties.Resources.summit_mts_text_square;
+            startImage.SizeMode = PictureBoxSizeMode.Zoom;
+            startImage.Height = 160;
+            metroLabel9.Text = "License expires:";
+            metroLabel4.Text = "Client ID";
+            groupBox1.Text = "Announcements";
+            groupBox1.Height = 200;
+            announcementBrowser.Dock = DockStyle.Fill;
+            groupBox1.Controls.Add(announcementBrowser);
+            metroTabPage2.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, metroLabel9, exp_label, metroLabel4, cliID, groupBox1));
+            tableLayoutPanel11.SetColumnSpan(groupBox1, 2);
+
+            // 1 Task list: the task form, its buttons and the task grid
+            format_combo.Items.AddRange(new object[] { "WAV", "MP3" });
+            sampleRate_combo.Items.AddRange(new object[] { "8000", "11025", "16000", "22050", "44100", "48000" });
+            channels_combo.Items.AddRange(new object[] { "1", "2", "3", "4", "5", "6", "7", "8" });
+            format_combo.SelectedIndex = 0; sampleRate_combo.SelectedIndex = 4; channels_combo.SelectedIndex = 0;
+            limit_numeric.Maximum = 86400;
+            limit_numeric.Value = 60;
+            browse.Text = "...";
+            Table(tableLayoutPanel5, 2, limit_numeric, min_sec_lbl);
+            Table(tableLayoutPanel10, 2, filePath_txt, browse);
+            tableLayoutPanel10.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+            Table(tableLayoutPanel3, 4,
+                taskNameLBL, taskName_txt, audioDevLBL, audioDevice_combo,
+                startTimeLBL, startTime_picker, formatLBL, format_combo,
+                limitLBL, tableLayoutPanel5, sampleRateLBL, sampleRate_combo,
+                instanceLBL, cmbMachine, channelsLBL, channels_combo,
+                portLBL, portNo, filePathLBL, tableLayoutPanel10);
+            for (int i = 0; i < 4; i++) tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, i % 2 == 0 ? 15 : 35));
+            error_semaphore.Visible = false;
+            Table(tableLayoutPanel6, 4, addTask, deleteTask, clearTask, error_semaphore);
+            Table(tableLayoutPanel4, 1, tableLayoutPanel3, tableLayoutPanel6);
+            metroTabPage1.Controls.Add(Table(tableLayoutPanel2, 1, tableLayoutPanel4, Grid(dataTaskView)));
+            tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+
+            // 2 Settings, with the audio devices beside them
+            language_selector.Items.AddRange(new object[] { "English", "Français", "Español", "Русский", "Deutsch" });
+            ASIenable.Text = "ASI";
+            strtsvc.Text = "Start scheduling service";
+            stopsvc.Text = "Stop scheduling service";
+            refreshDevs.Text = "Refresh devices";
+            Table(tableLayoutPanel7, 2, lang_lbl, language_selector);
+            Table(tableLayoutPanel20, 2, strtsvc, stopsvc);
+            splitContainer1.Dock = DockStyle.Fill;
+            splitContainer1.SplitterDistance = 300;
+            splitContainer1.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
+            splitContainer1.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
+            metroTabPage3.Controls.Add(splitContainer1);
+
+            // 3 Help & support
+            support_logo.SizeMode = PictureBoxSizeMode.Zoom;
+            support_logo.Height = 120;
+            metroButton1.Text = "Support website";
+            Table(tableLayoutPanel15, 2, sales_header, support_header);
+            Table(tableLayoutPanel16, 2, sales_telephone, support_telephone);
+            Table(tableLayoutPanel17, 2, sales_email, support_email);
+            foreach (var t in new[] { tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17 })
+            { t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); }
+            metroTabPage6.Controls.Add(Table(tableLayoutPanel14, 1, support_logo, tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17, support_website_url));
+
+            // 4 Recording instances (machines) and a machine's devices
+            metroLabel1.Text = "Metadata Service URL";
+            btnSave.Text = "Save";
+            remoteDeviceList.View = View.Details;
+            remoteDeviceList.Height = 120;
+            columnHeader1.Text = "Device"; columnHeader2.Text = "Name"; columnHeader3.Text = "Channels";
+            columnHeader1.Width = columnHeader2.Width = 200;
+            remoteDeviceList.Columns.AddRange(new[] { columnHeader1, columnHeader2, columnHeader3 });
+            txtRemarks.Multiline = true;
+            txtRemarks.Height = 40;
+            metroTabPage7.Controls.Add(Table(tableLayoutPanel18, 4,
+                instanceNameLBL, txtMachineName, availDevsLBL, getRemDevs,
+                serviceAddressLBL, txtServiceURL, remoteDeviceList, null,
+                metroLabel1, metadataServiceUrlTxt, null, null,
+                instancePortLBL, txtPortNumber, defPortbox, null,
+                notesLBL, txtRemarks, null, null,
+                btnSave, btnCancel, lblErrMsg, null,
+                Grid(dgvMachineDetails)));
+            tableLayoutPanel18.SetRowSpan(remoteDeviceList, 4);
+            tableLayoutPanel18.SetColumnSpan(remoteDeviceList, 2);
+            tableLayoutPanel18.SetColumnSpan(lblErrMsg, 2);
+            tableLayoutPanel18.SetColumnSpan(dgvMachineDetails, 4);
+            foreach (float w in new float[] { 15, 35, 25, 25 }) tableLayoutPanel18.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, w));
+            for (int i = 0; i < 6; i++) tableLayoutPanel18.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+
+            // 5 Dashboard: storage and channel meters, billing date, upgrades
+            foreach (var m in new[] { storageMeter, channelsMeter, circularProgressBar2 }) m.Size = new Size(180, 180);
+            circularProgressBar2.Text = "Transcription";
+            metroLabel2.Text = "Billing";
+            metroButton2.Text = "Billing portal";
+            metroTabPage4.Controls.Add(Table(tableLayoutPanel12, 4,
+                storageMeter, channelsMeter, circularProgressBar2, billingCal,
+                learnCompliance, increaseChannels, upgradeCloud, metroButton2, null, null, null, metroLabel2));
+            billingCal.Dock = DockStyle.None;
+
+            // 6 Licence
+            metroLabel11.Text = "Machine ID";
+            metroLabel12.Text = "Serial";
+            copy2clipboard.Text = "Copy";
+            browse4lic.Text = "...";
+            reg_btn.Text = "Register";
+            activate_lic.Text = "Activate"; deactivate_lic.Text = "Deactivate"; manage_license_btn.Text = "Manage"; cancel_btn_lic.Text = "Cancel";
+            metroTabPage5.Controls.Add(Table(tableLayoutPanel9, 4,
+                metroLabel11, cpuid_box, copy2clipboard, null,
+                metroLabel12, serial_text, null, null,
+                null, regfile_path, browse4lic, reg_btn,
+                activate_lic, deactivate_lic, manage_license_btn, cancel_btn_lic));
+
+            storageMeterCalc.Interval = 60000;
+            storageMeterCalc.Enabled = true;
+
+            Load += Form1_Load;
+            settingsTile.Click += metroTile5_Click;
+            dashboardTile.Click += metroTile6_Click;
+            taskListTile.Click += metroTile7_Click;
+            helpTile.Click += metroTile8_Click;
+            addTask.Click += addTask_Click;
+            clearTask.Click += clearTask_Click;
+            deleteTask.Click += deleteTask_Click;
+            error_semaphore.Click += error_semaphore_Click;
+            browse.Click += browse_Click;
+            btnSave.Click += btnSave_Click;
+            btnCancel.Click += btnCancel_Click;
+            getRemDevs.Click += getRemDevs_Click;
+            dgvInputDevices.CellContentClick += dgvInputDevices_CellContentClick;
+            dgvSelectedDevices.CellContentClick += dgvSelectedDevices_CellContentClick;
+            dgvMachineDetails.CellContentClick += dgvMachineDetails_CellContentClick_1;
+            defPortbox.CheckedChanged += defPortbox_CheckedChanged;
+            strtsvc.Click += strtsvc_Click;
+            stopsvc.Click += stopsvc_Click;
+            storageMeterCalc.Tick += storageMeterCalc_Tick;
+            audioDevice_combo.SelectedIndexChanged += audioDevice_combo_SelectedIndexChanged;
+            language_selector.SelectedIndexChanged += language_selector_SelectedIndexChanged;
+            metroTabControl1.Selected += metroTabControl1_Selected;
+
+            Controls.Add(tableLayoutPanel1);
+            ClientSize = new Size(1100, 720);
+            Name = "Form1";
+            Text = "SideCAR Admin Console";
+        }
+    }
+}
