@@ -169,6 +169,7 @@ CREATE OR REPLACE FUNCTION dbo."SP_SaveRecordingDetails"(
     "Start_Time" text, "Machine_Id" text, "PortNumber" text)
 RETURNS void
 LANGUAGE plpgsql AS $$
+#variable_conflict use_column
 BEGIN
     IF $1 = 'Delete' THEN
         DELETE FROM dbo."tbl_RecordingDetails" WHERE "Id" = $2;

@@ -50,7 +50,8 @@ namespace System.ServiceProcess
             if (Status == ServiceControllerStatus.Running)
                 throw new InvalidOperationException("An instance of the service is already running.");
             string exe = Exe;
-            Process.Start(new ProcessStartInfo("mono-service", "-l:\"" + LockFile + "\" -d:\"" + Path.GetDirectoryName(exe) + "\" -m:\"" + ServiceName + "\" \"" + exe + "\"") { UseShellExecute = false });
+            File.Delete(LockFile); // left by a service that ended without removing it; mono-service would not start
+            Process.Start(new ProcessStartInfo("mono-service", "-l:\"" + LockFile + "\" -d:\"" + Path.GetDirectoryName(exe) + "\" -m:" + ServiceName.Replace(' ', '_') + " \"" + exe + "\"") { UseShellExecute = false });
         }
 
         public void Stop()

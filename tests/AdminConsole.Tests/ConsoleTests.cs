@@ -53,9 +53,14 @@ namespace AdminConsole.Tests
         /// <summary>Mono's settings provider leaves user.config open until its streams are finalized.</summary>
         public static void Collect() { GC.Collect(); GC.WaitForPendingFinalizers(); }
 
+        static readonly FieldInfo connection = typeof(Form1).GetField("strConnection", BindingFlags.NonPublic | BindingFlags.Static);
+        static readonly object connection0 = connection.GetValue(null);
+
         public static Form1 Open()
         {
             Collect();
+            // Form1_Load takes the runner's first argument for the server; each form starts as Program's does.
+            connection.SetValue(null, connection0);
             Messages.Clear();
             return Run(() => { var f = new Form1(); f.Show(); Application.DoEvents(); return f; });
         }
@@ -75,7 +80,7 @@ namespace AdminConsole.Tests
             return Run(() => typeof(Form1).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Public).Invoke(f, args));
         }
 
-        public static void Click(this Form1 f, string handler) { f.Call(handler, f, EventArgs.Empty); }
+        public static void Press(this Form1 f, string handler) { f.Call(handler, f, EventArgs.Empty); }
 
         public static void Close(this Form1 f)
         {
@@ -94,12 +99,13 @@ namespace AdminConsole.Tests
         static readonly System.Configuration.ApplicationSettingsBase Settings = (System.Configuration.ApplicationSettingsBase)
             typeof(Form1).Assembly.GetType("SideCARMultiChannel.Properties.Settings").GetProperty("Default").GetValue(null);
 
-        /// <summary>The settings' defaults, saved (Mono's Reset leaves an unreadable user.config).</summary>
+        /// <summary>The settings' defaults, saved on the UI thread (Mono's Reset and saves from two threads spoil user.config).</summary>
         public static void Defaults()
         {
             Ui.Run(() =>
             {
                 Settings["LicensingMethod"] = "local";
+                Settings["UseforTL"] = "DeviceDetails";
                 Settings["displayTL"] = Settings["useDefPort"] = false;
                 Settings["language_index"] = 0;
                 Settings.Save();
@@ -175,6 +181,231 @@ namespace AdminConsole.Tests
             Ui.Run(() => Settings.Reload());
             try { Assert.Equal("True True", Settings["displayTL"] + " " + Settings["useDefPort"]); }
             finally { Defaults(); }
+        }
+    }
+}
+
+namespace AdminConsole.Tests
+{
+    [Collection("console")]
+    public class DataTests : IDisposable
+    {
+        readonly string tag = "t001-" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        const string Wsdl = "http://127.0.0.1:8011/AudioService.svc?wsdl";
+
+        /// <summary>Runs SQL on the AudioService database behind the SQL stand-in; returns the first value.</summary>
+        static string Sql(string sql)
+        {
+            var psi = new System.Diagnostics.ProcessStartInfo("psql", "-qtA -h 127.0.0.1 -U sqlserver -d AudioService -c \"" + sql.Replace("\"", "\\\"") + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            psi.EnvironmentVariables["PGPASSWORD"] = "sqlserver";
+            using (var p = System.Diagnostics.Process.Start(psi)) { string o = p.StandardOutput.ReadToEnd(); p.WaitForExit(); return o.Trim(); }
+        }
+
+        /// <summary>A machine and an audio device of this test's own, put in the database by the test (the licence refuses the console's Save).</summary>
+        string AddMachineAndDevice()
+        {
+            Sql("INSERT INTO dbo.\"tbl_AudioInputDevices\" (\"ProductGuid\", \"FriendlyName\", \"DeviceFriendlyName\", \"DeviceState\", \"SampleRate\", \"Channels\") " +
+                "VALUES ('" + tag + "', 'Mic " + tag + "', 'USB " + tag + "', 'Active', '48000', 2)");
+            return Sql("INSERT INTO dbo.\"tbl_MachineDetails\" (\"Machine_Name\", \"Service_Url\", \"PortNumber\") VALUES ('" + tag + "', '" + Wsdl + "', 3005) RETURNING \"Id\"");
+        }
+
+        public void Dispose()
+        {
+            Sql("DELETE FROM dbo.\"tbl_RecordingDetails\" WHERE \"Task_Name\" LIKE '" + tag + "%'");
+            Sql("DELETE FROM dbo.\"tbl_MachineDetails\" WHERE \"Machine_Name\" LIKE '" + tag + "%'");
+            Sql("DELETE FROM dbo.\"tbl_AudioInputDevices\" WHERE \"ProductGuid\" = '" + tag + "'");
+        }
+
+        static List<string> Column(DataGridView g, string col)
+        {
+            return Ui.Run(() => g.Rows.Cast<DataGridViewRow>().Select(r => Convert.ToString(r.Cells[col].Value)).ToList());
+        }
+
+        static int RowOf(DataGridView g, string col, string value) { return Column(g, col).IndexOf(value); }
+
+        [Fact]
+        public void A3_TaskIsAddedEditedAndDeletedThroughTheForm()
+        {
+            string machineId = AddMachineAndDevice();
+            var f = Ui.Open();
+            try
+            {
+                var grid = f.Get<DataGridView>("dataTaskView");
+                Ui.Run(() =>
+                {
+                    f.Get<ComboBox>("audioDevice_combo").SelectedValue = tag;
+                    f.Get<ComboBox>("cmbMachine").SelectedValue = int.Parse(machineId);
+                    f.Get<TextBox>("taskName_txt").Text = tag;
+                    f.Get<TextBox>("filePath_txt").Text = "/tmp/" + tag;
+                    f.Get<ComboBox>("channels_combo").SelectedIndex = 1;
+                    f.Get<TextBox>("portNo").Text = "9050";
+                });
+                Ui.Messages.Clear();
+                f.Press("addTask_Click");
+                Assert.Empty(Ui.Messages);
+                Assert.Equal("", Ui.Run(() => f.Get<TextBox>("taskName_txt").Text));
+                int row = RowOf(grid, "Task_Name", tag);
+                Assert.True(row >= 0);
+                Assert.Equal("2|" + machineId + "|9050|Mic " + tag, Sql("SELECT \"Channel\" || '|' || \"Machine_Id\" || '|' || \"PortNumber\" || '|' || \"Audio_Device_Name\" FROM dbo.\"tbl_RecordingDetails\" WHERE \"Task_Name\" = '" + tag + "'"));
+
+                f.Call("dataTaskView_CellClick", grid, new DataGridViewCellEventArgs(1, row));
+                Assert.False(f.Get<bool>("add_mode"));
+                Assert.Equal("/tmp/" + tag, Ui.Run(() => f.Get<TextBox>("filePath_txt").Text));
+                Ui.Run(() => f.Get<TextBox>("taskName_txt").Text = tag + "-edited");
+                f.Press("addTask_Click");
+                Assert.Equal(new[] { tag + "-edited" }, Column(grid, "Task_Name").Where(n => n.StartsWith(tag)));
+
+                f.Call("dataTaskView_CellClick", grid, new DataGridViewCellEventArgs(1, RowOf(grid, "Task_Name", tag + "-edited")));
+                Ui.Answer = DialogResult.No;
+                f.Press("deleteTask_Click");
+                Assert.Contains(tag + "-edited", Column(grid, "Task_Name"));
+                Ui.Answer = DialogResult.Yes;
+                f.Press("deleteTask_Click");
+                Assert.DoesNotContain(tag + "-edited", Column(grid, "Task_Name"));
+                Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_RecordingDetails\" WHERE \"Task_Name\" LIKE '" + tag + "%'"));
+            }
+            finally { Ui.Answer = DialogResult.OK; f.Close(); }
+        }
+
+        [Theory]
+        [InlineData("", "/tmp/x", "taskName", "taskName_txt")]
+        [InlineData("Task", "", "filePath", "filePath_txt")]
+        public void A3_MissingFieldShowsTheErrorLinkWhichFocusesIt(string name, string path, string field, string box)
+        {
+            var f = Ui.Open();
+            try
+            {
+                Ui.Run(() =>
+                {
+                    f.Get<TabControl>("metroTabControl1").SelectTab(1);
+                    f.Get<TextBox>("taskName_txt").Text = name;
+                    f.Get<TextBox>("filePath_txt").Text = path;
+                });
+                f.Press("addTask_Click");
+                Assert.Equal(field, f.Get<string>("field2address"));
+                Assert.True(Ui.Run(() => f.Get<Control>("error_semaphore").Visible));
+                f.Press("error_semaphore_Click");
+                Assert.False(Ui.Run(() => f.Get<Control>("error_semaphore").Visible));
+                Assert.Same(f.Get<Control>(box), Ui.Run(() => f.ActiveControl));
+            }
+            finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A3_SaveErrorIsShownNotTakenForSuccess()
+        {
+            var f = Ui.Open();
+            try
+            {
+                Assert.Equal("success", f.Call("SaveRecordDetails", "Delete", "", "", "", "", "", "", "", "", "", "", "", ""));
+                string error = (string)f.Call("SaveRecordDetails", "Add", "", tag, "", "guid", "/tmp", "44100", "1", "WAV", "60", "10:00:00", "not a number", "");
+                Assert.NotEqual("success", error);
+                Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_RecordingDetails\" WHERE \"Task_Name\" = '" + tag + "'"));
+            }
+            finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A4_MachinesAreListedEditedAndDeletedButNotSavedPastTheLicence()
+        {
+            AddMachineAndDevice();
+            var f = Ui.Open();
+            try
+            {
+                var grid = f.Get<DataGridView>("dgvMachineDetails");
+                int row = RowOf(grid, "Machine_Name", tag);
+                Assert.True(row >= 0);
+                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(8, row));
+                Assert.Equal(Wsdl, Ui.Run(() => f.Get<TextBox>("txtServiceURL").Text));
+                Assert.Equal("Update", Ui.Run(() => f.Get<Control>("btnSave").Text));
+                Ui.Run(() => f.Get<TextBox>("txtMachineName").Text = tag + "-renamed");
+                f.Press("btnSave_Click");
+                Assert.Equal("This SideCAR is only licensed for 0 instances. Please contact our sales team to upgrade the license. Click on the Help and Support tab for more information.", Ui.Messages.Last());
+                Assert.Contains(tag, Column(grid, "Machine_Name"));
+
+                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(9, row));
+                Assert.Equal("Are you sure to delete this machine?", Ui.Messages.Last());
+                Assert.DoesNotContain(tag, Column(grid, "Machine_Name"));
+                Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_MachineDetails\" WHERE \"Machine_Name\" = '" + tag + "'"));
+            }
+            finally { f.Close(); }
+        }
+
+        [Theory]
+        [InlineData("", Wsdl, "3005", "Please enter machine name!")]
+        [InlineData("M", "", "3005", "Please enter Service URL!")]
+        [InlineData("M", "http://127.0.0.1:8011/AudioService.svc", "3005", "Please enter valide Service URL!")]
+        [InlineData("M", "not a url wsdl", "3005", "Please enter valide Service URL!")]
+        [InlineData("M", Wsdl, "", "Please enter Port number!")]
+        [InlineData("M", Wsdl, "3005", "")]
+        public void A4_ValidateFormRules(string name, string url, string port, string message)
+        {
+            var f = Ui.Open();
+            try
+            {
+                bool ok = Ui.Run(() =>
+                {
+                    f.Get<TextBox>("txtMachineName").Text = name;
+                    f.Get<TextBox>("txtServiceURL").Text = url;
+                    f.Get<TextBox>("txtPortNumber").Text = port;
+                    f.Get<Control>("lblErrMsg").Text = "";
+                    return (bool)typeof(Form1).GetMethod("ValidateForm", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, null);
+                });
+                Assert.Equal(message == "", ok);
+                Assert.Equal(message, Ui.Run(() => f.Get<Control>("lblErrMsg").Text));
+            }
+            finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A4_DefaultPortBoxFillsAndClearsThePort()
+        {
+            var f = Ui.Open();
+            try
+            {
+                Ui.Run(() => f.Get<CheckBox>("defPortbox").Checked = true);
+                Assert.Equal("3005", Ui.Run(() => f.Get<TextBox>("txtPortNumber").Text));
+                Ui.Run(() => f.Get<CheckBox>("defPortbox").Checked = false);
+                Assert.Equal("", Ui.Run(() => f.Get<TextBox>("txtPortNumber").Text));
+            }
+            finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A5_DevicesFromTheDatabaseTheLocalServiceAndARemoteMachine()
+        {
+            AddMachineAndDevice();
+            var f = Ui.Open();
+            try
+            {
+                Assert.Contains("Mic " + tag, Ui.Run(() => f.Get<ComboBox>("audioDevice_combo").Items.Cast<System.Data.DataRowView>().Select(r => (string)r["FriendlyName"]).ToList()));
+                Assert.Contains(tag, Column(f.Get<DataGridView>("dgvSelectedDevices"), "ProductGuid"));
+                Assert.Contains("Microphone (Stand-in USB Audio)", Column(f.Get<DataGridView>("dgvInputDevices"), "FriendlyName"));
+                Assert.Equal("Link", Ui.Run(() => f.Get<DataGridView>("dgvInputDevices").Columns[6].GetType().Name.Replace("DataGridView", "").Replace("Column", "")));
+                // In a domain of its own: Mono's in-memory compile leaves this domain's client config unread.
+                var domain = AppDomain.CreateDomain("remote", null, AppDomain.CurrentDomain.SetupInformation);
+                domain.DoCallBack(GetRemoteDevices);
+                Assert.Equal("AudioWcfService.AudioDevices", domain.GetData("result"));
+            }
+            finally { f.Close(); }
+        }
+
+        static void GetRemoteDevices() { AppDomain.CurrentDomain.SetData("result", Form1.RemoteService(Wsdl).Result); }
+
+        [Fact]
+        public void A6_SchedulingServiceIsStartedAndStopped()
+        {
+            var sc = new System.ServiceProcess.ServiceController("SideCAR Scheduling Service");
+            var f = Ui.Open();
+            try
+            {
+                f.Press("strtsvc_Click");
+                sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Running, TimeSpan.FromSeconds(30));
+                f.Press("stopsvc_Click");
+                sc.WaitForStatus(System.ServiceProcess.ServiceControllerStatus.Stopped, TimeSpan.FromSeconds(30));
+            }
+            finally { f.Close(); if (sc.Status == System.ServiceProcess.ServiceControllerStatus.Running) sc.Stop(); }
         }
     }
 }

@@ -218,6 +218,7 @@ namespace SideCARMultiChannel
             audioDevice_combo.SelectedIndexChanged += audioDevice_combo_SelectedIndexChanged;
             language_selector.SelectedIndexChanged += language_selector_SelectedIndexChanged;
             metroTabControl1.Selected += metroTabControl1_Selected;
+            dataTaskView.CellClick += dataTaskView_CellClick;
 
             Controls.Add(tableLayoutPanel1);
             ClientSize = new Size(1100, 720);

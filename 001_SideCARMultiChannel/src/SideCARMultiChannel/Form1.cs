@@ -247,8 +247,8 @@ namespace SideCARMultiChannel
 
             //CONSOLE - PARSE COMMAND LINE
             String[] appargs = Environment.GetCommandLineArgs();
-            if (appargs.Length != 0) {
-                DBServer = appargs.ToString();
+            if (appargs.Length > 1) {
+                DBServer = appargs[1];
                 strConnection = "data source=" + DBServer + "; initial catalog=" + DataBase + "; User ID =" + UserName + "; password=" + Password;
             }
 
@@ -799,6 +799,27 @@ namespace SideCARMultiChannel
         }
 
         /// <summary>
+        /// Loads the chosen task into the form for editing, so Save and Delete act on it.
+        /// </summary>
+        private void dataTaskView_CellClick(object sender, DataGridViewCellEventArgs e) {
+            if (e.RowIndex < 0)
+                return;
+            DataGridViewRow row = dataTaskView.Rows[e.RowIndex];
+            Recording_Id = row.Cells["Id"].Value.ToString();
+            taskName_txt.Text = row.Cells["Task_Name"].Value.ToString();
+            audioDevice_combo.SelectedValue = row.Cells["Audio_Device_GUID"].Value.ToString();
+            filePath_txt.Text = row.Cells["OutputFilepath"].Value.ToString();
+            sampleRate_combo.SelectedItem = row.Cells["Samplerate"].Value.ToString();
+            channels_combo.SelectedIndex = Convert.ToInt32(row.Cells["Channel"].Value) - 1;
+            format_combo.SelectedItem = row.Cells["Format"].Value.ToString();
+            limit_numeric.Value = Convert.ToDecimal(row.Cells["Limit_in_seconds"].Value);
+            startTime_picker.Value = DateTime.Parse(row.Cells["Start_Time"].Value.ToString());
+            cmbMachine.SelectedValue = row.Cells["Machine_Id"].Value;
+            portNo.Text = row.Cells["PortNumber"].Value.ToString();
+            add_mode = false;
+        }
+
+        /// <summary>
         /// Clears the task form for a new task.
         /// </summary>
         public void Reset() {
@@ -1281,7 +1302,8 @@ namespace SideCARMultiChannel
             parms.GenerateInMemory = true;
             CompilerResults results = codeDomProvider.CompileAssemblyFromDom(parms, generator.TargetCompileUnit);
 
-            if (results.Errors.Count > 0)
+            // Errors also lists warnings (mcs warns on the Task types Mono's WSDL describes).
+            if (results.Errors.HasErrors)
             {
                 MessageBox.Show("An unexpected error has occured. Contact support for assistance.");
                 return Task.FromResult("Error");
