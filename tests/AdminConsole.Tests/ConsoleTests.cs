@@ -173,13 +173,13 @@ namespace AdminConsole.Tests
         public void A7_DisplayTLOpensTheTaskListAndSettingsAreSavedOnClose()
         {
             Defaults();
-            Ui.Run(() => Settings["displayTL"] = true);
+            Ui.Run(() => { Settings["displayTL"] = true; Settings.Save(); Settings.Reload(); });
             var f = Ui.Open();
             Assert.Equal(1, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
             Ui.Run(() => Settings["useDefPort"] = true);
             f.Close();
             Ui.Run(() => Settings.Reload());
-            try { Assert.Equal("True True", Settings["displayTL"] + " " + Settings["useDefPort"]); }
+            try { Assert.Equal("True True local", Settings["displayTL"] + " " + Settings["useDefPort"] + " " + Settings["LicensingMethod"]); }
             finally { Defaults(); }
         }
     }
@@ -314,6 +314,8 @@ namespace AdminConsole.Tests
             try
             {
                 var grid = f.Get<DataGridView>("dgvMachineDetails");
+                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(4));
+                Assert.Equal("False Link", Ui.Run(() => grid.Columns[0].Visible + " " + grid.Columns[8].GetType().Name.Replace("DataGridView", "").Replace("Column", "")));
                 int row = RowOf(grid, "Machine_Name", tag);
                 Assert.True(row >= 0);
                 f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(8, row));
@@ -379,6 +381,7 @@ namespace AdminConsole.Tests
             var f = Ui.Open();
             try
             {
+                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(2));
                 Assert.Contains("Mic " + tag, Ui.Run(() => f.Get<ComboBox>("audioDevice_combo").Items.Cast<System.Data.DataRowView>().Select(r => (string)r["FriendlyName"]).ToList()));
                 Assert.Contains(tag, Column(f.Get<DataGridView>("dgvSelectedDevices"), "ProductGuid"));
                 Assert.Contains("Microphone (Stand-in USB Audio)", Column(f.Get<DataGridView>("dgvInputDevices"), "FriendlyName"));

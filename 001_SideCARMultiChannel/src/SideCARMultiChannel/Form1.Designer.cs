@@ -13,7 +13,13 @@ namespace SideCARMultiChannel
             t.AutoSize = true;
             t.ColumnCount = cols;
             for (int i = 0; i < cells.Length; i++)
-                if (cells[i] != null) { cells[i].Dock = DockStyle.Fill; t.Controls.Add(cells[i], i % cols, i / cols); }
+                if (cells[i] != null)
+                {
+                    // Buttons and nested tables keep their own height; the rest fill their cell.
+                    cells[i].Dock = cells[i] is ButtonBase || cells[i] is TableLayoutPanel ? DockStyle.Top : DockStyle.Fill;
+                    cells[i].AutoSize |= cells[i] is MetroButton;
+                    t.Controls.Add(cells[i], i % cols, i / cols);
+                }
             return t;
         }
 
@@ -126,9 +132,10 @@ namespace SideCARMultiChannel
             stopsvc.Text = "Stop scheduling service";
             refreshDevs.Text = "Refresh devices";
             Table(tableLayoutPanel7, 2, lang_lbl, language_selector);
-            Table(tableLayoutPanel20, 2, strtsvc, stopsvc);
+            Table(tableLayoutPanel20, 1, strtsvc, stopsvc);
+            splitContainer1.Size = new Size(1060, 560);
+            splitContainer1.SplitterDistance = 380;
             splitContainer1.Dock = DockStyle.Fill;
-            splitContainer1.SplitterDistance = 300;
             splitContainer1.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
             splitContainer1.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
             metroTabPage3.Controls.Add(splitContainer1);
@@ -219,6 +226,10 @@ namespace SideCARMultiChannel
             language_selector.SelectedIndexChanged += language_selector_SelectedIndexChanged;
             metroTabControl1.Selected += metroTabControl1_Selected;
             dataTaskView.CellClick += dataTaskView_CellClick;
+
+            // Mono binds a grid again when its window is made (on a hidden tab page: when first shown),
+            // which rebuilds its columns; the windows are made now.
+            foreach (var g in new[] { dataTaskView, dgvMachineDetails, dgvInputDevices, dgvSelectedDevices }) g.Handle.ToString();
 
             Controls.Add(tableLayoutPanel1);
             ClientSize = new Size(1100, 720);

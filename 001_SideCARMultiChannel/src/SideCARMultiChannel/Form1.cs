@@ -1250,7 +1250,7 @@ namespace SideCARMultiChannel
                {
                    if (getRemoteDevictTask.IsCompleted)
                    {
-                       Console.WriteLine(getRemoteDevictTask.Result);
+                       Console.WriteLine(getRemoteDevictTask.Result.Result);
                    }
                });
 

@@ -6,6 +6,15 @@ namespace SideCARMultiChannel.Properties
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
+        // Mono writes a user string setting that was not assigned in this run as an empty value.
+        public override void Save()
+        {
+            foreach (SettingsProperty p in Properties)
+                if (p.PropertyType == typeof(string) && p.Attributes[typeof(UserScopedSettingAttribute)] != null)
+                    this[p.Name] = this[p.Name];
+            base.Save();
+        }
+
         [UserScopedSetting, DefaultSettingValue("local")]
         public string LicensingMethod { get { return (string)this["LicensingMethod"]; } set { this["LicensingMethod"] = value; } }
 
