@@ -17,6 +17,7 @@ namespace AdminConsole.Tests
     {
         static Form host;
         public static List<string> Messages = new List<string>();
+        public static List<Exception> Errors = new List<Exception>();
         public static DialogResult Answer = DialogResult.OK;
 
         static void Start()
@@ -26,6 +27,7 @@ namespace AdminConsole.Tests
             var ready = new ManualResetEvent(false);
             var thread = new Thread(() =>
             {
+                Application.ThreadException += (s, e) => Errors.Add(e.Exception);
                 host = new Form { Text = "test host", Width = 50, Height = 50 };
                 var timer = new System.Windows.Forms.Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
@@ -130,6 +132,28 @@ namespace AdminConsole.Tests
                 Assert.Equal(0, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
             }
             finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A1_CloudLicensingStopsAtTheLicenceServersRefusal()
+        {
+            // Mono keeps no MachineGuid: a registry of the test's own gives it one, so the check reaches the licence server.
+            string key = System.IO.Path.Combine(AudioSuite.Tests.TestPaths.NewTempDir(), "LocalMachine", "software", "microsoft", "cryptography");
+            System.IO.Directory.CreateDirectory(key);
+            System.IO.File.WriteAllText(System.IO.Path.Combine(key, "values.xml"), "<values><value name=\"MachineGuid\" type=\"string\">" + Guid.NewGuid() + "</value></values>");
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", key.Substring(0, key.IndexOf("/LocalMachine")));
+            Defaults();
+            Ui.Run(() => Settings["LicensingMethod"] = "CLOUD");
+            var f = Ui.Run(() => new Form1());
+            try
+            {
+                Ui.Errors.Clear();
+                Ui.Run(() => f.Show());
+                Assert.IsType<Newtonsoft.Json.JsonReaderException>(Assert.Single(Ui.Errors));
+                Assert.Equal(0, f.Get<int>("validatedLicensedChannels"));
+                Assert.Equal("", Ui.Run(() => f.Get<Control>("license_label").Text));
+            }
+            finally { f.Close(); Defaults(); }
         }
 
         [Fact]
