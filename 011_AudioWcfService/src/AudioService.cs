@@ -11,6 +11,7 @@ using NAudio.Wave.SampleProviders;
 
 namespace AudioWcfService
 {
+    [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.PerCall)]
     public class AudioService : IAudioService
     {
         private IWaveIn waveSource;

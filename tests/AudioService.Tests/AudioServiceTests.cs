@@ -38,12 +38,12 @@ namespace AudioSuite.Tests
             }
         }
 
-        static string Record(string deviceId, int seconds, int rate = 16000, int channels = 1, bool task = false)
+        static string Record(string deviceId, int seconds, int rate = 16000, int channels = 1, bool task = false, bool wait = true)
         {
             string dir = TestPaths.NewTempDir(), guid = Guid.NewGuid().ToString();
             if (task) Svc.StartRecording(rate, "WAV", channels, dir, deviceId, seconds, guid);
             else Assert.Equal("Recording", Svc.StartRecordings(rate, "WAV", channels, dir, deviceId, seconds, guid));
-            Thread.Sleep(seconds * 1000 + 1500);
+            if (wait) Thread.Sleep(seconds * 1000 + 1500);
             return Path.Combine(dir, guid + ".wav");
         }
 
@@ -68,14 +68,19 @@ namespace AudioSuite.Tests
         [InlineData(true, 8000, 2, 2)]
         public void RecordsLimitSecondsInTheRequestedFormat(bool task, int rate, int channels, int limit)
         {
-            string wav = Record(Svc.GetAllAudioDevices().AudioIN[0].ID, limit, rate, channels, task);
+            // Two recordings that overlap in time, on the two input devices in two formats, as the
+            // recording service starts one per scheduled row without waiting.
+            var devices = Svc.GetAllAudioDevices().AudioIN;
+            var first = (wav: Record(devices[0].ID, limit, rate, channels, task, wait: false), rate, channels, limit);
+            var second = (wav: Record(devices[1].ID, limit + 1, 44100, 3 - channels, task), rate: 44100, channels: 3 - channels, limit: limit + 1);
 
-            using (var r = new WaveFileReader(wav))
-            {
-                Assert.Equal(rate, r.WaveFormat.SampleRate);
-                Assert.Equal(channels, r.WaveFormat.Channels);
-                Assert.InRange(r.TotalTime.TotalSeconds, limit - 0.2, limit + 0.4);
-            }
+            foreach (var rec in new[] { first, second })
+                using (var r = new WaveFileReader(rec.wav))
+                {
+                    Assert.Equal(rec.rate, r.WaveFormat.SampleRate);
+                    Assert.Equal(rec.channels, r.WaveFormat.Channels);
+                    Assert.InRange(r.TotalTime.TotalSeconds, rec.limit - 0.2, rec.limit + 0.4);
+                }
         }
 
         [Fact]
