@@ -5,7 +5,7 @@
     <h3 id="formTitle">Add an FTP server</h3>
     <div id="server">
         <input type="hidden" name="Id" value="0" />
-        <label>Friendly name <input name="FriendlyName" onchange="checkName()" /></label>
+        <label>Friendly name <input name="FriendlyName" /></label>
         <label>Address <input name="Address" placeholder="ftp://host" /></label>
         <label>Port <input name="Port" value="21" /></label>
         <label>Active mode <input name="ActiveMode" type="checkbox" /></label>
@@ -15,7 +15,6 @@
         <label>Allow rename <input name="AllowRename" type="checkbox" /></label>
         <button type="button" onclick="saveServer()">Save</button>
         <button type="button" onclick="newServer()">New</button>
-        <span id="nameCheck"></span>
     </div>
     <script>
         var mode = 'Insert';
@@ -34,12 +33,6 @@
         function newServer() {
             fillForm(serverForm(), { Id: 0, FriendlyName: '', Address: '', Port: '21', ActiveMode: false, Username: '', Password: '', StartingDirectory: '', AllowRename: false });
             mode = 'Insert'; $('formTitle').textContent = 'Add an FTP server';
-        }
-        // The rename check: is the friendly name already taken?
-        function checkName() {
-            callPage('Audio_Event_ListDetail_New.aspx', 'GetAllowReName', { Friendlyname: formValues(serverForm()).FriendlyName }, function (d) {
-                $('nameCheck').textContent = JSON.stringify(tableOf(d));
-            });
         }
         function saveServer() {
             var s = formValues(serverForm()); s.Id = parseInt(s.Id || '0'); s.LoginUser = 0;
