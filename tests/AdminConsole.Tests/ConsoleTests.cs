@@ -194,17 +194,32 @@ namespace AdminConsole.Tests
         }
 
         [Fact]
-        public void A7_DisplayTLOpensTheTaskListAndSettingsAreSavedOnClose()
+        public void A7_SettingsBoxesAreSavedOnCloseAndShownAtTheNextStart()
         {
             Defaults();
-            Ui.Run(() => { Settings["displayTL"] = true; Settings.Save(); Settings.Reload(); });
             var f = Ui.Open();
-            Assert.Equal(1, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
-            Ui.Run(() => Settings["useDefPort"] = true);
+            // Each box is ticked on its own page, as a user does: Settings, then Recording Instances.
+            f.Press("metroTile5_Click");
+            Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked = true);
+            Ui.Run(() => { f.Get<TabControl>("metroTabControl1").SelectTab(4); f.Get<CheckBox>("defPortbox").Checked = true; });
             f.Close();
             Ui.Run(() => Settings.Reload());
-            try { Assert.Equal("True True local", Settings["displayTL"] + " " + Settings["useDefPort"] + " " + Settings["LicensingMethod"]); }
-            finally { Defaults(); }
+            f = Ui.Open();
+            try
+            {
+                Assert.Equal(1, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
+                Assert.Equal("True True", Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked + " " + f.Get<CheckBox>("defPortbox").Checked));
+                Assert.Equal("3005", Ui.Run(() => f.Get<TextBox>("txtPortNumber").Text));
+                Assert.Equal("local", Settings["LicensingMethod"]);
+                f.Press("metroTile5_Click");
+                Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked = false);
+                f.Close();
+                Ui.Run(() => Settings.Reload());
+                f = Ui.Open();
+                // The port box, not changed in that run, is kept.
+                Assert.Equal("0 True", Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex + " " + f.Get<CheckBox>("defPortbox").Checked));
+            }
+            finally { f.Close(); Defaults(); }
         }
     }
 }

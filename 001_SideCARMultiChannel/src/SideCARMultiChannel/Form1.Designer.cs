@@ -219,6 +219,8 @@ namespace SideCARMultiChannel
             dgvSelectedDevices.CellContentClick += dgvSelectedDevices_CellContentClick;
             dgvMachineDetails.CellContentClick += dgvMachineDetails_CellContentClick_1;
             defPortbox.CheckedChanged += defPortbox_CheckedChanged;
+            displaytlmetro.DataBindings.Add(new Binding("Checked", Properties.Settings.Default, "displayTL", true, DataSourceUpdateMode.OnPropertyChanged));
+            defPortbox.DataBindings.Add(new Binding("Checked", Properties.Settings.Default, "useDefPort", true, DataSourceUpdateMode.OnPropertyChanged));
             strtsvc.Click += strtsvc_Click;
             stopsvc.Click += stopsvc_Click;
             storageMeterCalc.Tick += storageMeterCalc_Tick;

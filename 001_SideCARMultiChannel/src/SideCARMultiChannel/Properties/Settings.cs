@@ -6,11 +6,11 @@ namespace SideCARMultiChannel.Properties
     {
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
-        // Mono writes a user string setting that was not assigned in this run as an empty value.
+        // Mono writes a user setting that was not assigned in this run as an empty value.
         public override void Save()
         {
             foreach (SettingsProperty p in Properties)
-                if (p.PropertyType == typeof(string) && p.Attributes[typeof(UserScopedSettingAttribute)] != null)
+                if (p.Attributes[typeof(UserScopedSettingAttribute)] != null)
                     this[p.Name] = this[p.Name];
             base.Save();
         }
