@@ -40,9 +40,18 @@ namespace AudioSuite.Tests
         {
             for (int i = 0; i < 40 && !File.Exists(Lock); i++) Thread.Sleep(250);
             int pid = int.Parse(File.ReadAllText(Lock).Trim());
+            // mono-service catches SIGTERM only once it waits for signals; a kill before that ends it without OnStop.
+            for (int i = 0; i < 40 && !TermCaught(pid); i++) Thread.Sleep(250);
             Process.Start("kill", pid.ToString()).WaitForExit();
             for (int i = 0; i < 60 && File.Exists(Lock); i++) Thread.Sleep(250); // mono-service removes it on exit
             return !File.Exists(Lock);
+        }
+
+        static bool TermCaught(int pid)
+        {
+            string status = File.Exists($"/proc/{pid}/status") ? File.ReadAllText($"/proc/{pid}/status") : "SigCgt:\t0";
+            string mask = status.Substring(status.IndexOf("SigCgt:") + 7).Trim().Split('\n')[0];
+            return (Convert.ToUInt64(mask, 16) & (1UL << 14)) != 0; // bit 14: SIGTERM (15)
         }
     }
 }
