@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -49,6 +50,25 @@ namespace AudioSuite.Tests
                 log = Directory.Exists(Path.Combine(app, "Logs")) ? string.Concat(Directory.GetFiles(Path.Combine(app, "Logs")).Select(File.ReadAllText)) : "";
             var args = log.Replace("\r", "").Split('\n').Where(l => l.Contains(" :: ARG[")).Select(l => l.Substring(l.IndexOf("ARG[")));
             Assert.Equal(new[] { "ARG[0] = 39071", "ARG[1] = 6", "ARG[2] = " + outDir, "ARG[3] = " + guid, "ARG[4] = Board A meeting", "ARG[5] = WAV" }, args);
+        }
+
+        [Fact]
+        public void AFailingProcedureCallLeavesNoConnectionOpen()
+        {
+            int before = OpenTdsConnections();
+
+            // Qry_GetRecordingDetails takes no @UDTable, so the call fails in ExecuteNonQuery.
+            Assert.Throws<SqlException>(() => GetQuery.ExecuteDatatable("[Qry_GetRecordingDetails]", new string[0], new string[0], new DataTable { Columns = { "Id" } }));
+
+            Assert.Equal(before, OpenTdsConnections());
+        }
+
+        /// <summary>This process's TCP connections to the SQL stand-in once the idle pooled ones are closed.</summary>
+        static int OpenTdsConnections()
+        {
+            SqlConnection.ClearAllPools();
+            var ss = Process.Start(new ProcessStartInfo("ss", "-tnp state established dport = :1433") { UseShellExecute = false, RedirectStandardOutput = true });
+            return ss.StandardOutput.ReadToEnd().Split('\n').Count(l => l.Contains("pid=" + Process.GetCurrentProcess().Id + ","));
         }
 
         [Theory]

@@ -193,7 +193,7 @@ namespace AudioRecordingWinService
             try
             {
                 AppendLog("backgroundWorker_DoWork Started");
-                StartRecording();
+                StartRecording().Wait();
                 AppendLog("backgroundWorker_DoWork Ended");
             }
             catch (Exception err)
@@ -203,11 +203,10 @@ namespace AudioRecordingWinService
         }
 
         /// <summary>
-        /// Because this is async void, DoWork returns at the first await and the worker reports
-        /// completion while later rows may still be in progress. Exceptions thrown after that point
-        /// cannot reach the caller.
+        /// DoWork waits for the returned task, so the worker reports completion only after the last
+        /// row. A row whose service call throws is logged, and the later rows still run.
         /// </summary>
-        public static async void StartRecording()
+        public static async Task StartRecording()
         {
             if (SideCAR_licensed)
             {
@@ -234,7 +233,11 @@ namespace AudioRecordingWinService
 
                             await task.ContinueWith(e => 
                             {
-                                if (e.IsCompleted)
+                                if (e.IsFaulted)
+                                {
+                                    AppendLog("Exception in StartRecording : " + e.Exception.GetBaseException().Message);
+                                }
+                                else
                                 {
                                     Console.WriteLine(task.Result);
                                 }
@@ -261,12 +264,13 @@ namespace AudioRecordingWinService
 
         /// <summary>
         /// Every argument is quoted on the command line, so embedded double quotes are removed
-        /// first to keep each value a single argument.
+        /// first, and the path's trailing backslashes doubled, to keep each value a single argument.
         /// </summary>
         public static void CallMetadataApp(int port, int limit, string filespec, string taskName, string format, string guid)
         {
             AppendLog("Starting CallMetadataApp...");
             filespec = StripQuotes(filespec);
+            filespec += new string('\\', filespec.Length - filespec.TrimEnd('\\').Length);
             taskName = StripQuotes(taskName);
             format = StripQuotes(format);
             guid = StripQuotes(guid);
@@ -359,7 +363,7 @@ namespace AudioRecordingWinService
             // without throwing.
             CallMetadataApp(Convert.ToInt32(row["PortNumber"]), Convert.ToInt32(row["Limit_in_seconds"].ToString()), row["OutputFilepath"].ToString(), 
                             row["Task_Name"].ToString(), row["Format"].ToString(), fileGuid);
-            
+            ((ICommunicationObject)proxy).Close();
             return Task.FromResult<string>(result.ToString());
 
             

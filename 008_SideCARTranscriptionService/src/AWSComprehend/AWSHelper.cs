@@ -351,8 +351,8 @@ namespace AWSComprehend
 
         /// <summary>
         /// Starts a job with a fixed en-US language and blocks until it completes or fails. Returns
-        /// the expected output key in either case, so a failed job still gives a name. Returns an
-        /// empty string if the job did not start as in-progress or on an error.
+        /// the output key of a completed job, and an empty string for a failed job, if the job did
+        /// not start as in-progress, or on an error before the job finished.
         /// </summary>
         public static string Transcribe(String s3_url, String MediaFormat, String BuketName)
         {
@@ -392,17 +392,18 @@ namespace AWSComprehend
                             {
 
                                 // Transcribe writes its output to the output bucket as the job
-                                // name plus ".json".
-                                returnValue = jobRandomName + ".json";
+                                // name plus ".json"; a failed job writes none.
+                                returnValue = responseOfGet.TranscriptionJob.TranscriptionJobStatus.Value.ToUpper() == "COMPLETED" ? jobRandomName + ".json" : "";
 
 
 
 
                                 int value;
                                 // A missing key, a missing value, or a value that is not a DWORD
-                                // throws here. The catch then returns an empty result even though
-                                // the job has finished.
-                                value = (int)Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Summit Technology Group\SideCAR Multichannel").GetValue("DataStorage");
+                                // throws here. The catch then still returns the key set above.
+                                using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                                using (var subKey = baseKey.OpenSubKey(@"SOFTWARE\Summit Technology Group\SideCAR Multichannel"))
+                                    value = (int)subKey.GetValue("DataStorage");
                                 Console.WriteLine("DataStorage Policy: "+value);
                                 Service1.AppendLog("DataStorage Policy: " + value);
 
@@ -501,11 +502,11 @@ namespace AWSComprehend
             return result;
         }
         /// <summary>
-        /// Falls back to MIXED on any error, so a failure looks like a real result.
+        /// Returns null on any error, so a failure is not taken for a real result.
         /// </summary>
         public static Amazon.Comprehend.SentimentType DetectSentiment(String text, String LangCode = "en")
         {
-            Amazon.Comprehend.SentimentType result = Amazon.Comprehend.SentimentType.MIXED;
+            Amazon.Comprehend.SentimentType result = null;
             try
             {
                 var client = new AmazonComprehendClient(Amazon.RegionEndpoint.USWest2);

@@ -39,6 +39,11 @@ namespace SideCAR_Transcription_Service
         /// uploading the same segment again, and nothing in this class ever removes entries.
         /// </summary>
         private static List<string> inProcessFiles = new List<string>();
+        /// <summary>
+        /// Held by each scan and each collection of results, so a scan never overlaps another scan
+        /// or a collection that reads and clears uploadList.
+        /// </summary>
+        private static readonly object scanLock = new object();
         public static System.Timers.Timer dTimer;
         public static System.Timers.Timer iTimer;
         private System.ComponentModel.IContainer components;
@@ -69,7 +74,7 @@ namespace SideCAR_Transcription_Service
             }
             // The first scan runs immediately inside OnStart, so a slow scan delays the service
             // reporting that it started.
-            FindandRender();
+            lock (scanLock) FindandRender();
         }
 
         protected override void OnStop()
@@ -92,10 +97,10 @@ namespace SideCAR_Transcription_Service
 
             try
             {
-                // One log file per day, named by month, day and year; the time uses a 12-hour
-                // clock with no AM/PM marker, so 1 PM and 1 AM log the same.
+                // One log file per day, named by month, day and year; the time uses a 24-hour
+                // clock.
                 StreamWriter sw = System.IO.File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
-                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " :: " + Log);
                 sw.Close();
                 sw.Dispose();
             }
@@ -127,8 +132,8 @@ namespace SideCAR_Transcription_Service
         //Check WAV FIle duration
         public static TimeSpan GetWavFileDuration(string fileName)
         {
-            WaveFileReader wr = new WaveFileReader(fileName);
-            return wr.TotalTime;
+            using (WaveFileReader wr = new WaveFileReader(fileName))
+                return wr.TotalTime;
         }
 
         /// <summary>
@@ -270,8 +275,8 @@ namespace SideCAR_Transcription_Service
                                 }
 
                                 // Checked again because the cut above may have failed; the
-                                // duration is then read from whichever segment file exists, and it
-                                // throws if none does.
+                                // duration is then read from whichever segment file exists, and the
+                                // event is skipped if none does.
                                 if (File.Exists(Properties.Settings.Default.ReturnDir + "\\" + CurrentReference + "_" + EventID + ".wav.json"))
                                 {
                                     AppendLog("JSON exists; skipping");
@@ -280,7 +285,7 @@ namespace SideCAR_Transcription_Service
                                 {
                                     AppendLog(Properties.Settings.Default.ProcessingDir + @"\" + CurrentReference + @"_" + EventID + @".wav being processed; skipping");
                                 }
-                                else
+                                else if (File.Exists(Properties.Settings.Default.ProcessingDir + @"\" + CurrentReference + @"_" + EventID + @".wav"))
                                 {
                                     AppendLog("WAV file duration: " + GetWavFileDuration(Properties.Settings.Default.ProcessingDir + @"\" + CurrentReference + @"_" + EventID + @".wav"));
                                     // Usage minutes are reported before the upload, so they are
@@ -352,8 +357,9 @@ namespace SideCAR_Transcription_Service
                 finally
                 {
                     AppendLog("FindandRender complete. Starting delayTimer.");
-                    // Each scan creates a new one-shot timer, so scans that finish before the
-                    // previous delay ends can collect the same uploadList twice.
+                    // Each scan creates a new one-shot timer, so the delays of two scans can
+                    // overlap; their collections then run one after the other, and the later one
+                    // finds only what was added since the earlier one cleared uploadList.
                     dTimer = new System.Timers.Timer(Properties.Settings.Default.TranscriptProcessTime);
                     dTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
                     dTimer.AutoReset = false;
@@ -573,11 +579,11 @@ namespace SideCAR_Transcription_Service
             AppendLog("Using OTE method");
             if (Properties.Settings.Default.TranscriptionMode.ToLower() == "aws" || Properties.Settings.Default.TranscriptionMode.ToLower() == "default")
             {
-                DownloadFileFromS3();
+                lock (scanLock) DownloadFileFromS3();
             }
             else if (Properties.Settings.Default.TranscriptionMode.ToLower() == "encap4")
             {
-                DownloadAllFromFTP();
+                lock (scanLock) DownloadAllFromFTP();
             }
             else if (Properties.Settings.Default.TranscriptionMode.ToLower() == "encap3")
             {
@@ -687,13 +693,14 @@ namespace SideCAR_Transcription_Service
             // After the first tick, the one-second designer interval becomes ScanInterval.
             InitializationTimer.Interval = Properties.Settings.Default.ScanInterval; // 1 hour
             InitializationTimer.Enabled = true;
-            FindandRender();
+            lock (scanLock) FindandRender();
         }
 
         public void iTimer_tick(object sender, EventArgs e)
         {
             AppendLog("Initialization Timer: itick");
-            FindandRender();
+            // A tick that comes while a scan or a collection runs waits for it to end.
+            lock (scanLock) FindandRender();
         }
 
         public static void AddWordsToRDS(decimal wordCount)

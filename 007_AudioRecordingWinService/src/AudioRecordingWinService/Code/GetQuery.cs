@@ -172,6 +172,11 @@ namespace AudioRecordingWinService.Code
             }
             catch (Exception e)
             {
+                if (conn.State == ConnectionState.Open)
+                {
+                    conn.Close();
+                    conn.Dispose();
+                }
                 throw e;
             }
         }
