@@ -20,8 +20,7 @@ namespace Audio_DemoProject.Business
         /// </summary>
         public EmployeeInfo ValidateUser(EmployeeInfo obj)
         {
-            // A null return from ValidateUser throws NullReferenceException on dt.Rows, before any
-            // error flag can be set.
+            // A data-layer error is thrown by ValidateUser, before any error flag can be set.
             DataTable dt = objLog.ValidateUser(obj);
             EmployeeInfo resObj = new EmployeeInfo();
             // No rows returns a fresh EmployeeInfo with no error set and no role, so callers must

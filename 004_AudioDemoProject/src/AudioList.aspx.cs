@@ -127,12 +127,12 @@ namespace Audio_Demo_Project
                     else
                         if (col == 0)
                     {
-                        sb.Append("<td width=50% class='audio_id' style='display:none'>" + dr[dc.ColumnName] + "</td>");
+                        sb.Append("<td width=50% class='audio_id' style='display:none'>" + HttpUtility.HtmlEncode(dr[dc.ColumnName]) + "</td>");
                     }
                     else
                     {
                         sb.Append("<td>");
-                        sb.Append(dr[dc.ColumnName]);
+                        sb.Append(HttpUtility.HtmlEncode(dr[dc.ColumnName]));
                         sb.Append("</td>");
                     }
                     col++;
@@ -157,12 +157,12 @@ namespace Audio_Demo_Project
             {
                 ds = objAudioLibrary.GetAudio_XmlData(AudioId);
                 ds.GetXml();
-                string fileSpec = HttpContext.Current.Server.MapPath("/UploadFiles/Audiofile.xml");
+                string fileSpec = HttpContext.Current.Server.MapPath("/UploadFiles/Audiofile_" + Guid.NewGuid().ToString("N") + ".xml");
                 using (StreamWriter writer = new StreamWriter(fileSpec))
                 {
                     ds.WriteXml(writer);
                 }
-                return HttpContext.Current.Server.MapPath("/UploadFiles/Audiofile.xml");
+                return fileSpec;
             }
             catch (Exception ex)
             {

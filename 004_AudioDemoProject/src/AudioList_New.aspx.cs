@@ -39,9 +39,11 @@ namespace Audio_Demo_Project
             dtFileInfo.Columns.Add("btnReference");
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string BindXMlDataToList()
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             DataSet ds = new DataSet();
             DataTable dtFileInfo = new DataTable();
             AddDataTableColumns(dtFileInfo);
@@ -68,7 +70,7 @@ namespace Audio_Demo_Project
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                throw new Exception(ex.Message.ToString());
             }
             return Newtonsoft.Json.JsonConvert.SerializeObject(ds);
         }

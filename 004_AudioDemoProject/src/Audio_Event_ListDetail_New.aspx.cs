@@ -69,9 +69,11 @@ namespace Audio_Demo_Project
             dtFileInfo.Columns.Add("EndOffset");
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string BindXMlDataToList(string refId)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             DataSet ds = new DataSet();
             DataTable dtFileInfo = new DataTable();
             AddDataTableColumns(dtFileInfo);
@@ -158,7 +160,8 @@ namespace Audio_Demo_Project
                 outputFilePath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
             }
 
-            string chemin = HttpContext.Current.Server.MapPath("/Upload/TempDir");
+            // Each export cuts its spans in its own folder, so exports at the same time do not share them.
+            string chemin = HttpContext.Current.Server.MapPath("/Upload/TempDir/" + Guid.NewGuid().ToString("N"));
             string structureAudio = wavFileName;
             int i = 1;
             Directory.CreateDirectory(chemin);
@@ -224,13 +227,17 @@ namespace Audio_Demo_Project
                 request.KeepAlive = true;
                 request.UseBinary = true;
                 request.Method = WebRequestMethods.Ftp.UploadFile;
-                FileStream stream = File.OpenRead(filepath);
-                byte[] buffer = new byte[stream.Length];
-                stream.Read(buffer, 0, buffer.Length);
-                stream.Close();
-                Stream reqStream = request.GetRequestStream();
-                reqStream.Write(buffer, 0, buffer.Length);
-                reqStream.Close();
+                byte[] buffer;
+                using (FileStream stream = File.OpenRead(filepath))
+                {
+                    buffer = new byte[stream.Length];
+                    stream.Read(buffer, 0, buffer.Length);
+                }
+                using (Stream reqStream = request.GetRequestStream())
+                {
+                    reqStream.Write(buffer, 0, buffer.Length);
+                }
+                request.GetResponse().Close();
             }
 
             Directory.Delete(chemin, true);
@@ -273,7 +280,7 @@ namespace Audio_Demo_Project
                     {
                         if (waveFileWriter == null)
                         {
-                            filename = "\\File_" + DateTime.Now.Hour + "_" + DateTime.Now.Minute + "_" + DateTime.Now.Second + ".wav";
+                            filename = "\\File_" + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + "_" + Guid.NewGuid().ToString("N") + ".wav";
                             DeletefileDownload("", foldername);
                             // first time in create new Writer 
                             waveFileWriter = new WaveFileWriter(outputFile + filename, waveFileReader.WaveFormat);
@@ -303,9 +310,11 @@ namespace Audio_Demo_Project
             return filename;
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string ExportFTPPDFGenerate(List<ExportList> ExportPdf, List<FTPServerAddress> FtpServer, string name, string foldername)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             string filename = string.Empty;
             string fileName = "";
 
@@ -397,22 +406,28 @@ namespace Audio_Demo_Project
 
                     ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
 
-                    FileStream stream = File.OpenRead(filename);
-                    byte[] buffer = new byte[stream.Length];
-                    stream.Read(buffer, 0, buffer.Length);
-                    stream.Close();
-                    Stream reqStream = ftpreq.GetRequestStream();
-                    reqStream.Write(buffer, 0, buffer.Length);
-                    reqStream.Close();
+                    byte[] buffer;
+                    using (FileStream stream = File.OpenRead(filename))
+                    {
+                        buffer = new byte[stream.Length];
+                        stream.Read(buffer, 0, buffer.Length);
+                    }
+                    using (Stream reqStream = ftpreq.GetRequestStream())
+                    {
+                        reqStream.Write(buffer, 0, buffer.Length);
+                    }
+                    ftpreq.GetResponse().Close();
                 }
             }
 
             return "PDF Success," + fileName;
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string ExportCSVGenerate(List<ExportList> ExportPdf, List<FTPServerAddress> FtpServer, string name, string foldername)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             string filename = string.Empty;
             string fileName = "";
             if (ExportPdf.Count > 0)
@@ -493,22 +508,28 @@ namespace Audio_Demo_Project
 
                     ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
 
-                    FileStream stream = File.OpenRead(filename);
-                    byte[] buffer = new byte[stream.Length];
-                    stream.Read(buffer, 0, buffer.Length);
-                    stream.Close();
-                    Stream reqStream = ftpreq.GetRequestStream();
-                    reqStream.Write(buffer, 0, buffer.Length);
-                    reqStream.Close();
+                    byte[] buffer;
+                    using (FileStream stream = File.OpenRead(filename))
+                    {
+                        buffer = new byte[stream.Length];
+                        stream.Read(buffer, 0, buffer.Length);
+                    }
+                    using (Stream reqStream = ftpreq.GetRequestStream())
+                    {
+                        reqStream.Write(buffer, 0, buffer.Length);
+                    }
+                    ftpreq.GetResponse().Close();
                 }
             }
 
             return "CSV Success," + fileName;
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string GetAllowReName(string Friendlyname)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             BO bo = new BO();
             DataSet die = new DataSet();
             try
@@ -522,9 +543,11 @@ namespace Audio_Demo_Project
             return JsonConvert.SerializeObject(die);
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string GetFriendlyName()
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             BO bo = new BO();
             DataSet die = new DataSet();
             try

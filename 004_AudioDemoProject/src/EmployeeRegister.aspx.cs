@@ -3,6 +3,7 @@ using Audio_DemoProject.ObjectLibrary;
 using Newtonsoft.Json;
 using System;
 using System.Data;
+using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
@@ -24,9 +25,11 @@ namespace Audio_Demo_Project
             }
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string GetUserList()
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             BO businessLayer = new BO();
             DataSet dsData = new DataSet();
             try
@@ -40,9 +43,11 @@ namespace Audio_Demo_Project
             return JsonConvert.SerializeObject(dsData);
         }
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string ManageUserReg(CommonEmployee objUser)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             BO businessLayer = new BO();
             string response = "";
             try
@@ -51,7 +56,7 @@ namespace Audio_Demo_Project
             }
             catch (Exception ex)
             {
-                response = ex.Message.ToString();
+                throw new Exception(ex.Message.ToString());
             }
 
             return response;
@@ -59,9 +64,11 @@ namespace Audio_Demo_Project
         }
 
 
-        [System.Web.Services.WebMethod]
+        [System.Web.Services.WebMethod(EnableSession = true)]
         public static string GetUserList1(string userid)
         {
+            if (HttpContext.Current.Session["UserId"] == null)
+                throw new Exception("Please sign in.");
             BO businessLayer = new BO();
             DataSet dsData = new DataSet();
             try

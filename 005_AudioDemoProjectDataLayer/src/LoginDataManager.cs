@@ -1,3 +1,4 @@
+using System;
 using System.Data;
 using System.Data.SqlClient;
 using Audio_DemoProject.DataAccess;
@@ -11,7 +12,7 @@ namespace Audio_DemoProject.DataLayer
    public class LoginDataManager : DAO
     {
         /// <summary>
-        /// Returns null when the catch is taken, so callers must check before reading rows.
+        /// A MyException is passed on with its formatted error text.
         /// </summary>
         public DataTable ValidateUser(EmployeeInfo userObj)
         {
@@ -35,15 +36,13 @@ namespace Audio_DemoProject.DataLayer
             }
             catch (MyException myex)
             {
-                // The formatted string is discarded, so the failure is swallowed and null is
-                // returned.
-                myex.CallError(myex.Message);
+                throw new Exception(myex.CallError(myex.Message), myex);
             }
 
             return Loginuser;
         }
         /// <summary>
-        /// Returns null if a MyException is caught; other exceptions propagate.
+        /// A MyException is passed on with its formatted error text, as are other exceptions.
         /// </summary>
         public DataSet Get_Audio_Details()
         {
@@ -59,7 +58,7 @@ namespace Audio_DemoProject.DataLayer
             }
             catch (MyException myex)
             {
-                myex.CallError(myex.Message);
+                throw new Exception(myex.CallError(myex.Message), myex);
             }
             return user;
         }
@@ -81,7 +80,7 @@ namespace Audio_DemoProject.DataLayer
             }
             catch (MyException myex)
             {
-                myex.CallError(myex.Message);
+                throw new Exception(myex.CallError(myex.Message), myex);
             }
             return user;
         }

@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace AudioSuite.Tests
@@ -70,7 +71,7 @@ namespace AudioSuite.Tests
         public void AudioListNew_ListsEachSidecarWithItsAudioAndEventsLink()
         {
             WriteRecording();
-            var browser = new Browser(site);
+            var browser = site.SignedIn();
             var row = browser.Rows("AudioList_New.aspx", "BindXMlDataToList", new { }).Single(r => (string)r["Reference"] == guid);
             Assert.Equal("Interview", (string)row["TaskName"]);
             Assert.Equal(guid, (string)row["btnReference"]);
@@ -105,14 +106,15 @@ namespace AudioSuite.Tests
         public void AudioList_ShowsStoredRecordingsWithPlayers_AndWritesOneAsXml()
         {
             string title = "wp-" + guid;
-            string id = Psql("INSERT INTO dbo.\"tbl_Audio\" (\"Title\", \"Reference\", \"AudioFile\") VALUES ('" + title
-                + "', 'r', decode('494433', 'hex')) RETURNING \"AudioId\";").Trim();
+            string id = Psql("INSERT INTO dbo.\"tbl_Audio\" (\"Title\", \"Artist\", \"Reference\", \"AudioFile\") VALUES ('" + title
+                + "', 'Q&A <Live>', 'r', decode('494433', 'hex')) RETURNING \"AudioId\";").Trim();
             try
             {
                 var browser = new Browser(site);
                 string page = browser.Get("AudioList.aspx").Content.ReadAsStringAsync().Result;
                 Match player = Regex.Match(page, "'display:none'>" + id + "</td><td>" + title + "</td>.*?src=(\\S+) type=audio/mpeg");
                 Assert.True(player.Success, page);
+                Assert.Contains("<td>" + title + "</td><td>Q&amp;A &lt;Live&gt;</td>", page);
                 Assert.Equal(new byte[] { 0x49, 0x44, 0x33 }, browser.Get(player.Groups[1].Value).Content.ReadAsByteArrayAsync().Result);
                 string xml = browser.Call("AudioList.aspx", "LoadXml_AudioData", new { AudioId = id });
                 Assert.Contains("<Title>" + title + "</Title>", File.ReadAllText(xml));
@@ -141,7 +143,7 @@ namespace AudioSuite.Tests
         public void EventsPage_ShowsEventsAndDistinctTypes()
         {
             WriteRecording();
-            var browser = new Browser(site);
+            var browser = site.SignedIn();
             var rows = browser.Rows(EventsPage, "BindXMlDataToList", new { refId = guid });
             Assert.Equal(new[] { "0", "1", "2", "3" }, rows.Select(r => (string)r["EventId"]));
             Assert.Equal("Alice, host", (string)rows[2]["Pad1"]);
@@ -154,7 +156,7 @@ namespace AudioSuite.Tests
         [InlineData("Audio_Event_ListDetail.aspx", "../Web")]
         public void EventsPage_RefusesAReferenceOutsideUpload(string page, string refId)
         {
-            var e = Assert.Throws<PageMethodException>(() => new Browser(site).Call(page, "BindXMlDataToList", new { refId }));
+            var e = Assert.Throws<PageMethodException>(() => site.SignedIn().Call(page, "BindXMlDataToList", new { refId }));
             Assert.Matches("Invalid (path|reference)", e.Message);
         }
 
@@ -172,10 +174,20 @@ namespace AudioSuite.Tests
         {
             WriteRecording();
             string name = site.SignedIn().PostForm(EventsPage, ExportForm("3,1", ""));
-            Assert.Matches(@"^\\File_\d+_\d+_\d+\.wav$", name);
+            Assert.Matches(@"^\\File_\d{8}_\d\d_\d\d_\d\d_[0-9a-f]{32}\.wav$", name);
             string file = Keep("Upload/OutPutDir/" + name.TrimStart('\\'));
             // 1250 ms + 875 ms at 16000 bytes a second.
             Assert.Equal(20000 + 14000, WavDataLength(file));
+        }
+
+        // Exports at the same time by several users, each with its own spans and file.
+        [Fact]
+        public void ExportWav_UsersAtOnce_EachGetsTheirSpans()
+        {
+            WriteRecording();
+            var users = Enumerable.Range(0, 4).Select(_ => site.SignedIn()).ToList();
+            var exports = new[] { "1,2,3", "2", "1,3", "3" }.Select((e, k) => Task.Run(() => users[k].PostForm(EventsPage, ExportForm(e, "")))).ToList();
+            Assert.Equal(new[] { 48000, 14000, 34000, 14000 }, exports.Select(t => WavDataLength(Keep("Upload/OutPutDir/" + t.Result.TrimStart('\\')))));
         }
 
         [Fact]
@@ -216,7 +228,7 @@ namespace AudioSuite.Tests
             using (var ftp = new FtpServer())
             {
                 object servers = upload ? new[] { new { ftp.Address, Username = "anonymous", Password = "x", StartingDirectory = "incoming" } } : new object[0];
-                string answer = new Browser(site).Call(EventsPage, method, new { ExportPdf = ExportList(), FtpServer = servers, name, foldername = folder });
+                string answer = site.SignedIn().Call(EventsPage, method, new { ExportPdf = ExportList(), FtpServer = servers, name, foldername = folder });
                 string kind = method.Contains("CSV") ? "CSV" : "PDF";
                 string fileName = answer.Split(',')[1];
                 Assert.Equal(kind + " Success", answer.Split(',')[0]);
@@ -233,7 +245,7 @@ namespace AudioSuite.Tests
         [Fact]
         public void ExportList_RefusesAFolderOutsideItsBase()
         {
-            var e = Assert.Throws<PageMethodException>(() => new Browser(site).Call(EventsPage, "ExportCSVGenerate",
+            var e = Assert.Throws<PageMethodException>(() => site.SignedIn().Call(EventsPage, "ExportCSVGenerate",
                 new { ExportPdf = ExportList(), FtpServer = new object[0], name = "x", foldername = "../.." }));
             Assert.Equal("Invalid path.", e.Message);
         }

@@ -45,6 +45,19 @@ namespace AudioSuite.Tests
             Assert.Equal("/Login.aspx", new Browser(site).RedirectPath(page));
         }
 
+        // Page methods skip Page_Load, so each checks the session itself.
+        [Theory]
+        [InlineData("EmployeeRegister.aspx", "GetUserList")]
+        [InlineData("EmployeeRegister.aspx", "GetUserList1")]
+        [InlineData("EmployeeRegister.aspx", "ManageUserReg")]
+        [InlineData("AudioList_New.aspx", "BindXMlDataToList")]
+        public void PageMethodsWithoutASession_AreRefused(string page, string method)
+        {
+            object args = method == "GetUserList1" ? new { userid = "1" } : method == "ManageUserReg" ? new { objUser = new { tblEmployeeList =
+                new[] { new { Id = 0, UserName = "guest-" + unique, Password = "pw", UserRole = "User" } }, mode = "Insert" } } : (object)new { };
+            Assert.Equal("Please sign in.", Assert.Throws<PageMethodException>(() => new Browser(site).Call(page, method, args)).Message);
+        }
+
         [Fact]
         public void Users_AddEditSave_TheUserSignsIn()
         {
@@ -116,11 +129,11 @@ namespace AudioSuite.Tests
             {
                 var browser = new Browser(down);
                 // ValidateUser, BO and UserRegister pass it on (Mono reports the innermost SqlException for the
-                // sign-in); ManageUserRegistration answers it as text.
+                // sign-in); ManageServerSetting answers it as text. Settings' methods need no session.
                 Assert.Throws<PageMethodException>(() => browser.SignIn(User, Password));
-                Assert.Equal("Exception in Connect", Assert.Throws<PageMethodException>(() => browser.Call("EmployeeRegister.aspx", "GetUserList", new { })).Message);
-                Assert.Equal("Exception in Connect", browser.Call("EmployeeRegister.aspx", "ManageUserReg",
-                    new { objUser = new { tblEmployeeList = new[] { new { Id = 0, UserName = "x", Password = "y", UserRole = "User" } }, mode = "Insert" } }));
+                Assert.Equal("Exception in Connect", Assert.Throws<PageMethodException>(() => browser.Call("Settings.aspx", "GetServerSetting", new { })).Message);
+                Assert.Equal("Exception in Connect", browser.Call("Settings.aspx", "ManageServerSetting",
+                    new { objUser = new { tblServerSettingList = new[] { new { Id = 0, FriendlyName = "x" } }, mode = "Insert" } }));
             }
         }
     }
