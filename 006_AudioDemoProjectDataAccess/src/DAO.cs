@@ -73,6 +73,7 @@ namespace Audio_DemoProject.DataAccess
                     // The command is rebound here because Connect may have replaced
                     // _mainConnection since the command was created.
                     command.Connection = _mainConnection;
+                    command.Transaction = _trans;
                     command.ExecuteNonQuery();
                 }
                 else
@@ -96,17 +97,16 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     sqlCmd.Connection = _mainConnection;
+                    sqlCmd.Transaction = _trans;
                     int result = 0;
                     // ExecuteNonQuery returns -1 when SET NOCOUNT ON is in effect or for
-                    // statements that report no row count, not only for a refused delete. The
-                    // message chosen for -1 therefore depends on how the procedure is written.
+                    // statements that report no row count; SQL errors arrive as SqlException.
                     result = sqlCmd.ExecuteNonQuery();
                     // Result strings use "&^" to separate the message from its status word, so
-                    // callers can split on that marker. Success means one or more rows affected.
-                    if (result > 0)
+                    // callers can split on that marker. Success means one or more rows affected,
+                    // or a procedure that ran without error and reported no row count.
+                    if (result > 0 || result == -1)
                         return "Saved Successfully! &^ Success";
-                    if (result == -1)
-                        return "Already in use Cannot delete";
                     else
                         return "Data was not saved &^ Error";
                 }
@@ -131,9 +131,9 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     sqlCmd.Connection = _mainConnection;
-                    // Throws NullReferenceException when the query returns no rows, because
-                    // ExecuteScalar then returns null. A DBNull result becomes an empty string.
-                    return sqlCmd.ExecuteScalar().ToString();
+                    sqlCmd.Transaction = _trans;
+                    // A query that returns no rows (null) or a DBNull result gives an empty string.
+                    return Convert.ToString(sqlCmd.ExecuteScalar());
                 }
                 else
                     return "Failed to connect to database &^ Error";
@@ -161,6 +161,7 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     command.Connection = _mainConnection;
+                    command.Transaction = _trans;
                     // The timeout is in seconds: 200 here against the SqlCommand default of 30.
                     command.CommandTimeout = 200;
                     SqlDataAdapter mySqlDataAdapter = new SqlDataAdapter(command);
@@ -190,6 +191,7 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     command.Connection = _mainConnection;
+                    command.Transaction = _trans;
                     // Same as ExecuteQuery, but waits up to 600 seconds (ten minutes) before
                     // timing out.
                     command.CommandTimeout = 600;
@@ -225,6 +227,7 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     command.Connection = _mainConnection;
+                    command.Transaction = _trans;
                     SqlDataAdapter mySqlDataAdapter = new SqlDataAdapter(command);
                     // Each mapping is moved, not copied, because a DataTableMapping can belong to
                     // only one collection. The caller's collection is empty afterwards.
@@ -264,8 +267,9 @@ namespace Audio_DemoProject.DataAccess
                 if (Connect())
                 {
                     command.Connection = _mainConnection;
-                    // The connection is closed in the finally block before the reader is returned,
-                    // so reading from the returned XmlReader fails on a closed connection.
+                    command.Transaction = _trans;
+                    // The connection stays open for the returned XmlReader; the next Disconnect or
+                    // Dispose closes it. It is closed here only when no reader is returned.
                     xr = command.ExecuteXmlReader();
                 }
                 else
@@ -277,7 +281,8 @@ namespace Audio_DemoProject.DataAccess
             }
             finally
             {
-                Disconnect();
+                if (xr == null)
+                    Disconnect();
             }
             return xr;
         }
@@ -297,10 +302,16 @@ namespace Audio_DemoProject.DataAccess
             SqlDataReader reader = null;
             try
             {
-                // No Connect call happens here, so the command's connection must already be open.
-                // The finally block then closes the shared connection, which also closes the
-                // returned reader.
-                reader = command.ExecuteReader();
+                // The connection stays open for the returned reader; the next Disconnect or Dispose
+                // closes it. It is closed here only when no reader is returned.
+                if (Connect())
+                {
+                    command.Connection = _mainConnection;
+                    command.Transaction = _trans;
+                    reader = command.ExecuteReader();
+                }
+                else
+                    throw new Exception("Failed to connect to database");
             }
             catch (SqlException sqlEx)
             {
@@ -308,7 +319,8 @@ namespace Audio_DemoProject.DataAccess
             }
             finally
             {
-                Disconnect();
+                if (reader == null)
+                    Disconnect();
             }
             return reader;
         }
@@ -372,10 +384,9 @@ namespace Audio_DemoProject.DataAccess
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.String;
                 myParam.Size = 100;
-                // The direction is Output, not InputOutput, so the value set below is never sent
-                // to the procedure. Only the result written back is kept, limited to 100
-                // characters.
-                myParam.Direction = ParameterDirection.Output;
+                // The value set below is sent to the procedure, and the result written back is
+                // kept, limited to 100 characters.
+                myParam.Direction = ParameterDirection.InputOutput;
                 if (paramValue == null)
                     myParam.Value = DBNull.Value;
                 else
@@ -492,10 +503,9 @@ namespace Audio_DemoProject.DataAccess
                 IDbDataParameter myParam = command.CreateParameter();
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.Int32;
-                // A null int? is boxed as a null reference, not DBNull.Value. SqlClient then
-                // treats the parameter as having no value, and a stored procedure reports that it
-                // expects a parameter that was not supplied unless it has a default.
-                myParam.Value = paramValue;
+                // A null int? is sent as DBNull.Value, so the procedure receives NULL; a null
+                // reference would leave the parameter unsupplied.
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -509,10 +519,10 @@ namespace Audio_DemoProject.DataAccess
             {
                 IDbDataParameter myParam = command.CreateParameter();
                 myParam.ParameterName = paramName;
-                // A null input value has the same no-value behaviour as in AddIntParameter.
+                // A null input value is sent as NULL, as in AddIntParameter.
                 myParam.Direction = ParameterDirection.InputOutput;
                 myParam.DbType = DbType.Int32;
-                myParam.Value = paramValue;
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -636,8 +646,8 @@ namespace Audio_DemoProject.DataAccess
                 IDbDataParameter myParam = command.CreateParameter();
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.Int64;
-                // A null long? has the same no-value behaviour as in AddIntParameter.
-                myParam.Value = paramValue;
+                // A null long? is sent as NULL, as in AddIntParameter.
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -703,8 +713,8 @@ namespace Audio_DemoProject.DataAccess
                 IDbDataParameter myParam = command.CreateParameter();
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.Boolean;
-                // A null bool? has the same no-value behaviour as in AddIntParameter.
-                myParam.Value = paramValue;
+                // A null bool? is sent as NULL, as in AddIntParameter.
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -752,8 +762,8 @@ namespace Audio_DemoProject.DataAccess
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.Decimal;
                 // Precision and scale are inferred from the value, so the fractional digits sent
-                // depend on the decimal given.
-                myParam.Value = paramValue;
+                // depend on the decimal given. A null decimal? is sent as NULL.
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -818,10 +828,9 @@ namespace Audio_DemoProject.DataAccess
                 IDbDataParameter myParam = command.CreateParameter();
                 myParam.ParameterName = paramName;
                 myParam.DbType = DbType.DateTime;
-                // A null DateTime? has the same no-value behaviour as in AddIntParameter. The SQL
-                // datetime type accepts nothing earlier than 1753-01-01, so DateTime.MinValue
-                // fails.
-                myParam.Value = paramValue;
+                // A null DateTime? is sent as NULL, as in AddIntParameter. The SQL datetime type
+                // accepts nothing earlier than 1753-01-01, so DateTime.MinValue fails.
+                myParam.Value = (object)paramValue ?? DBNull.Value;
                 command.Parameters.Add(myParam);
             }
             catch (SqlException sqlEx)
@@ -947,17 +956,17 @@ namespace Audio_DemoProject.DataAccess
         /// </summary>
         public void BeginTransaction()
         {
-            // Only one transaction per DAO instance is allowed; _trans is never reset to null
-            // anywhere in this class.
+            // Only one transaction per DAO instance at a time; CommitTransaction and
+            // RollbackTransaction reset _trans to null.
             if (_trans != null)
                 throw new Exception("Trying to create trnascation when one already exists");
             else
             {
                 if (Connect())
                 {
-                    // The transaction is not attached to commands, and a SqlCommand run on a
-                    // connection with a pending transaction must have its Transaction property
-                    // set. Callers have to set it themselves.
+                    // The execute methods attach the pending transaction to each command, as a
+                    // SqlCommand run on a connection with a pending transaction must have its
+                    // Transaction property set.
                     _trans = _mainConnection.BeginTransaction();
                     return;
                 }
@@ -973,10 +982,14 @@ namespace Audio_DemoProject.DataAccess
         /// </summary>
         public void CommitTransaction()
         {
-            // Does nothing when no transaction was begun. After a rollback from Disconnect,
-            // calling Commit on the finished transaction throws InvalidOperationException.
+            // Does nothing when no transaction was begun. The finished transaction is cleared and
+            // the connection it kept open is closed.
             if (_trans != null)
+            {
                 _trans.Commit();
+                _trans = null;
+                Disconnect();
+            }
         }
 
 
@@ -986,7 +999,11 @@ namespace Audio_DemoProject.DataAccess
         public void RollbackTransaction()
         {
             if (_trans != null)
+            {
                 _trans.Rollback();
+                _trans = null;
+                Disconnect();
+            }
         }
         #endregion
 
@@ -1024,9 +1041,8 @@ namespace Audio_DemoProject.DataAccess
                     }
                 }
 
-                // Disconnect runs before the reference is dropped, and Disconnect rolls back any
-                // pending transaction. Any caller that relies on Connect therefore also ends an
-                // open transaction on a closed or broken connection.
+                // Disconnect runs before the reference is dropped. It leaves a connection that a
+                // pending transaction holds as it is.
                 if (bCreateConnection)
                 {
                     Disconnect();
@@ -1065,11 +1081,11 @@ namespace Audio_DemoProject.DataAccess
         {
             try
             {
-                // Any transaction is rolled back before every close, not committed. Because each
-                // Execute method calls Disconnect in its finally block, a transaction begun with
-                // BeginTransaction is rolled back when the first command finishes. The field is
-                // never cleared, so a second BeginTransaction throws.
-                RollbackTransaction();
+                // Each Execute method calls Disconnect in its finally block, so a pending
+                // transaction keeps its connection open until CommitTransaction or
+                // RollbackTransaction ends it and closes the connection.
+                if (_trans != null)
+                    return;
                 if (_mainConnection != null)
                     _mainConnection.Close();
             }

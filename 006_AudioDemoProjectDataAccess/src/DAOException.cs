@@ -30,10 +30,9 @@ namespace Audio_DemoProject.DataAccess
         {
             string result = null;
 
-            // Throws NullReferenceException when InnerException is null, because a null
-            // SqlException can be passed to the constructor. The null check in the else branch is
-            // therefore never reached with null.
-            if (InnerException.GetType() == typeof(SqlException))
+            // A null SqlException can be passed to the constructor; base.ToString() then gives the
+            // message alone.
+            if (InnerException is SqlException)
             {
                 StringBuilder buffer = new StringBuilder(InnerException.ToString());
                 buffer.Append("\r\nErrors Collection:\r\n");
@@ -43,10 +42,9 @@ namespace Audio_DemoProject.DataAccess
                 for (int index = 0; index < ex.Errors.Count; index++)
                 {
                     SqlError err = ex.Errors[index];
-                    // err.Number is printed twice, once as the error code and once after the
-                    // procedure name.
+                    // The line number follows the procedure name.
                     buffer.AppendFormat("Index: #{0} ErrorCode: {1}, Proc: {2}:{3}, {4}\r\n",
-                        index, err.Number, err.Procedure, err.Number, err.ToString());
+                        index, err.Number, err.Procedure, err.LineNumber, err.ToString());
                 }
                 result = buffer.ToString();
             }
@@ -67,9 +65,8 @@ namespace Audio_DemoProject.DataAccess
         /// <returns>error messages</returns>
         public SqlErrorCollection GetSqlErrors()
         {
-            // Throws NullReferenceException when the exception was built with a null SqlException.
-            // A SqlException subclass would also give null here, because the type check is exact.
-            if (InnerException.GetType() == typeof(SqlException))
+            // Gives null when the exception was built with a null SqlException.
+            if (InnerException is SqlException)
             {
                 return ((SqlException)InnerException).Errors;
             }
@@ -112,9 +109,9 @@ namespace Audio_DemoProject.DataAccess
         {
             bool result = false;
             SqlErrorCollection errors = GetSqlErrors();
-            // An exception without a SqlException makes errors null and this line throws. The
-            // method is true only when the matching error is the sole error.
-            if (errors.Count == 1)
+            // An exception without a SqlException has no errors and gives false. The method is
+            // true only when the matching error is the sole error.
+            if (errors != null && errors.Count == 1)
             {
                 result = (errors[0].Number == errorNumber);
             }
