@@ -31,6 +31,7 @@ namespace MetadataConsoleApp
         public static Stopwatch stopwatch = new Stopwatch();
         public static bool debugging = Properties.Settings.Default.VerboseDebugging;
         public static List<ProgramAssociatedData> ProgramAssociatedData = new List<ProgramAssociatedData>();
+        public static AbortableBackgroundWorker bgw1;
         /// <summary>
         /// This matches unpaired high or low surrogates, C0 and C1 control characters other than
         /// tab, LF and CR, and U+FEFF, U+FFFE and U+FFFF. With CheckCharacters set, the writer
@@ -89,14 +90,12 @@ namespace MetadataConsoleApp
             // not from process start.
             stopwatch.Restart();
 
-            AbortableBackgroundWorker bgw1 = new AbortableBackgroundWorker();
+            bgw1 = new AbortableBackgroundWorker();
             bgw1.RunWorkerAsync();
             AppendLog("BGW1 called");
             if (bgw1.IsBusy)
             {
                 AppendLog("BGW1 busy = true");
-                bgw1.Abort();
-                bgw1.Dispose();
             }
             // This keeps the process alive until the timer callback exits it.
             Console.ReadLine();
@@ -118,9 +117,8 @@ namespace MetadataConsoleApp
             try
             {
                 StreamWriter w = File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
-                // "hh" gives a 12-hour clock with no AM/PM marker, so morning and afternoon
-                // entries read alike. The file name changes with the local date.
-                w.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                // "HH" gives a 24-hour clock. The file name changes with the local date.
+                w.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " :: " + Log);
                 w.Close();
                 w.Dispose();
             }
@@ -133,6 +131,9 @@ namespace MetadataConsoleApp
 
         public static void OnTimedEvent(object source, ElapsedEventArgs e)
         {
+            // The listener is stopped when the limit is reached, before the file is written.
+            bgw1.Abort();
+            bgw1.Dispose();
             WriteXMLFile(filespec, guid, taskName, format);
             AppendLog("XML Writer called");
         }
@@ -156,7 +157,9 @@ namespace MetadataConsoleApp
                 };
 
                 // fileName is used as a directory and the guid as the file name. An existing file
-                // of the same name is overwritten.
+                // of the same name is overwritten. The event list is locked while it is written, so
+                // the listener cannot add to it meanwhile.
+                lock (ProgramAssociatedData)
                 using (XmlWriter writer = XmlWriter.Create(fileName + "\\" + FileGuid + ".xml", settings))
                 {
 
@@ -281,6 +284,7 @@ namespace MetadataConsoleApp
             catch (Exception ex)
             {
                 AppendLog(ex.ToString());
+                Environment.ExitCode = 1;
                 if (debugging)
                 {
                     AppendLog("LAST ATTEMPTED GUID: UNSUCCESSFUL");
@@ -292,8 +296,9 @@ namespace MetadataConsoleApp
                 Console.WriteLine("Closing app...");
                 AppendLog("Closing App...");
                 // This runs on success and on failure alike, so the process always ends once the
-                // timer fires. That is why Main only needs to block on ReadLine.
-                Environment.Exit(0);
+                // timer fires (exit code 1 when the file could not be written). That is why Main
+                // only needs to block on ReadLine.
+                Environment.Exit(Environment.ExitCode);
 
             }
 
@@ -379,17 +384,20 @@ namespace MetadataConsoleApp
                     AppendLog("Time = " + programAssociatedData.Time);
                     AppendLog("StartOffset = " + programAssociatedData.StartOffset);
                     AppendLog("PAD Added...");
-                    Program.ProgramAssociatedData.Add(programAssociatedData);
+                    lock (Program.ProgramAssociatedData)
+                    {
+                        Program.ProgramAssociatedData.Add(programAssociatedData);
 
-                    // A new event closes the one before it: the previous index's EndOffset becomes
-                    // this event's StartOffset. STARTREC keeps the default Index 0, and eventIndex
-                    // is already 1 when listening starts, so the first datagram closes the header
-                    // record.
-                    Program.ProgramAssociatedData
-                        .Where(p => p.Index == programAssociatedData.Index - 1)
-                        .Select(prev => prev)
-                        .FirstOrDefault()
-                        .EndOffset = listenerStopWatch;
+                        // A new event closes the one before it: the previous index's EndOffset becomes
+                        // this event's StartOffset. STARTREC keeps the default Index 0, and eventIndex
+                        // is already 1 when listening starts, so the first datagram closes the header
+                        // record.
+                        Program.ProgramAssociatedData
+                            .Where(p => p.Index == programAssociatedData.Index - 1)
+                            .Select(prev => prev)
+                            .FirstOrDefault()
+                            .EndOffset = listenerStopWatch;
+                    }
 
                     Program.eventIndex++;
                     if (Program.debugging)
@@ -439,7 +447,7 @@ namespace MetadataConsoleApp
             try
             {
                 StreamWriter w = File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
-                w.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                w.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " :: " + Log);
                 w.Close();
                 w.Dispose();
             }

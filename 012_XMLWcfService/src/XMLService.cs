@@ -33,9 +33,9 @@ namespace XMLWcfService
         static Dictionary<int, long> startDictionary = new Dictionary<int, long>();
         static Dictionary<int, long> endDictionary = new Dictionary<int, long>();
         System.Timers.Timer xmlTimer;
-        static int eventIndex = 0;
-        static int loopBreak = 0;
-        static Stopwatch stopwatch = new Stopwatch();
+        int eventIndex = 0;
+        int loopBreak = 0;
+        Stopwatch stopwatch = new Stopwatch();
         protected string FileGuid { get; private set; }
         public List<ProgramAssociatedData> ProgramAssociatedData = new List<ProgramAssociatedData>();
 
@@ -100,7 +100,7 @@ namespace XMLWcfService
             {
                 System.IO.Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\");
                 StreamWriter sw = File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
-                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " :: " + Log);
 
                 sw.Close();
                 sw.Dispose();
@@ -250,7 +250,7 @@ namespace XMLWcfService
 
         public async Task<string> StartWriting(int samplerate, string format, int channels, string filespec, string ID, int limit, string portno, string taskname, int taskid, string fileGuid)
         {
-            int xmlTimerLimit = (limit * 60 * 1000) - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]);
+            int xmlTimerLimit = (limit * 1000) - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]);
             Console.WriteLine(xmlTimerLimit);
 
             xmlTimer.Interval = xmlTimerLimit;
@@ -333,7 +333,7 @@ namespace XMLWcfService
             {
                 AppendLog(string.Format("port:{0}",port));
 
-                while (stopwatch.ElapsedMilliseconds < compHold)
+                while (stopwatch.ElapsedMilliseconds < compHold && loopBreak == 0)
                 {
                     AppendLog("Listening for Events over UDP");
                     AppendLog(string.Format("loopBreak:{0}",loopBreak));
@@ -341,7 +341,11 @@ namespace XMLWcfService
                     IPEndPoint RemoteIpEndPoint = new IPEndPoint(IPAddress.Any, port);
                     AppendLog(string.Format("RemoteIpEndPoint:{0}",RemoteIpEndPoint.Address));
 
-                    byte[] receiveBytes = udpClient.Receive(ref RemoteIpEndPoint);
+                    // Wait for a datagram only as long as the limit allows, so the loop ends at the
+                    // limit even when none comes.
+                    Task<UdpReceiveResult> receive = udpClient.ReceiveAsync();
+                    if (!receive.Wait((int)Math.Max(0, compHold - stopwatch.ElapsedMilliseconds))) break;
+                    byte[] receiveBytes = receive.Result.Buffer;
                     AppendLog("Receiving Data");
 
                     AppendLog(string.Format("ElapsedTime(MS):{0}|Time Limit(MS):{1}",stopwatch.ElapsedMilliseconds,compHold));
@@ -350,6 +354,9 @@ namespace XMLWcfService
 
                     string[] words = returningData.Split(new char[] { '|' });
                     AppendLog("Incoming String Received: "+ returningData);
+
+                    // Datagrams with fewer than three '|' fields are skipped and take no index.
+                    if (words.Length < 3) continue;
 
                     long offsetIndex = stopwatch.ElapsedMilliseconds;
 

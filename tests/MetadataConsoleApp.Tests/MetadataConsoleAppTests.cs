@@ -64,5 +64,22 @@ namespace AudioSuite.Tests
             Assert.Equal("FALSE", events[1].Element("Transcribe").Value);
             Assert.Equal(Offset(events[1], "StartOffset"), Offset(events[0], "EndOffset"));
         }
+
+        // Datagrams keep coming, one a millisecond, while the file is written (limit 6 s: at 1 s).
+        [Fact]
+        public void DatagramsArrivingWhileTheFileIsWrittenLeaveItWhole()
+        {
+            string outDir = TestPaths.NewTempDir(), guid = Guid.NewGuid().ToString();
+            byte[] bytes = Encoding.ASCII.GetBytes("CHAPTER|Intro|Side A|True");
+            using (var p = TestPaths.StartMono(Exe, $"39053 6 \"{outDir}\" {guid} Interview WAV"))
+            using (var udp = new UdpClient())
+            {
+                while (!p.WaitForExit(1)) udp.Send(bytes, bytes.Length, "127.0.0.1", 39053);
+                Assert.Equal(0, p.ExitCode);
+            }
+            var events = XDocument.Load(Path.Combine(outDir, guid + ".xml")).Root.Element("Events").Elements("Event").ToArray();
+            Assert.True(events.Length > 10, events.Length + " event(s)");
+            Assert.Equal(Enumerable.Range(0, events.Length).Select(i => i.ToString()), events.Select(e => e.Element("EventId").Value));
+        }
     }
 }

@@ -39,7 +39,8 @@ namespace XMLService.Tests
             using (var u = new UdpClient()) u.Send(Encoding.ASCII.GetBytes(datagram), datagram.Length, "127.0.0.1", port);
         }
 
-        // Two recordings in a row: each sidecar holds only its own events.
+        // Two recordings in a row: each sidecar holds only its own events; a datagram with too few
+        // fields is skipped, and the call returns at the limit with no datagram after it.
         [Fact]
         public void StartWriting_WritesSidecarWithOneEventPerDatagram()
         {
@@ -50,12 +51,12 @@ namespace XMLService.Tests
                 int port = FreeUdpPort();
                 var call = StartWriting(outDir, 2, port, guid);   // listens 2000 - 500 ms
                 WaitUntilListening(port);
-                var listening = DateTime.Now;
                 Send(port, "CHAPTER|Intro|Side A");
-                Thread.Sleep(400);
+                Thread.Sleep(200);
+                Send(port, "BAD|x");
                 Send(port, "NOTE|Speaker 2|Q&A <b>");
-                Thread.Sleep(Math.Max(0, 2000 - (int)(DateTime.Now - listening).TotalMilliseconds));
-                Send(port, "END|Outro|Side B");        // after the limit: ends the loop
+                Thread.Sleep(200);
+                Send(port, "END|Outro|Side B");
                 Assert.True(call.Wait(30000), "StartWriting did not return");
             }
 
@@ -77,8 +78,24 @@ namespace XMLService.Tests
             Assert.Equal(0, (long)events[0].Element("StartOffset"));
             for (int i = 1; i < events.Count; i++)
                 Assert.Equal((long)events[i].Element("StartOffset"), (long)events[i - 1].Element("EndOffset"));
-            Assert.True((long)events[3].Element("StartOffset") >= 1500);
+            Assert.True((long)events[3].Element("EndOffset") >= 1500);
             Assert.True((long)events[3].Element("EndOffset") >= (long)events[3].Element("StartOffset"));
+        }
+
+        // Two overlapping calls on their own service instances, in this process: each keeps its own clock and event indices.
+        [Fact]
+        public void StartWriting_OverlappingCallsKeepTheirOwnEvents()
+        {
+            string outDir = TestPaths.NewTempDir();
+            int port1 = FreeUdpPort(), port2 = FreeUdpPort();
+            var first = Task.Run(() => new XMLWcfService.XMLService().StartWriting(44100, "WAV", 2, outDir, "7", 2, port1.ToString(), "Interview", 5, "first"));
+            WaitUntilListening(port1);
+            var second = Task.Run(() => new XMLWcfService.XMLService().StartWriting(44100, "WAV", 2, outDir, "8", 2, port2.ToString(), "Interview", 6, "second"));
+            WaitUntilListening(port2);
+            Send(port2, "CHAPTER|Intro|Side A");
+            Assert.True(Task.WaitAll(new Task[] { first, second }, 30000), "StartWriting did not return");
+            foreach (var (name, ids) in new[] { ("first", new[] { "0" }), ("second", new[] { "0", "1" }) })
+                Assert.Equal(ids, XDocument.Load(Path.Combine(outDir, name + ".xml")).Root.Element("Events").Elements("Event").Select(e => (string)e.Element("EventId")));
         }
 
         [Fact]
