@@ -15,7 +15,7 @@ namespace AudioWcfService
     public class AudioService : IAudioService
     {
         private IWaveIn waveSource;
-        private WaveFileWriter wfw;
+        private Stream wfw;
 
         int length;
         public static List<WaveOutPlayer> players = new List<WaveOutPlayer>();
@@ -193,10 +193,10 @@ namespace AudioWcfService
                         AppendLog("InnerIndex: " + innerIndex);
                         tempGUID = device.ID.Split('.').Last().ToString().Replace("{", "").Replace("}", "");
                         AppendLog("tempGUID: " + tempGUID);
-                        if (tempGUID == ID.Replace("{", "").Replace("}", ""))
+                        if (device.FriendlyName.StartsWith(deviceInfo.ProductName) && tempGUID == ID.Replace("{", "").Replace("}", ""))
                         {
                             AppendLog("Found match for incoming ID: " + ID + " tempGUID: " + tempGUID);
-                            deviceNumber = innerIndex;
+                            deviceNumber = waveInDevice;
                             flag = true;
                             break;
                         }
@@ -220,8 +220,8 @@ namespace AudioWcfService
                 //Format
                 waveSource.WaveFormat = new WaveFormat(samplerate, channels);
 
-                wfw = new WaveFileWriter(specfilepath, waveSource.WaveFormat);
                 aTimer.Interval = length * 1000;
+                wfw = format.ToLower() == "mp3" ? (Stream)new LameMP3FileWriter(specfilepath, waveSource.WaveFormat, 128) : new WaveFileWriter(specfilepath, waveSource.WaveFormat);
 
                 AppendLog("Recording....");
                 waveSource.StartRecording();
@@ -242,7 +242,7 @@ namespace AudioWcfService
                 if (wfw != null)
                 {
                     wfw.Write(e.Buffer, 0, e.BytesRecorded);
-                    var time_sec = wfw.Length / wfw.WaveFormat.AverageBytesPerSecond;
+                    var time_sec = wfw.Length / waveSource.WaveFormat.AverageBytesPerSecond;
                 }
             }
             catch (Exception ex)
@@ -310,8 +310,8 @@ namespace AudioWcfService
         {
             try
             {
-                var sampleProvider = new OffsetSampleProvider(
-               new AudioFileReader(filespec));
+                var reader = new AudioFileReader(filespec);
+                var sampleProvider = new OffsetSampleProvider(reader);
                 sampleProvider.SkipOver = TimeSpan.FromSeconds(StartOffset);
 
                 TimeSpan take_length = TimeSpan.FromSeconds(EndOffset) - TimeSpan.FromSeconds(StartOffset);
@@ -324,6 +324,7 @@ namespace AudioWcfService
                 {
                     DeviceNumber = device_count
                 };
+                waveOut_inst.PlaybackStopped += (s, e) => { waveOut_inst.Dispose(); reader.Dispose(); };
                 var player = players.Where(a => a.ID == Product_GUID).ToList();
                 if (player.Count > 0)
                 {

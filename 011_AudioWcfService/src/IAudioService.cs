@@ -21,7 +21,7 @@ namespace AudioWcfService
         AudioDevices GetAllAudioDevices();
 
         [OperationContract]
-        [WebGet(ResponseFormat = WebMessageFormat.Xml, UriTemplate = "Record")]
+        [WebGet(ResponseFormat = WebMessageFormat.Xml, UriTemplate = "Record?samplerate={samplerate}&format={format}&channels={channels}&filespec={filespec}&Product_GUID={Product_GUID}&limit={limit}&fileGuid={fileGuid}")]
         string StartRecordings(int samplerate, string format, int channels, string filespec, string Product_GUID, int limit, string fileGuid);
 
         [OperationContract]

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.ServiceModel.Web;
 using System.Threading;
 using AudioSuite.Tests.AudioEngine;
 using NAudio.Wave;
@@ -38,13 +41,13 @@ namespace AudioSuite.Tests
             }
         }
 
-        static string Record(string deviceId, int seconds, int rate = 16000, int channels = 1, bool task = false, bool wait = true)
+        static string Record(string deviceId, int seconds, int rate = 16000, int channels = 1, bool task = false, bool wait = true, string format = "WAV")
         {
             string dir = TestPaths.NewTempDir(), guid = Guid.NewGuid().ToString();
-            if (task) Svc.StartRecording(rate, "WAV", channels, dir, deviceId, seconds, guid);
-            else Assert.Equal("Recording", Svc.StartRecordings(rate, "WAV", channels, dir, deviceId, seconds, guid));
+            if (task) Svc.StartRecording(rate, format, channels, dir, deviceId, seconds, guid);
+            else Assert.Equal("Recording", Svc.StartRecordings(rate, format, channels, dir, deviceId, seconds, guid));
             if (wait) Thread.Sleep(seconds * 1000 + 1500);
-            return Path.Combine(dir, guid + ".wav");
+            return Path.Combine(dir, guid + "." + format.ToLower());
         }
 
         [Fact]
@@ -81,6 +84,46 @@ namespace AudioSuite.Tests
                     Assert.Equal(rec.channels, r.WaveFormat.Channels);
                     Assert.InRange(r.TotalTime.TotalSeconds, rec.limit - 0.2, rec.limit + 0.4);
                 }
+        }
+
+        [Fact]
+        public void RecordsAnMp3WhenTheFormatIsMp3()
+        {
+            string mp3 = Record(Svc.GetAllAudioDevices().AudioIN[0].ID, 2, format: "MP3");
+
+            byte[] head = File.ReadAllBytes(mp3);
+            Assert.True(head[0] == 0xFF && (head[1] & 0xE0) == 0xE0, "the MP3 does not start with a frame");
+            using (var r = new Mp3FileReader(mp3))
+                Assert.InRange(r.TotalTime.TotalSeconds, 1.8, 2.4);
+        }
+
+        [Fact]
+        public void RecordsThroughTheWebGetRecordUri()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)free.LocalEndpoint).Port + "/", dir = TestPaths.NewTempDir();
+            free.Stop();
+            using (var host = new WebServiceHost(typeof(AudioWcfService.AudioService), new Uri(url)))
+            {
+                host.Open();
+                string reply = new WebClient().DownloadString(url + "Record?samplerate=16000&format=WAV&channels=1&filespec=" + Uri.EscapeDataString(dir)
+                    + "&Product_GUID=" + Svc.GetAllAudioDevices().AudioIN[0].ID + "&limit=1&fileGuid=web");
+                Assert.Contains(">Recording<", reply);
+            }
+            Assert.True(File.Exists(Path.Combine(dir, "web.wav")));
+        }
+
+        [Fact]
+        public void ReleasesThePlayedFileWhenPlayedAgainOrStopped()
+        {
+            string wav = Tone(3), id = Guid.NewGuid().ToString();
+
+            AudioWcfService.AudioService.CreateInstance(id, 0, wav, 0, 3);
+            AudioWcfService.AudioService.CreateInstance(id, 0, wav, 0, 3);
+            new AudioWcfService.AudioService().Stop(id);
+            Thread.Sleep(300);
+            File.Open(wav, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
         }
 
         [Fact]
