@@ -29,13 +29,13 @@ namespace SideCAR_Automated_Conversion_Service
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            this.IntervalTimer = new System.Windows.Forms.Timer(this.components);
+            this.IntervalTimer = new System.Timers.Timer();
             // 
             // IntervalTimer
             // 
             this.IntervalTimer.Enabled = true;
             this.IntervalTimer.Interval = 14400000;
-            this.IntervalTimer.Tick += new System.EventHandler(this.IntervalTimer_Tick);
+            this.IntervalTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.IntervalTimer_Tick);
             // 
             // Service1
             // 
@@ -44,6 +44,6 @@ namespace SideCAR_Automated_Conversion_Service
 
         #endregion
 
-        private System.Windows.Forms.Timer IntervalTimer;
+        private System.Timers.Timer IntervalTimer;
     }
 }

@@ -60,7 +60,7 @@ namespace SideCAR_Automated_Conversion_Service
                 // A new log file starts each day, named from the date in MMddyyyy form.
                 System.IO.StreamWriter sw = System.IO.File.AppendText(AppDomain.CurrentDomain.BaseDirectory + @"\Logs\" +
                                             System.DateTime.Now.ToString("MMddyyyy") + ".log");
-                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                sw.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + " :: " + Log);
                 sw.Close();
                 sw.Dispose();
             }
@@ -83,51 +83,59 @@ namespace SideCAR_Automated_Conversion_Service
                 System.IO.DirectoryInfo dirEntries = new System.IO.DirectoryInfo(ScanDir);
                 foreach (System.IO.FileInfo fileEntry in dirEntries.GetFiles("*.xml"))
                 {
-                    AppendLog(fileEntry.ToString());
-
-                    //Load and Parse XML document, and thereby gathering criteria.
-                    XmlDocument xDoc = new XmlDocument();
-                    // Name, not ToString(): Mono's ToString() gives the full path, .NET's the name.
-                    xDoc.Load(ScanDir + @"\" + fileEntry.Name);
-
-                    AppendLog(ScanDir + @"\" + fileEntry.Name);
-                    foreach (XmlNode xNode in xDoc.SelectNodes(@"/sidecar/Preamble"))
+                    // A manifest that cannot be read is skipped, and the scan goes on with the next one.
+                    try
                     {
-                        string Expiration = xNode["Expiration"].InnerText;
-                        string Audiofile = xNode["AudioFileSpec"].InnerText;
-                        string Reference = xNode["Reference"].InnerText;
-                        string Format = xNode["Format"].InnerText;
-                        AppendLog("Reference: " + Reference);
-                        AppendLog("Format: " + Format);
-                        AppendLog("Expiration: " + Expiration);
+                        AppendLog(fileEntry.ToString());
 
+                        //Load and Parse XML document, and thereby gathering criteria.
+                        XmlDocument xDoc = new XmlDocument();
+                        // Name, not ToString(): Mono's ToString() gives the full path, .NET's the name.
+                        xDoc.Load(ScanDir + @"\" + fileEntry.Name);
 
-                        //Check Thresholds against scan manifest(s)
-                        if (Convert.ToDateTime(Expiration) < System.DateTime.Now)
+                        AppendLog(ScanDir + @"\" + fileEntry.Name);
+                        foreach (XmlNode xNode in xDoc.SelectNodes(@"/sidecar/Preamble"))
                         {
-                            if (Format.ToUpper() == "WAV" || Format == null)
+                            string Expiration = xNode["Expiration"].InnerText;
+                            string Audiofile = xNode["AudioFileSpec"].InnerText;
+                            string Reference = xNode["Reference"].InnerText;
+                            string Format = xNode["Format"].InnerText;
+                            AppendLog("Reference: " + Reference);
+                            AppendLog("Format: " + Format);
+                            AppendLog("Expiration: " + Expiration);
+
+
+                            //Check Thresholds against scan manifest(s)
+                            if (Convert.ToDateTime(Expiration) < System.DateTime.Now)
                             {
-                                AppendLog("[Expiration] < Now and [Format] == 'WAV'");
-                                if (IsWithinScanDir(ScanDir, Reference))
+                                if (Format.ToUpper() == "WAV" || Format == null)
                                 {
-                                    uploadList.Add(Reference);
+                                    AppendLog("[Expiration] < Now and [Format] == 'WAV'");
+                                    if (IsWithinScanDir(ScanDir, Reference))
+                                    {
+                                        uploadList.Add(Reference);
+                                    }
+                                    else
+                                    {
+                                        AppendLog("Reference outside of scan directory, skipped: " + Reference);
+                                    }
                                 }
                                 else
                                 {
-                                    AppendLog("Reference outside of scan directory, skipped: " + Reference);
+                                    AppendLog("[Expiration] !< Now or [Format] == 'MP3'");
                                 }
+                                //Only write *.WAV files to the upload list.
                             }
                             else
                             {
+                                //Assure proper criteria method while trapping for other data
                                 AppendLog("[Expiration] !< Now or [Format] == 'MP3'");
                             }
-                            //Only write *.WAV files to the upload list.
                         }
-                        else
-                        {
-                            //Assure proper criteria method while trapping for other data
-                            AppendLog("[Expiration] !< Now or [Format] == 'MP3'");
-                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        AppendLog(ex.Message);
                     }
                 }
                 AppendLog("GetAllExpirationDates complete");
@@ -338,6 +346,7 @@ namespace SideCAR_Automated_Conversion_Service
             //--------CALL TO SERVICE
                 object instance = results.CompiledAssembly.CreateInstance(channelType.Name, false, System.Reflection.BindingFlags.CreateInstance, null, new object[] { endpoint.Binding, endpoint.Address }, System.Globalization.CultureInfo.CurrentCulture, null);
                 instance.GetType().GetMethod(methodName).Invoke(instance, Parameters);
+                ((ICommunicationObject)instance).Close();
                 Console.WriteLine("callingCVTservice == DONE");
 
             // The remote call has already finished by this point, so a completed task is returned.

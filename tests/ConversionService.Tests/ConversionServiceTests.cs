@@ -33,13 +33,18 @@ namespace AudioSuite.Tests
 
         static string Format(string dir, string name) => XDocument.Load(Path.Combine(dir, name + ".xml")).Root.Element("Preamble").Element("Format").Value;
 
-        /// <summary>Starts a copy of the service on scanDir against the AudioWcfService on 8011 and waits for its first pass to end.</summary>
-        static string RunOnePass(string scanDir, bool deleteAfterConverted)
-        {
-            var service = MonoService.Start(Path.Combine(TestPaths.Root, "013_SideCARAutomatedConversionServic", "src", "bin"),
+        /// <summary>Starts a copy of the service on scanDir against the AudioWcfService on 8011, scanning every scanInterval minutes.</summary>
+        static MonoService Start(string scanDir, bool deleteAfterConverted, int scanInterval = 240) =>
+            MonoService.Start(Path.Combine(TestPaths.Root, "013_SideCARAutomatedConversionServic", "src", "bin"),
                 "SideCAR_Automated_Conversion_Service.exe",
                 c => c.Replace("<value>/tmp/SideCAR/AUDIO</value>", "<value>" + scanDir + "</value>")
-                      .Replace("<value>False</value>", "<value>" + deleteAfterConverted + "</value>"));
+                      .Replace("<value>False</value>", "<value>" + deleteAfterConverted + "</value>")
+                      .Replace("<value>240</value>", "<value>" + scanInterval + "</value>"));
+
+        /// <summary>Starts a copy of the service on scanDir and waits for its first pass to end.</summary>
+        static string RunOnePass(string scanDir, bool deleteAfterConverted)
+        {
+            var service = Start(scanDir, deleteAfterConverted);
             string log = service.WaitForLog("Uplist cleared", 120);
             Assert.True(service.Stop(), "the service did not end on kill");
             return log;
@@ -67,6 +72,37 @@ namespace AudioSuite.Tests
             Assert.Equal(4, new FileInfo(Path.Combine(scan, "archived.MP3")).Length);
             Assert.Equal(new[] { "archived.MP3", "archived.xml", "current.WAV", "current.xml", "expired.MP3", "expired.xml" }.Concat(deleteAfterConverted ? new string[0] : new[] { "expired.WAV" }).OrderBy(n => n, StringComparer.Ordinal),
                 Directory.GetFiles(scan).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+        }
+
+        [Fact]
+        public void AManifestThatCannotBeReadSkipsOnlyItself()
+        {
+            string scan = TestPaths.NewTempDir();
+            Recording(scan, "first", "WAV", -1);
+            File.WriteAllText(Path.Combine(scan, "baddate.xml"), "<sidecar><Preamble><AudioFileSpec>baddate.wav</AudioFileSpec><Format>WAV</Format><Reference>baddate</Reference><Expiration>next week</Expiration></Preamble></sidecar>");
+            File.WriteAllText(Path.Combine(scan, "noexpiration.xml"), "<sidecar><Preamble><AudioFileSpec>noexpiration.wav</AudioFileSpec><Format>WAV</Format><Reference>noexpiration</Reference></Preamble></sidecar>");
+            Recording(scan, "last", "WAV", -1);
+
+            string log = RunOnePass(scan, false);
+
+            Assert.True(File.Exists(Path.Combine(scan, "first.MP3")) && File.Exists(Path.Combine(scan, "last.MP3")), log);
+            Assert.Equal("MP3", Format(scan, "first"));
+            Assert.Equal("MP3", Format(scan, "last"));
+        }
+
+        [Fact]
+        public void ARecordingAddedAfterTheFirstScanIsConvertedAtTheNext()
+        {
+            string scan = TestPaths.NewTempDir();
+            var service = Start(scan, false, 1);
+            service.WaitForLog("Uplist cleared", 120);
+            Recording(scan, "later", "WAV", -1);
+
+            string log = service.WaitForLog("[FORMAT] changed", 150);
+            Assert.True(service.Stop(), "the service did not end on kill");
+
+            Assert.True(File.Exists(Path.Combine(scan, "later.MP3")), log);
+            Assert.Equal("MP3", Format(scan, "later"));
         }
 
         [Theory]
