@@ -175,6 +175,19 @@ namespace AdminConsole.Tests
         }
 
         [Fact]
+        public void A1_GetConnectionDetailsTakesTheDatabaseAccountFromTheSettings()
+        {
+            var field = typeof(Form1).GetField("strConnection", BindingFlags.NonPublic | BindingFlags.Static);
+            object before = field.GetValue(null);
+            try
+            {
+                typeof(Form1).GetMethod("GetConnectionDetails").Invoke(System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Form1)), null);
+                Assert.EndsWith("User ID =" + Settings["SQLuser"] + "; password=" + Settings["SQLpassword"], (string)field.GetValue(null));
+            }
+            finally { field.SetValue(null, before); }
+        }
+
+        [Fact]
         public void A2_GermanIsSavedAtOnceAndShownAtTheNextStart()
         {
             Defaults();
@@ -310,16 +323,23 @@ namespace AdminConsole.Tests
         [Theory]
         [InlineData("", "/tmp/x", "taskName", "taskName_txt")]
         [InlineData("Task", "", "filePath", "filePath_txt")]
+        [InlineData("Task", "/tmp/x", "audioDevice", "audioDevice_combo")]
+        [InlineData("Task", "/tmp/x", "format", "format_combo")]
+        [InlineData("Task", "/tmp/x", "samplerate", "sampleRate_combo")]
+        [InlineData("Task", "/tmp/x", "channels", "channels_combo")]
         public void A3_MissingFieldShowsTheErrorLinkWhichFocusesIt(string name, string path, string field, string box)
         {
+            AddMachineAndDevice();
             var f = Ui.Open();
             try
             {
                 Ui.Run(() =>
                 {
                     f.Get<TabControl>("metroTabControl1").SelectTab(1);
-                    f.Get<TextBox>("taskName_txt").Text = name;
+                    f.Get<ComboBox>("audioDevice_combo").SelectedValue = tag;
+                    f.Get<TextBox>("taskName_txt").Text = name == "" ? "" : tag;
                     f.Get<TextBox>("filePath_txt").Text = path;
+                    if (box.EndsWith("_combo")) f.Get<ComboBox>(box).SelectedIndex = -1;
                 });
                 f.Press("addTask_Click");
                 Assert.Equal(field, f.Get<string>("field2address"));
@@ -327,6 +347,7 @@ namespace AdminConsole.Tests
                 f.Press("error_semaphore_Click");
                 Assert.False(Ui.Run(() => f.Get<Control>("error_semaphore").Visible));
                 Assert.Same(f.Get<Control>(box), Ui.Run(() => f.ActiveControl));
+                Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_RecordingDetails\" WHERE \"Task_Name\" = '" + tag + "'"));
             }
             finally { f.Close(); }
         }
@@ -369,6 +390,26 @@ namespace AdminConsole.Tests
                 Assert.Equal("Are you sure to delete this machine?", Ui.Messages.Last());
                 Assert.DoesNotContain(tag, Column(grid, "Machine_Name"));
                 Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_MachineDetails\" WHERE \"Machine_Name\" = '" + tag + "'"));
+            }
+            finally { f.Close(); }
+        }
+
+        [Fact]
+        public void A4_ClickOnAnotherMachinesNameKeepsTheMachineBeingEdited()
+        {
+            string a = AddMachineAndDevice();
+            string b = Sql("INSERT INTO dbo.\"tbl_MachineDetails\" (\"Machine_Name\", \"Service_Url\", \"PortNumber\") VALUES ('" + tag + "-b', '" + Wsdl + "', 3005) RETURNING \"Id\"");
+            var f = Ui.Open();
+            try
+            {
+                var grid = f.Get<DataGridView>("dgvMachineDetails");
+                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(4));
+                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(8, RowOf(grid, "Machine_Name", tag)));
+                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(1, RowOf(grid, "Machine_Name", tag + "-b")));
+                Assert.DoesNotContain("Are you sure to delete this machine?", Ui.Messages);
+                Assert.Equal(a, f.Get<int>("id").ToString());
+                Assert.Equal(tag, Ui.Run(() => f.Get<TextBox>("txtMachineName").Text));
+                Assert.Equal("1", Sql("SELECT count(*) FROM dbo.\"tbl_MachineDetails\" WHERE \"Id\" = " + b));
             }
             finally { f.Close(); }
         }
@@ -428,12 +469,45 @@ namespace AdminConsole.Tests
                 // In a domain of its own: Mono's in-memory compile leaves this domain's client config unread.
                 var domain = AppDomain.CreateDomain("remote", null, AppDomain.CurrentDomain.SetupInformation);
                 domain.DoCallBack(GetRemoteDevices);
-                Assert.Equal("AudioWcfService.AudioDevices", domain.GetData("result"));
+                Assert.Contains("\"FriendlyName\":\"Microphone (Stand-in USB Audio)\"", (string)domain.GetData("result"));
             }
             finally { f.Close(); }
         }
 
         static void GetRemoteDevices() { AppDomain.CurrentDomain.SetData("result", Form1.RemoteService(Wsdl).Result); }
+
+        [Fact]
+        public void A5_GetDevicesFillsTheListAfterAMachineThatDoesNotAnswer()
+        {
+            var domain = AppDomain.CreateDomain("button", null, AppDomain.CurrentDomain.SetupInformation);
+            domain.DoCallBack(PressGetDevices);
+            Assert.StartsWith("|", (string)domain.GetData("result"));
+            Assert.Contains("Microphone (Stand-in USB Audio)", (string)domain.GetData("result"));
+        }
+
+        /// <summary>Presses Get Devices for a closed port, then for the service; the context runs the handler's continuations and keeps what they throw.</summary>
+        static void PressGetDevices()
+        {
+            var f = new Form1();
+            var context = new Context();
+            SynchronizationContext.SetSynchronizationContext(context);
+            foreach (string url in new[] { "http://127.0.0.1:9/AudioService.svc?wsdl", Wsdl })
+            {
+                f.Get<TextBox>("txtServiceURL").Text = url;
+                context.Done.Reset();
+                typeof(Form1).GetMethod("getRemDevs_Click", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(f, new object[] { f, EventArgs.Empty });
+                context.Done.WaitOne(TimeSpan.FromSeconds(60));
+            }
+            AppDomain.CurrentDomain.SetData("result", context.Error?.GetType().Name + "|" + string.Join(",", f.Get<ListView>("remoteDeviceList").Items.Cast<ListViewItem>().Select(i => i.SubItems[1].Text)));
+        }
+
+        class Context : SynchronizationContext
+        {
+            public Exception Error;
+            public ManualResetEvent Done = new ManualResetEvent(false);
+            public override void Post(SendOrPostCallback d, object state) { try { d(state); } catch (Exception e) { Error = e; } }
+            public override void OperationCompleted() { Done.Set(); }
+        }
 
         [Fact]
         public void A6_SchedulingServiceIsStartedAndStopped()

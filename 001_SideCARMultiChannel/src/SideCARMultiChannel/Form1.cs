@@ -486,8 +486,8 @@ namespace SideCARMultiChannel
             try {
                 string server = @"localhost\sql2012";
                 string database = "AudioService";
-                string user = "sa";
-                string password = "<db-password>";
+                string user = Properties.Settings.Default.SQLuser;
+                string password = Properties.Settings.Default.SQLpassword;
 
                 strConnection = "data source=" + server + "; initial catalog=" + database + "; User ID =" + user + "; password=" + password;
 
@@ -541,22 +541,22 @@ namespace SideCARMultiChannel
                 error_semaphore.Visible = true;
                 return;
             }
-            if (audioDevice_combo == null) {
+            if (audioDevice_combo.SelectedIndex == -1) {
                 field2address = "audioDevice";
                 error_semaphore.Visible = true;
                 return;
             }
-            if (format_combo == null) {
+            if (format_combo.SelectedIndex == -1) {
                 field2address = "format";
                 error_semaphore.Visible = true;
                 return;
             }
-            if (sampleRate_combo == null) {
+            if (sampleRate_combo.SelectedIndex == -1) {
                 field2address = "samplerate";
                 error_semaphore.Visible = true;
                 return;
             }
-            if (channels_combo == null) {
+            if (channels_combo.SelectedIndex == -1) {
                 field2address = "channels";
                 error_semaphore.Visible = true;
                 return;
@@ -702,8 +702,8 @@ namespace SideCARMultiChannel
             try {
                 Cursor.Current = Cursors.WaitCursor;
                 AudioEngine0.AudioInputDevices[] aIDs = wcf_obj0.GetAllAudioDevices().AudioIN;
-                // The list is cleared before the empty check, so an empty device array leaves an
-                // empty list but the grid keeps its earlier binding.
+                // The grid is bound after the empty check as well, so an empty device array also
+                // empties the grid.
                 lstInputDevices.Clear();
                 if (aIDs.Length != 0) {
                     foreach (AudioEngine0.AudioInputDevices aD in aIDs) {
@@ -716,8 +716,8 @@ namespace SideCARMultiChannel
                         inDev.Channels = aD.Channels;
                         lstInputDevices.Add(inDev);
                     }
-                    BindGrid(lstInputDevices);
                 }
+                BindGrid(lstInputDevices);
                 // When the service call throws, the cursor is not reset here and stays as the wait
                 // cursor until Windows Forms resets it.
                 Cursor.Current = Cursors.Default;
@@ -1244,15 +1244,22 @@ namespace SideCARMultiChannel
         {
             remoteDeviceList.Items.Clear();
             // RemoteService blocks on network calls and on the compile, so it runs on a pool
-            // thread to keep the form responsive. It reads the URL text when the task starts.
-            var getRemoteDevictTask = Task.Factory.StartNew(() => RemoteService(this.txtServiceURL.Text.ToString()));
+            // thread to keep the form responsive. The URL text is read here, on the form's thread.
+            string tempURI = this.txtServiceURL.Text.ToString();
+            var getRemoteDevictTask = Task.Factory.StartNew(() => RemoteService(tempURI));
             await getRemoteDevictTask.ContinueWith((ei) =>
                {
-                   if (getRemoteDevictTask.IsCompleted)
+                   // A faulted task counts as completed too, and its Result throws.
+                   if (getRemoteDevictTask.Status == TaskStatus.RanToCompletion)
                    {
                        Console.WriteLine(getRemoteDevictTask.Result.Result);
                    }
                });
+            // Back on the form's thread, the devices' JSON fills the list ("Error" means no proxy
+            // was built).
+            if (getRemoteDevictTask.Status == TaskStatus.RanToCompletion && getRemoteDevictTask.Result.Result != "Error")
+                foreach (JToken aD in JObject.Parse(getRemoteDevictTask.Result.Result)["AudioIN"])
+                    remoteDeviceList.Items.Add(new ListViewItem(new[] { (string)aD["DeviceFriendlyName"], (string)aD["FriendlyName"], (string)aD["Channels"] }));
 
         }
 
@@ -1328,8 +1335,9 @@ namespace SideCARMultiChannel
                      CultureInfo.CurrentCulture, null);
 
                 // The invocation is synchronous. Task.FromResult only wraps a value that has
-                // already been computed.
-                var result = instance.GetType().GetMethod(methodName).Invoke(instance, parameters).ToString();
+                // already been computed: the devices as JSON. The proxy is closed after the call.
+                var result = JsonConvert.SerializeObject(instance.GetType().GetMethod(methodName).Invoke(instance, parameters));
+                ((ICommunicationObject)instance).Close();
                 return Task.FromResult(result);
             }
         }
@@ -1416,14 +1424,15 @@ namespace SideCARMultiChannel
         private void dgvMachineDetails_CellContentClick_1(object sender, DataGridViewCellEventArgs e)
         {
 
-            // The Id is captured on every click, not only on the link columns. Both btnSave_Click
-            // and DeleteMachineDetail use this field.
-            id = Convert.ToInt16(dgvMachineDetails.Rows[e.RowIndex].Cells["Id"].Value.ToString());
-
-            // Columns 8/9 and 0/1 are both handled as the Edit/Delete pair. The added link columns
-            // may take either position in the grid's column order.
-            if (e.ColumnIndex == 8 || e.ColumnIndex == 9 || e.ColumnIndex == 0 || e.ColumnIndex == 1)
+            // Columns 8/9 and 0/1 are both handled as the Edit/Delete pair when they are the link
+            // columns. The added link columns may take either position in the grid's column order.
+            if (dgvMachineDetails.Columns[e.ColumnIndex] is DataGridViewLinkColumn && (e.ColumnIndex == 8 || e.ColumnIndex == 9 || e.ColumnIndex == 0 || e.ColumnIndex == 1))
             {
+                // The Id is captured only on the link columns, so a click on another row's data
+                // keeps the machine being edited. Both btnSave_Click and DeleteMachineDetail use
+                // this field.
+                id = Convert.ToInt16(dgvMachineDetails.Rows[e.RowIndex].Cells["Id"].Value.ToString());
+
                 // The form is filled from the database before a delete, so DeleteMachineDetail
                 // sends the stored values.
                 ShowMachineDetails(id);

@@ -38,5 +38,12 @@ namespace SideCARMultiChannel.Properties
 
         [ApplicationScopedSetting, DefaultSettingValue("AudioService")]
         public string InitialCatalog { get { return (string)this["InitialCatalog"]; } }
+
+        // The database account is given in the exe's config (applicationSettings), not in the code.
+        [ApplicationScopedSetting]
+        public string SQLuser { get { return (string)this["SQLuser"]; } }
+
+        [ApplicationScopedSetting]
+        public string SQLpassword { get { return (string)this["SQLpassword"]; } }
     }
 }
