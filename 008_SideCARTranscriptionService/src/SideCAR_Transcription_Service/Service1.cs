@@ -467,7 +467,7 @@ namespace SideCAR_Transcription_Service
 
             string inputString = BuildInputJson(AudioOutputJSON);
             string inputLanguage = DetectLanguageFromJSONFile(AudioOutputJSON);
-            string nextKey = "";
+            string indentedJson = "";
             JObject mainDocumentRoot = JObject.Parse(AudioOutputJSON);
 
             JObject resultsJObj = new JObject();
@@ -483,12 +483,12 @@ namespace SideCAR_Transcription_Service
                     int iStartOffset = Properties.Settings.Default.StartOffsetCol;
                     int iEndOffset = 0;
                     decimal iWordCount = 0;
-                    foreach (JToken eachstoreys in item.Values())
+                    foreach (JToken wordToken in item.Values())
                     {
                         iWordCount = iWordCount + 1;
-                        iEndOffset = iStartOffset + eachstoreys["name"].ToString().Length;
-                        eachstoreys.Last.AddAfterSelf(new JProperty("startOffset", iStartOffset));
-                        eachstoreys.Last.AddAfterSelf(new JProperty("endOffset", iEndOffset));
+                        iEndOffset = iStartOffset + wordToken["name"].ToString().Length;
+                        wordToken.Last.AddAfterSelf(new JProperty("startOffset", iStartOffset));
+                        wordToken.Last.AddAfterSelf(new JProperty("endOffset", iEndOffset));
                         iStartOffset = iEndOffset + 1;
                     }
                     AppendLog("WORDCOUNT: " + iWordCount.ToString());
@@ -505,33 +505,33 @@ namespace SideCAR_Transcription_Service
                 {
                     List<Entity> entities = new List<Entity>();
                     var entity_JSON = JsonConvert.SerializeObject(AWSHelper.DetectEntity(inputString, inputLanguage));
-                    nextKey = JToken.Parse(entity_JSON).ToString(Formatting.Indented);
-                    var temp = JsonConvert.DeserializeObject(entity_JSON);
-                    resultsJObj.Last.AddAfterSelf(new JProperty("entities", temp));
+                    indentedJson = JToken.Parse(entity_JSON).ToString(Formatting.Indented);
+                    var analysis = JsonConvert.DeserializeObject(entity_JSON);
+                    resultsJObj.Last.AddAfterSelf(new JProperty("entities", analysis));
                     AppendLog("Detected Entities ================ ");
-                    AppendLog(nextKey);
+                    AppendLog(indentedJson);
                     //--------------------------------------------
                     List<KeyPhrase> keyphrases = new List<KeyPhrase>();
                     var keyphrase_JSON = JsonConvert.SerializeObject(AWSHelper.DetectKeyPhrase(inputString, inputLanguage));
-                    nextKey = JToken.Parse(keyphrase_JSON).ToString(Formatting.Indented);
-                    temp = JsonConvert.DeserializeObject(keyphrase_JSON);
-                    resultsJObj.Last.AddAfterSelf(new JProperty("keyphrases", temp));
+                    indentedJson = JToken.Parse(keyphrase_JSON).ToString(Formatting.Indented);
+                    analysis = JsonConvert.DeserializeObject(keyphrase_JSON);
+                    resultsJObj.Last.AddAfterSelf(new JProperty("keyphrases", analysis));
                     AppendLog("Detected Key Phrases ================ ");
-                    AppendLog(nextKey);
+                    AppendLog(indentedJson);
                     //---------------------------------------------
                     var sentiment_JSON = JsonConvert.SerializeObject(AWSHelper.DetectSentiment(inputString, inputLanguage));
-                    nextKey = JToken.Parse(sentiment_JSON).ToString(Formatting.Indented);
-                    temp = JsonConvert.DeserializeObject(sentiment_JSON);
-                    resultsJObj.Last.AddAfterSelf(new JProperty("sentiment", temp));
+                    indentedJson = JToken.Parse(sentiment_JSON).ToString(Formatting.Indented);
+                    analysis = JsonConvert.DeserializeObject(sentiment_JSON);
+                    resultsJObj.Last.AddAfterSelf(new JProperty("sentiment", analysis));
                     AppendLog("Detected Sentiment ================ ");
-                    AppendLog(nextKey);
+                    AppendLog(indentedJson);
                     //---------------------------------------------
-                    var language = JsonConvert.SerializeObject(AWSHelper.DetectDominent(inputString));
-                    nextKey = JToken.Parse(language).ToString(Formatting.Indented);
-                    temp = JsonConvert.DeserializeObject(language);
-                    resultsJObj.Last.AddAfterSelf(new JProperty("language", temp));
+                    var language_JSON = JsonConvert.SerializeObject(AWSHelper.DetectDominent(inputString));
+                    indentedJson = JToken.Parse(language_JSON).ToString(Formatting.Indented);
+                    analysis = JsonConvert.DeserializeObject(language_JSON);
+                    resultsJObj.Last.AddAfterSelf(new JProperty("language", analysis));
                     AppendLog("Detected Sentiment ================ ");
-                    AppendLog(nextKey);
+                    AppendLog(indentedJson);
                 }
 
             }
@@ -553,9 +553,9 @@ namespace SideCAR_Transcription_Service
 
                 AppendLog("Building words from Json file");
 
-                foreach (string some in textCollection)
+                foreach (string wordName in textCollection)
                 {
-                    processingString = processingString + some.ToString() + " ";
+                    processingString = processingString + wordName.ToString() + " ";
                 }
                 AppendLog(@"Sentence composed as """ + processingString.ToString() + @"""");
 
