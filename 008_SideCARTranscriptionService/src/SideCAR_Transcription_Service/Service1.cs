@@ -636,23 +636,23 @@ namespace SideCAR_Transcription_Service
 
             foreach (var item in allItemCollections)
             {
-                word words = new word();
+                word newWord = new word();
                 // Items without timestamps, such as punctuation, get no duration or time.
                 if (!string.IsNullOrEmpty(Convert.ToString(item["end_time"])) && !string.IsNullOrEmpty(Convert.ToString(item["start_time"])))
                 {
-                    words.duration = Convert.ToString(Convert.ToDouble(item["end_time"]) - Convert.ToDouble(item["start_time"]));
+                    newWord.duration = Convert.ToString(Convert.ToDouble(item["end_time"]) - Convert.ToDouble(item["start_time"]));
                     // Ends up as the end time of the last timed item, used as the job duration.
-                    dDurationSeconds = Convert.ToDouble(item["start_time"]) + Convert.ToDouble(words.duration);
+                    dDurationSeconds = Convert.ToDouble(item["start_time"]) + Convert.ToDouble(newWord.duration);
                 }
 
-                words.confidence = Convert.ToString(item["alternatives"][0]["confidence"]);
-                words.name = Convert.ToString(item["alternatives"][0]["content"]);
+                newWord.confidence = Convert.ToString(item["alternatives"][0]["confidence"]);
+                newWord.name = Convert.ToString(item["alternatives"][0]["content"]);
                 if (!string.IsNullOrEmpty(Convert.ToString(item["start_time"])))
                 {
-                    words.time = Convert.ToString(item["start_time"]);
+                    newWord.time = Convert.ToString(item["start_time"]);
                 }
 
-                finalJSON.words.Add(words);
+                finalJSON.words.Add(newWord);
 
 
             }
@@ -667,10 +667,10 @@ namespace SideCAR_Transcription_Service
 
             finalJSON.job = newJobObj;
             finalJSON.format = "1.0";
-            string nextKey = JsonConvert.SerializeObject(finalJSON, Formatting.Indented);
+            string transcriptJson = JsonConvert.SerializeObject(finalJSON, Formatting.Indented);
             string MasterFileCompletePath = Properties.Settings.Default.ReturnDir + @"\" + GetFileNameFromUrl(SourceURL) + @".json";
-            File.WriteAllText(MasterFileCompletePath, nextKey);
-            rebuildMasterFile(MasterFileCompletePath, nextKey);
+            File.WriteAllText(MasterFileCompletePath, transcriptJson);
+            rebuildMasterFile(MasterFileCompletePath, transcriptJson);
         }
 
         /// <summary>
