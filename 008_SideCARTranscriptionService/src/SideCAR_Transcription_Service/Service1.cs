@@ -503,7 +503,6 @@ namespace SideCAR_Transcription_Service
                 // the output file.
                 if (((JProperty)item).Name.ToString().ToUpper() == "WORDS")
                 {
-                    List<Entity> entities = new List<Entity>();
                     var entity_JSON = JsonConvert.SerializeObject(AWSHelper.DetectEntity(inputString, inputLanguage));
                     indentedJson = JToken.Parse(entity_JSON).ToString(Formatting.Indented);
                     var analysis = JsonConvert.DeserializeObject(entity_JSON);
@@ -511,7 +510,6 @@ namespace SideCAR_Transcription_Service
                     AppendLog("Detected Entities ================ ");
                     AppendLog(indentedJson);
                     //--------------------------------------------
-                    List<KeyPhrase> keyphrases = new List<KeyPhrase>();
                     var keyphrase_JSON = JsonConvert.SerializeObject(AWSHelper.DetectKeyPhrase(inputString, inputLanguage));
                     indentedJson = JToken.Parse(keyphrase_JSON).ToString(Formatting.Indented);
                     analysis = JsonConvert.DeserializeObject(keyphrase_JSON);
