@@ -446,7 +446,7 @@ namespace SideCAR_Transcription_Service
                 {
                     processingString = processingString + chr;
                 }
-                AppendLog(@"Language found as """ + processingString.ToString() + @"""");
+                AppendLog(@"Language found as """ + processingString + @"""");
 
             }
             catch (Exception ex)
@@ -476,7 +476,7 @@ namespace SideCAR_Transcription_Service
 
             foreach (var item in mainDocumentRoot.Children())
             {
-                if (((JProperty)item).Name.ToString().ToUpper() == "WORDS")
+                if (((JProperty)item).Name.ToUpper() == "WORDS")
                 {
                     // Character offsets assume the words joined by single spaces, starting at
                     // StartOffsetCol; for example, "hi there" from 1 gives hi 1–3 and there 4–9.
@@ -501,7 +501,7 @@ namespace SideCAR_Transcription_Service
 
                 // The analysis properties go right after "words", so property order stays fixed in
                 // the output file.
-                if (((JProperty)item).Name.ToString().ToUpper() == "WORDS")
+                if (((JProperty)item).Name.ToUpper() == "WORDS")
                 {
                     var entity_JSON = JsonConvert.SerializeObject(AWSHelper.DetectEntity(inputString, inputLanguage));
                     indentedJson = JToken.Parse(entity_JSON).ToString(Formatting.Indented);
@@ -555,7 +555,7 @@ namespace SideCAR_Transcription_Service
                 {
                     processingString = processingString + wordName.ToString() + " ";
                 }
-                AppendLog(@"Sentence composed as """ + processingString.ToString() + @"""");
+                AppendLog(@"Sentence composed as """ + processingString + @"""");
 
             }
             catch (Exception ex)
