@@ -140,7 +140,7 @@ namespace AWSComprehend
                 long contentLength = new FileInfo(filePath).Length;
                 // Each part is 5 MiB (5 × 2^20 = 5,242,880 bytes), which is S3's minimum for every
                 // part except the last. A 12 MiB file goes up as parts of 5, 5 and 2 MiB.
-                long partOneSize = 5 * (long)Math.Pow(2, 20);
+                long partSize = 5 * (long)Math.Pow(2, 20);
 
                 long filePosition = 0;
 
@@ -154,7 +154,7 @@ namespace AWSComprehend
                         Key = fileName,
                         UploadId = initResponse.UploadId,
                         PartNumber = partNumber,
-                        PartSize = partOneSize,
+                        PartSize = partSize,
                         FilePosition = filePosition,
                         FilePath = filePath
                     };
@@ -166,7 +166,7 @@ namespace AWSComprehend
                     uploadResponses.Add(client.UploadPart(uploadRequest));
                     // The position moves by the full part size even for the last, shorter part.
                     // This only ends the loop.
-                    filePosition += partOneSize;
+                    filePosition += partSize;
                     partNumber++;
                 }
 
@@ -219,7 +219,7 @@ namespace AWSComprehend
             /// The key is used as given, so the caller must pass an object key, not a full URL.
             /// Returns an empty string on any error.
             /// </summary>
-            public static string ReadS3(string s3_url, string bucketName)
+            public static string ReadS3(string objectKey, string bucketName)
         {
             string result = "";
             try
@@ -229,7 +229,7 @@ namespace AWSComprehend
                 {
                     GetObjectRequest request = new GetObjectRequest();
                     request.BucketName = bucketName;
-                    request.Key = s3_url;
+                    request.Key = objectKey;
 
                     using (GetObjectResponse response = s3Client.GetObject(request))
                     {
@@ -398,19 +398,19 @@ namespace AWSComprehend
 
 
 
-                                int value;
+                                int dataStoragePolicy;
                                 // A missing key, a missing value, or a value that is not a DWORD
                                 // throws here. The catch then still returns the key set above.
                                 using (var baseKey = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
                                 using (var subKey = baseKey.OpenSubKey(@"SOFTWARE\Summit Technology Group\SideCAR Multichannel"))
-                                    value = (int)subKey.GetValue("DataStorage");
-                                Console.WriteLine("DataStorage Policy: "+value);
-                                Service1.AppendLog("DataStorage Policy: " + value);
+                                    dataStoragePolicy = (int)subKey.GetValue("DataStorage");
+                                Console.WriteLine("DataStorage Policy: "+dataStoragePolicy);
+                                Service1.AppendLog("DataStorage Policy: " + dataStoragePolicy);
 
                                    
                                 // A value below 1 deletes the job record after completion. Any
                                 // other value keeps it.
-                                if (value < 1)
+                                if (dataStoragePolicy < 1)
                                 {
                                     var deleteTranscriptionJobRequest = new DeleteTranscriptionJobRequest();
                                     deleteTranscriptionJobRequest.TranscriptionJobName = jobRandomName;
@@ -483,9 +483,9 @@ namespace AWSComprehend
 
                 foreach (var item in response.ResultList)
                 {
-                    foreach (var entity in item.KeyPhrases)
+                    foreach (var keyPhrase in item.KeyPhrases)
                     {
-                        result.Add(entity);
+                        result.Add(keyPhrase);
 
                     }
                 }
