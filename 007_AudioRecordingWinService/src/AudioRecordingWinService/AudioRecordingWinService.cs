@@ -38,7 +38,7 @@ namespace AudioRecordingWinService
 		/// The next poll is started only after the worker finishes, because the handler disables
 		/// this timer and the completion handler enables it again.
 		/// </summary>
-		public static System.Timers.Timer timer1;
+		public static System.Timers.Timer recordingTimer;
 		private static BackgroundWorker worker = new BackgroundWorker();
 
         private System.Windows.Forms.Timer LicensingTimer;
@@ -104,13 +104,13 @@ namespace AudioRecordingWinService
             {
                 AppendLog("AudioRecordingWinService started");
 
-                timer1 = new System.Timers.Timer();
-                timer1.Elapsed += new System.Timers.ElapsedEventHandler(this.EventAction1);
+                recordingTimer = new System.Timers.Timer();
+                recordingTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.recordingTimer_Elapsed);
                 // ServiceSleepTime is in minutes; for example 5 gives 5 * 60 * 1000 = 300000 ms. A
                 // missing setting converts to 0, and assigning an interval of 0 throws, which the
                 // catch below only logs.
-                timer1.Interval = Convert.ToDouble(ConfigurationManager.AppSettings["ServiceSleepTime"]) * 60 * 1000;
-                timer1.Enabled = true;
+                recordingTimer.Interval = Convert.ToDouble(ConfigurationManager.AppSettings["ServiceSleepTime"]) * 60 * 1000;
+                recordingTimer.Enabled = true;
 
                 worker.DoWork += (new System.ComponentModel.DoWorkEventHandler(backgroundWorker_DoWork));
                 worker.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(backgroundWorker_RunWorkerCompleted);
@@ -163,13 +163,13 @@ namespace AudioRecordingWinService
                 Console.WriteLine(ex.Message);
             }
         }
-		private void EventAction1(object sender, System.Timers.ElapsedEventArgs e)
+		private void recordingTimer_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
 			try
 			{
                 // Disabling the timer before RunWorkerAsync prevents an overlapping run. A second
                 // RunWorkerAsync while the worker is busy would throw.
-                timer1.Enabled = false;
+                recordingTimer.Enabled = false;
                 worker.RunWorkerAsync();
 			}
 			catch(Exception err){
@@ -180,7 +180,7 @@ namespace AudioRecordingWinService
         {
             try
             {
-                timer1.Enabled = true;
+                recordingTimer.Enabled = true;
             }
             catch (Exception err)
             {
