@@ -337,13 +337,13 @@ namespace AudioRecordingWinService
 
             // Compiling in memory loads a new assembly on every call, and .NET Framework cannot
             // unload it from the AppDomain.
-            CodeDomProvider icc = CodeDomProvider.CreateProvider("C#");
+            CodeDomProvider codeDomProvider = CodeDomProvider.CreateProvider("C#");
 
             string[] references = { "System.dll", "System.ServiceModel.dll", "System.Runtime.Serialization.dll" };
             var parameters = new System.CodeDom.Compiler.CompilerParameters(references);
             parameters.GenerateInMemory = true;
 
-            var results = icc.CompileAssemblyFromDom(parameters, ccu);
+            var results = codeDomProvider.CompileAssemblyFromDom(parameters, ccu);
             // Errors also lists warnings (mcs warns on the Task types Mono's WSDL describes).
             if (results.Errors.HasErrors)
             {
