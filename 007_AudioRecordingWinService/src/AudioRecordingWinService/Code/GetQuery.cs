@@ -135,7 +135,6 @@ namespace AudioRecordingWinService.Code
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["AudioServiceDevCon"].ToString();
             try
             {
-                string procedureName = ProcedureName;
                 int paramCount = ParamName.Length;
 
                 // The extra slot at the end holds the table-valued parameter @UDTable.
@@ -155,7 +154,7 @@ namespace AudioRecordingWinService.Code
                 }
                 
                 parameters[paramCount] = new SqlParameter("@UDTable", dt);
-                using (SqlCommand command = new SqlCommand(procedureName))
+                using (SqlCommand command = new SqlCommand(ProcedureName))
                 {
                     command.Connection = conn;
                     if (conn.State == ConnectionState.Closed)
@@ -188,7 +187,6 @@ namespace AudioRecordingWinService.Code
             conn.ConnectionString = ConfigurationManager.ConnectionStrings["AudioServiceDevCon"].ToString();
             try
             {
-                string procedureName = ProcedureName;
                 int paramCount = ParamName.Length;
 
                 // The parameter array has the same layout as in ExecuteDatatable: the named pairs
@@ -207,7 +205,7 @@ namespace AudioRecordingWinService.Code
                 }
 
                 parameters[paramCount] = new SqlParameter("@UDTable", dt);
-                using (SqlCommand command = new SqlCommand(procedureName))
+                using (SqlCommand command = new SqlCommand(ProcedureName))
                 {
                     command.Connection = conn;
                     if (conn.State == ConnectionState.Closed)
