@@ -10,12 +10,12 @@ namespace SideCAR_Automated_Conversion_Service
         /// </summary>
         static void Main()
         {
-            // Service1 is the only service hosted by this process, and Run blocks until the
+            // ConversionService is the only service hosted by this process, and Run blocks until the
             // service control manager stops it.
             ServiceBase[] ServicesToRun;
             ServicesToRun = new ServiceBase[]
             {
-                new Service1()
+                new ConversionService()
             };
             ServiceBase.Run(ServicesToRun);
         }

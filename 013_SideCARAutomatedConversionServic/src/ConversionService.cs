@@ -13,12 +13,12 @@ namespace SideCAR_Automated_Conversion_Service
 {
     //Main service code
 
-    public partial class Service1 : ServiceBase
+    public partial class ConversionService : ServiceBase
     {
         //Declarations
         public static List<string> uploadList = new List<string>();
 
-        public Service1()
+        public ConversionService()
         {
             InitializeComponent();
         }

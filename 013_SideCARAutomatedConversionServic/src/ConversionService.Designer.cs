@@ -1,6 +1,6 @@
 namespace SideCAR_Automated_Conversion_Service
 {
-    partial class Service1
+    partial class ConversionService
     {
         /// <summary> 
         /// Required designer variable.
@@ -37,7 +37,7 @@ namespace SideCAR_Automated_Conversion_Service
             this.IntervalTimer.Interval = 14400000;
             this.IntervalTimer.Elapsed += new System.Timers.ElapsedEventHandler(this.IntervalTimer_Tick);
             // 
-            // Service1
+            // ConversionService
             // 
             this.ServiceName = "Service1";
         }
