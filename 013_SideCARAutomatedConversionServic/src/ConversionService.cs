@@ -158,22 +158,22 @@ namespace SideCAR_Automated_Conversion_Service
         /// </summary>
         public static async void ConverttoMP3(int checksum)
         {
-            int thesum = 0;
+            int checksumMatches = 0;
             //VERIFY THAT THE UPLOADLIST AND CHECKSUM STILL MATCH!
             if (checksum == uploadList.Count)
             {
                 AppendLog("Checksum[" + checksum + "] == UploadList Count[" + uploadList.Count + "]");
-                thesum = 1;
+                checksumMatches = 1;
             }
             else
             {
                 AppendLog("Checksum[" + checksum + "] does not equal UploadList Count[" + uploadList.Count + "]");
-                thesum = 0;
+                checksumMatches = 0;
             }
 
             //--------IF THEY DO MATCH, CONTINUE THE PROCESS--------
             //--------BEGIN UPLOAD PROCESS HERE--------
-            if (thesum > 0)
+            if (checksumMatches > 0)
             {
                 foreach (string file in uploadList)
                 {
