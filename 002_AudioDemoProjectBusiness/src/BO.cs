@@ -10,18 +10,18 @@ namespace Audio_DemoProject.Business
 {
     /// <summary>
     /// Every method except ValidateUser and the audio getters creates its own UserRegister; only
-    /// objLog is shared per instance.
+    /// objLogin is shared per instance.
     /// </summary>
     public class BO
     {
-        LoginDataManager objLog = new LoginDataManager();
+        LoginDataManager objLogin = new LoginDataManager();
         /// <summary>
         /// Method to validate user
         /// </summary>
-        public EmployeeInfo ValidateUser(EmployeeInfo obj)
+        public EmployeeInfo ValidateUser(EmployeeInfo userObj)
         {
             // A data-layer error is thrown by ValidateUser, before any error flag can be set.
-            DataTable dt = objLog.ValidateUser(obj);
+            DataTable dt = objLogin.ValidateUser(userObj);
             EmployeeInfo resObj = new EmployeeInfo();
             // No rows returns a fresh EmployeeInfo with no error set and no role, so callers must
             // not read an empty result as a failed login.
@@ -53,12 +53,12 @@ namespace Audio_DemoProject.Business
         {
             // Passes through unchanged, so data-layer exceptions reach the caller without being
             // wrapped.
-            return objLog.Get_Audio_Details();
+            return objLogin.Get_Audio_Details();
         }
 
         public DataSet GetAudio_XmlData(string AudioId)
         {
-            return objLog.GetAudio_XmlData(AudioId);
+            return objLogin.GetAudio_XmlData(AudioId);
         }
 
         public DataSet GetUserList()
@@ -139,13 +139,13 @@ namespace Audio_DemoProject.Business
             }
             return ds;
         }
-        public string ManageServerSetting(CommonServerSetting objUser)
+        public string ManageServerSetting(CommonServerSetting objSetting)
         {
             UserRegister objRegUser = new DataLayer.UserRegister();
             string msg = "";
             try
             {
-                msg = objRegUser.ManageServerSetting(objUser);
+                msg = objRegUser.ManageServerSetting(objSetting);
             }
             catch (Exception ex)
             {
@@ -153,13 +153,13 @@ namespace Audio_DemoProject.Business
             }
             return msg;
         }
-        public DataSet GetServerSetting1(string userid)
+        public DataSet GetServerSetting1(string serverId)
         {
             DataSet ds = new DataSet();
             UserRegister objman = new DataLayer.UserRegister();
             try
             {
-                ds = objman.GetServerSetting1(userid);
+                ds = objman.GetServerSetting1(serverId);
             }
             catch (Exception ex)
             {
