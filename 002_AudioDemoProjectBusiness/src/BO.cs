@@ -73,7 +73,7 @@ namespace Audio_DemoProject.Business
             {
                 // Rethrowing with only the message drops the original exception type, inner
                 // exception and stack trace.
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
@@ -89,7 +89,7 @@ namespace Audio_DemoProject.Business
             {
                 // Failures come back as the returned string, so callers cannot tell an error from
                 // a normal result message.
-                msg = ex.Message.ToString();
+                msg = ex.Message;
             }
             return msg;
         }
@@ -103,7 +103,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
@@ -121,7 +121,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                msg = ex.Message.ToString();
+                msg = ex.Message;
             }
             return msg;
         }
@@ -135,7 +135,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
@@ -149,7 +149,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                msg = ex.Message.ToString();
+                msg = ex.Message;
             }
             return msg;
         }
@@ -163,7 +163,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
@@ -177,7 +177,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
@@ -191,7 +191,7 @@ namespace Audio_DemoProject.Business
             }
             catch (Exception ex)
             {
-                throw new Exception(ex.Message.ToString());
+                throw new Exception(ex.Message);
             }
             return ds;
         }
