@@ -110,8 +110,6 @@ namespace Audio_DemoProject.Business
         
         public string ManageAudio(AudioEvents objaudio)
         {
-            // Pagelenth is created but never read.
-            DataSet Pagelenth = new DataSet();
             UserRegister objeventman = new DataLayer.UserRegister();
             string msg = "";
             try
