@@ -18,7 +18,7 @@ namespace Audio_DemoProject.DataLayer
     {
         public DataSet GetUserList()
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -30,7 +30,7 @@ namespace Audio_DemoProject.DataLayer
                 {
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -39,7 +39,7 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
         public string ManageUserReg(CommonEmployee objUser)
         {
@@ -112,7 +112,7 @@ namespace Audio_DemoProject.DataLayer
         /// </summary>
         public DataSet GetUserList1(string userid)
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -126,7 +126,7 @@ namespace Audio_DemoProject.DataLayer
                     Sqlcmd.Parameters.AddRange(parameters);
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -135,7 +135,7 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace Audio_DemoProject.DataLayer
 
         public DataSet GetServerSetting()
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -166,7 +166,7 @@ namespace Audio_DemoProject.DataLayer
                 {
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -175,7 +175,7 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
 
         public string ManageServerSetting(CommonServerSetting objUser)
@@ -219,7 +219,7 @@ namespace Audio_DemoProject.DataLayer
 
         public DataSet GetServerSetting1(string userid)
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -234,7 +234,7 @@ namespace Audio_DemoProject.DataLayer
                     Sqlcmd.Parameters.AddRange(parameters);
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -243,7 +243,7 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
 
         /// <summary>
@@ -252,7 +252,7 @@ namespace Audio_DemoProject.DataLayer
         /// </summary>
         public DataSet GetAllowReName(string Friendlyname)
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -266,7 +266,7 @@ namespace Audio_DemoProject.DataLayer
                     Sqlcmd.Parameters.AddRange(parameters);
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -275,12 +275,12 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
 
         public DataSet GetFriendlyName()
         {
-            DataSet lstHotelUser = new DataSet();
+            DataSet ds = new DataSet();
             try
             {
 
@@ -290,7 +290,7 @@ namespace Audio_DemoProject.DataLayer
                 {
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
 
-                    lstHotelUser = ExecuteQuery(Sqlcmd);
+                    ds = ExecuteQuery(Sqlcmd);
                 }
 
             }
@@ -299,7 +299,7 @@ namespace Audio_DemoProject.DataLayer
             {
                 throw;
             }
-            return lstHotelUser;
+            return ds;
         }
     }
 }
