@@ -90,7 +90,7 @@ namespace Audio_DemoProject.DataLayer
         {
             StringWriter sw = new StringWriter();
             XmlTextWriter xw = new XmlTextWriter(sw);
-            DataTable UserData = new DataTable();
+            DataTable table = new DataTable();
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<T>));
             xmlSerializer.Serialize(xw, data);
             // The outer ToString is redundant; sr reads the whole serialized document.
@@ -101,9 +101,9 @@ namespace Audio_DemoProject.DataLayer
             // DataTable with no columns is returned.
             if (ds != null && ds.Tables.Count > 0)
             {
-                UserData = ds.Tables[0];
+                table = ds.Tables[0];
             }
-            return UserData;
+            return table;
         }
 
         /// <summary>
@@ -178,13 +178,13 @@ namespace Audio_DemoProject.DataLayer
             return ds;
         }
 
-        public string ManageServerSetting(CommonServerSetting objUser)
+        public string ManageServerSetting(CommonServerSetting objSetting)
         {
             string result = "";
-            DataTable xmlUserData;
+            DataTable xmlSettingData;
             // Serialized before try, so an exception here skips the finally and Disconnect is not
             // called.
-            xmlUserData = GetDataTableFromXML<tblServerSetting>(objUser.tblServerSettingList);
+            xmlSettingData = GetDataTableFromXML<tblServerSetting>(objSetting.tblServerSettingList);
             try
             {
                 if (Connect())
@@ -192,8 +192,8 @@ namespace Audio_DemoProject.DataLayer
 
                     SqlParameter[] parameters = new SqlParameter[2];
                     // Table parameter name must match the one declared by Qry_Save_FTPSettings.
-                    parameters[0] = new SqlParameter("@tblFTPServerSettings", xmlUserData);
-                    parameters[1] = new SqlParameter("@mode", objUser.mode);
+                    parameters[0] = new SqlParameter("@tblFTPServerSettings", xmlSettingData);
+                    parameters[1] = new SqlParameter("@mode", objSetting.mode);
 
                     string StrStoreProceduree = "Qry_Save_FTPSettings";
                     using (SqlCommand sqlcmnd = new SqlCommand(StrStoreProceduree))
@@ -217,7 +217,7 @@ namespace Audio_DemoProject.DataLayer
             return result;
         }
 
-        public DataSet GetServerSetting1(string userid)
+        public DataSet GetServerSetting1(string serverId)
         {
             DataSet ds = new DataSet();
             try
@@ -229,7 +229,7 @@ namespace Audio_DemoProject.DataLayer
                 {
                     SqlParameter[] parameters = new SqlParameter[1];
                     // Same Int32 rule as GetUserList1: null becomes 0, non-numeric text throws.
-                    parameters[0] = new SqlParameter("@id", Convert.ToInt32(userid));
+                    parameters[0] = new SqlParameter("@id", Convert.ToInt32(serverId));
 
                     Sqlcmd.Parameters.AddRange(parameters);
                     Sqlcmd.CommandType = CommandType.StoredProcedure;
