@@ -46,28 +46,28 @@ namespace Audio_DemoProject.DataLayer
         /// </summary>
         public DataSet Get_Audio_Details()
         {
-            DataSet user = null;
+            DataSet audioData = null;
             try
             {
                 Connect();
                 using (SqlCommand cmd = GetNewCommand())
                 {                    
                     cmd.CommandText = "Qry_GetAudio_WebList";
-                    user = ExecuteQuery(cmd);
+                    audioData = ExecuteQuery(cmd);
                 }
             }
             catch (MyException myex)
             {
                 throw new Exception(myex.CallError(myex.Message), myex);
             }
-            return user;
+            return audioData;
         }
         /// <summary>
         /// The id is sent as a string parameter, not converted to a number.
         /// </summary>
         public DataSet GetAudio_XmlData(string Audio_Id)
         {
-            DataSet user = null;
+            DataSet audioData = null;
             try
             {
                 Connect();
@@ -75,14 +75,14 @@ namespace Audio_DemoProject.DataLayer
                 {   
                     AddStringParameter(cmd, "@AudioId", Audio_Id);                    
                     cmd.CommandText = "QRY_LoadAudioXml_ByAudioId";
-                    user = ExecuteQuery(cmd);
+                    audioData = ExecuteQuery(cmd);
                 }
             }
             catch (MyException myex)
             {
                 throw new Exception(myex.CallError(myex.Message), myex);
             }
-            return user;
+            return audioData;
         }
 
 
