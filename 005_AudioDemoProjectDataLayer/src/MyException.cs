@@ -10,9 +10,9 @@ namespace Audio_DemoProject.DataLayer
         /// <summary>
         /// Returns "Error" followed by the given text.
         /// </summary>
-        public string CallError(string ex)
+        public string CallError(string message)
         {
-            return "Error" + ex;
+            return "Error" + message;
         }
     }
 }
