@@ -93,8 +93,7 @@ namespace Audio_DemoProject.DataLayer
             DataTable table = new DataTable();
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<T>));
             xmlSerializer.Serialize(xw, data);
-            // The outer ToString is redundant; sr reads the whole serialized document.
-            StringReader sr = new StringReader(sw.ToString().ToString());
+            StringReader sr = new StringReader(sw.ToString());
             DataSet ds = new DataSet();
             ds.ReadXml(sr);
             // An empty list yields no child rows, so ReadXml may create no table and an empty
