@@ -142,7 +142,7 @@ namespace Audio_DemoProject.DataAccess
             {
                 // Only the message text survives. The inner SqlException and its error collection
                 // are dropped.
-                throw new Exception(sqlEx.Message.ToString());
+                throw new Exception(sqlEx.Message);
             }
             finally
             {
