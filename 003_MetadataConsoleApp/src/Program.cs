@@ -31,7 +31,7 @@ namespace MetadataConsoleApp
         public static Stopwatch stopwatch = new Stopwatch();
         public static bool debugging = Properties.Settings.Default.VerboseDebugging;
         public static List<ProgramAssociatedData> ProgramAssociatedData = new List<ProgramAssociatedData>();
-        public static AbortableBackgroundWorker bgw1;
+        public static AbortableBackgroundWorker listenerWorker;
         /// <summary>
         /// This matches unpaired high or low surrogates, C0 and C1 control characters other than
         /// tab, LF and CR, and U+FEFF, U+FFFE and U+FFFF. With CheckCharacters set, the writer
@@ -75,10 +75,10 @@ namespace MetadataConsoleApp
             
             Console.WriteLine(string.Format("limitMS:{0}", limitMS));
             AppendLog("Limit:: " + limitMS.ToString());
-            System.Timers.Timer aTimer = new System.Timers.Timer();
-            aTimer.Elapsed += OnTimedEvent;
-            aTimer.Interval = limitMS;
-            aTimer.Enabled = true;
+            System.Timers.Timer closeTimer = new System.Timers.Timer();
+            closeTimer.Elapsed += OnTimedEvent;
+            closeTimer.Interval = limitMS;
+            closeTimer.Enabled = true;
             // The header record is added before the listener starts, so it is always the first
             // event and has offset 0.
             ProgramAssociatedData headerRecord = new ProgramAssociatedData {EventType = "STARTREC", Pad1 = "Recording Started", Pad2 = DateTime.Now.ToLongDateString(), Time = DateTime.Now, StartOffset = 0, Transcribe = Properties.Settings.Default.TranscribeStartRec};
@@ -90,10 +90,10 @@ namespace MetadataConsoleApp
             // not from process start.
             stopwatch.Restart();
 
-            bgw1 = new AbortableBackgroundWorker();
-            bgw1.RunWorkerAsync();
+            listenerWorker = new AbortableBackgroundWorker();
+            listenerWorker.RunWorkerAsync();
             AppendLog("BGW1 called");
-            if (bgw1.IsBusy)
+            if (listenerWorker.IsBusy)
             {
                 AppendLog("BGW1 busy = true");
             }
@@ -132,8 +132,8 @@ namespace MetadataConsoleApp
         public static void OnTimedEvent(object source, ElapsedEventArgs e)
         {
             // The listener is stopped when the limit is reached, before the file is written.
-            bgw1.Abort();
-            bgw1.Dispose();
+            listenerWorker.Abort();
+            listenerWorker.Dispose();
             WriteXMLFile(filespec, guid, taskName, format);
             AppendLog("XML Writer called");
         }
