@@ -330,36 +330,36 @@ namespace MetadataConsoleApp
 
                     // ASCII decoding turns every byte above 0x7F into '?', so non-ASCII text does
                     // not arrive intact.
-                    string[] encodedPAD = Encoding.ASCII.GetString(receiveBytes).ToString().Split('|');
+                    string[] padFields = Encoding.ASCII.GetString(receiveBytes).ToString().Split('|');
 
                     if (Program.debugging)
                     {
-                        foreach (var testpad in encodedPAD)
+                        foreach (var field in padFields)
                         {
-                            Console.WriteLine(testpad);
-                            AppendLog(testpad.ToString());
+                            Console.WriteLine(field);
+                            AppendLog(field.ToString());
                         }
                     }
 
                     // Datagrams with fewer than four '|' fields are skipped and take no index.
                     // Fields after the fourth are ignored.
-                    if (encodedPAD.Length < 4)
+                    if (padFields.Length < 4)
                     {
-                        AppendLog("Ignoring datagram with " + encodedPAD.Length + " field(s) from " + groupEp);
+                        AppendLog("Ignoring datagram with " + padFields.Length + " field(s) from " + groupEp);
                         continue;
                     }
 
-                    var listenerStopWatch = Program.stopwatch.ElapsedMilliseconds;
+                    var eventOffset = Program.stopwatch.ElapsedMilliseconds;
 
                     ProgramAssociatedData programAssociatedData = new ProgramAssociatedData
                     {
                         Index = Program.eventIndex,
-                        EventType = encodedPAD.GetValue(0).ToString(),
-                        Pad1 = encodedPAD.GetValue(1).ToString(),
-                        Pad2 = encodedPAD.GetValue(2).ToString(),
+                        EventType = padFields.GetValue(0).ToString(),
+                        Pad1 = padFields.GetValue(1).ToString(),
+                        Pad2 = padFields.GetValue(2).ToString(),
                         Time = DateTime.Now,
-                        StartOffset = listenerStopWatch,
-                        Transcribe = encodedPAD.GetValue(3).ToString()
+                        StartOffset = eventOffset,
+                        Transcribe = padFields.GetValue(3).ToString()
                     };
 
                     if (Program.debugging)
@@ -396,7 +396,7 @@ namespace MetadataConsoleApp
                             .Where(p => p.Index == programAssociatedData.Index - 1)
                             .Select(prev => prev)
                             .FirstOrDefault()
-                            .EndOffset = listenerStopWatch;
+                            .EndOffset = eventOffset;
                     }
 
                     Program.eventIndex++;
