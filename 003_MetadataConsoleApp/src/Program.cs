@@ -145,7 +145,7 @@ namespace MetadataConsoleApp
             return _invalidXMLChars.Replace(text, "");
         }
 
-        public static void WriteXMLFile(string fileName, string FileGuid, string taskName, string format)
+        public static void WriteXMLFile(string folder, string FileGuid, string taskName, string format)
         {
             try
             {
@@ -156,14 +156,14 @@ namespace MetadataConsoleApp
                     CheckCharacters = true
                 };
 
-                // fileName is used as a directory and the guid as the file name. An existing file
+                // The file is written into folder with the guid as its name. An existing file
                 // of the same name is overwritten. The event list is locked while it is written, so
                 // the listener cannot add to it meanwhile.
                 lock (ProgramAssociatedData)
-                using (XmlWriter writer = XmlWriter.Create(fileName + "\\" + FileGuid + ".xml", settings))
+                using (XmlWriter writer = XmlWriter.Create(folder + "\\" + FileGuid + ".xml", settings))
                 {
 
-                    AppendLog("Writing XML File to: " + fileName + "\\" + FileGuid + ".xml");
+                    AppendLog("Writing XML File to: " + folder + "\\" + FileGuid + ".xml");
                     // The newest event has no later event to close it, so its EndOffset is the
                     // stopwatch time at the moment of writing. With no datagrams received, this is
                     // the STARTREC record.
@@ -226,44 +226,44 @@ namespace MetadataConsoleApp
                         AppendLog("Finished with header and preamble");
                         writer.WriteStartElement("Events");
 
-                        foreach (var test in ProgramAssociatedData)
+                        foreach (var data in ProgramAssociatedData)
                         {
                             var CurrentGuid = Guid.NewGuid();
                             if (debugging)
                             {
                                 AppendLog("ATTEMPT GUID: " + CurrentGuid);
-                                AppendLog("Attempting to write: " + test.ToString());
-                                AppendLog("Cleaning to: " + RemoveInvalidXMLChars(test.ToString()));
+                                AppendLog("Attempting to write: " + data.ToString());
+                                AppendLog("Cleaning to: " + RemoveInvalidXMLChars(data.ToString()));
                             }
                             writer.WriteStartElement("Event");
                             {
                                 writer.WriteStartElement("EventId");
-                                writer.WriteString(test.Index.ToString());
+                                writer.WriteString(data.Index.ToString());
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("AudioEventType");
-                                writer.WriteString(RemoveInvalidXMLChars(test.EventType));
+                                writer.WriteString(RemoveInvalidXMLChars(data.EventType));
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("Pad1");
-                                writer.WriteString(RemoveInvalidXMLChars(test.Pad1));
+                                writer.WriteString(RemoveInvalidXMLChars(data.Pad1));
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("Pad2");
-                                writer.WriteString(RemoveInvalidXMLChars(test.Pad2));
+                                writer.WriteString(RemoveInvalidXMLChars(data.Pad2));
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("StartTime");
                                 // The short time string drops seconds, so the offsets are the
                                 // precise timing within the recording.
-                                writer.WriteString(RemoveInvalidXMLChars(test.Time.ToShortTimeString()));
+                                writer.WriteString(RemoveInvalidXMLChars(data.Time.ToShortTimeString()));
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("StartOffset");
-                                writer.WriteString(test.StartOffset.ToString());
+                                writer.WriteString(data.StartOffset.ToString());
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("EndOffset");
-                                writer.WriteString(test.EndOffset.ToString());
+                                writer.WriteString(data.EndOffset.ToString());
                                 writer.WriteEndElement();
                                 writer.WriteStartElement("Transcribe");
                                 // Transcribe is taken as text from the datagram or from settings,
                                 // so its upper-cased form is written whatever value it holds.
-                                writer.WriteString(RemoveInvalidXMLChars(test.Transcribe.ToString().ToUpper()));
+                                writer.WriteString(RemoveInvalidXMLChars(data.Transcribe.ToString().ToUpper()));
                                 writer.WriteEndElement();
                             }
                             writer.WriteEndElement();
