@@ -66,12 +66,12 @@ namespace MetadataConsoleApp
             taskName = args[4];
             format = args[5];
             AppendLog("Args Set");
-            Console.Title = "SideCAR Metadata Console Application [" + guid.ToString() + "]";
+            Console.Title = "SideCAR Metadata Console Application [" + guid + "]";
             // The timer fires AdvanceCloseTimeBuffer milliseconds before the recording limit, so
             // the file is written while the recording is still running. For example, limit 60 and
             // buffer 5000 give 60000 - 5000 = 55000 ms. If limit * 1000 is not above the buffer,
             // the interval is zero or negative and setting Timer.Interval throws.
-            var limitMS = Convert.ToInt64(((limit * 1000) - (Convert.ToInt32(Properties.Settings.Default.AdvanceCloseTimeBuffer))));
+            var limitMS = Convert.ToInt64((limit * 1000) - Properties.Settings.Default.AdvanceCloseTimeBuffer);
             
             Console.WriteLine(string.Format("limitMS:{0}", limitMS));
             AppendLog("Limit:: " + limitMS.ToString());
@@ -178,7 +178,7 @@ namespace MetadataConsoleApp
                             writer.WriteString(DateTime.Now.ToString());
                             writer.WriteEndElement();
                             writer.WriteStartElement("UserDomain");
-                            writer.WriteString(Environment.MachineName.ToString());
+                            writer.WriteString(Environment.MachineName);
                             writer.WriteEndElement();
 
                             writer.WriteStartElement("PAD1");
@@ -213,13 +213,13 @@ namespace MetadataConsoleApp
                             writer.WriteEndElement();
 
                             writer.WriteStartElement("Reference");
-                            writer.WriteString(FileGuid.ToString());
+                            writer.WriteString(FileGuid);
                             writer.WriteEndElement();
 
                             writer.WriteStartElement("Expiration");
                             // The expiration is measured from the time of writing, not from the
                             // start of the recording.
-                            writer.WriteString(DateTime.Now.AddDays(Convert.ToDouble(Properties.Settings.Default.ExpirationDays)).ToString());
+                            writer.WriteString(DateTime.Now.AddDays(Properties.Settings.Default.ExpirationDays).ToString());
                             writer.WriteEndElement();
                         }
                         writer.WriteEndElement();
@@ -263,7 +263,7 @@ namespace MetadataConsoleApp
                                 writer.WriteStartElement("Transcribe");
                                 // Transcribe is taken as text from the datagram or from settings,
                                 // so its upper-cased form is written whatever value it holds.
-                                writer.WriteString(RemoveInvalidXMLChars(data.Transcribe.ToString().ToUpper()));
+                                writer.WriteString(RemoveInvalidXMLChars(data.Transcribe.ToUpper()));
                                 writer.WriteEndElement();
                             }
                             writer.WriteEndElement();
@@ -330,14 +330,14 @@ namespace MetadataConsoleApp
 
                     // ASCII decoding turns every byte above 0x7F into '?', so non-ASCII text does
                     // not arrive intact.
-                    string[] padFields = Encoding.ASCII.GetString(receiveBytes).ToString().Split('|');
+                    string[] padFields = Encoding.ASCII.GetString(receiveBytes).Split('|');
 
                     if (Program.debugging)
                     {
                         foreach (var field in padFields)
                         {
                             Console.WriteLine(field);
-                            AppendLog(field.ToString());
+                            AppendLog(field);
                         }
                     }
 
