@@ -394,7 +394,6 @@ namespace MetadataConsoleApp
                         // record.
                         Program.ProgramAssociatedData
                             .Where(p => p.Index == programAssociatedData.Index - 1)
-                            .Select(prev => prev)
                             .FirstOrDefault()
                             .EndOffset = eventOffset;
                     }
