@@ -310,7 +310,7 @@ namespace XMLWcfService
 
             AppendLog(string.Format("limit:{0}",limit));
             int limitMS = limit * 1000;
-            long compHold = Convert.ToInt64(limitMS - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]));
+            long listenLimitMS = Convert.ToInt64(limitMS - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]));
             AppendLog(string.Format("limitMS:{0}",limitMS));
 
             // Create a START RECORD entry before listening for events
@@ -333,7 +333,7 @@ namespace XMLWcfService
             {
                 AppendLog(string.Format("port:{0}",port));
 
-                while (stopwatch.ElapsedMilliseconds < compHold && loopBreak == 0)
+                while (stopwatch.ElapsedMilliseconds < listenLimitMS && loopBreak == 0)
                 {
                     AppendLog("Listening for Events over UDP");
                     AppendLog(string.Format("loopBreak:{0}",loopBreak));
@@ -344,11 +344,11 @@ namespace XMLWcfService
                     // Wait for a datagram only as long as the limit allows, so the loop ends at the
                     // limit even when none comes.
                     Task<UdpReceiveResult> receive = udpClient.ReceiveAsync();
-                    if (!receive.Wait((int)Math.Max(0, compHold - stopwatch.ElapsedMilliseconds))) break;
+                    if (!receive.Wait((int)Math.Max(0, listenLimitMS - stopwatch.ElapsedMilliseconds))) break;
                     byte[] receiveBytes = receive.Result.Buffer;
                     AppendLog("Receiving Data");
 
-                    AppendLog(string.Format("ElapsedTime(MS):{0}|Time Limit(MS):{1}",stopwatch.ElapsedMilliseconds,compHold));
+                    AppendLog(string.Format("ElapsedTime(MS):{0}|Time Limit(MS):{1}",stopwatch.ElapsedMilliseconds,listenLimitMS));
 
                     string returningData = Encoding.ASCII.GetString(receiveBytes).ToString();
 
@@ -358,7 +358,7 @@ namespace XMLWcfService
                     // Datagrams with fewer than three '|' fields are skipped and take no index.
                     if (words.Length < 3) continue;
 
-                    long offsetIndex = stopwatch.ElapsedMilliseconds;
+                    long eventOffset = stopwatch.ElapsedMilliseconds;
 
                     ProgramAssociatedData programAssociatedData = new ProgramAssociatedData()
                     {
@@ -367,7 +367,7 @@ namespace XMLWcfService
                         Pad1 = words.GetValue(1).ToString(),
                         Pad2 = words.GetValue(2).ToString(),
                         Time = DateTime.Now,
-                        StartOffset = offsetIndex
+                        StartOffset = eventOffset
                     };
                     AppendLog(string.Format("programAssociatedData:{0}", programAssociatedData.ToString()));
 
@@ -378,7 +378,7 @@ namespace XMLWcfService
                                   select p)
                                   .Select(prev => prev)
                                   .FirstOrDefault();
-                    prevEntry.EndOffset = offsetIndex;
+                    prevEntry.EndOffset = eventOffset;
 
                     eventIndex++;
                     AppendLog(string.Format("pad Count:{0}",ProgramAssociatedData.Count));
@@ -397,7 +397,7 @@ namespace XMLWcfService
                 string xmlPath = SidecarPath(fileName, FileGuid);
                 AppendLog("Writing XML File to: " + xmlPath);
 
-                // update last event with compHold val
+                // close the last event at the time of writing
                 this.ProgramAssociatedData.Last().EndOffset = stopwatch.ElapsedMilliseconds;
 
                 settings = new XmlWriterSettings();
