@@ -302,7 +302,7 @@ namespace XMLWcfService
             writer.WriteEndElement();
         }
 
-        public void ServerThread(int port, String fileName,String format, int samplerate, int channels, String ID, int limit, string portno, string taskname, int taskid)
+        public void ServerThread(int port, String folder,String format, int samplerate, int channels, String ID, int limit, string portno, string taskname, int taskid)
         {
             AppendLog("UDP Thread started");
             AppendLog("XML close time = " + Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]));
@@ -387,14 +387,14 @@ namespace XMLWcfService
                 loopBreak = 0;
                 udpClient.Close();
             }
-            WriteXMLFile(fileName,format, samplerate, channels, ID, limit, portno, taskname, taskid);
+            WriteXMLFile(folder,format, samplerate, channels, ID, limit, portno, taskname, taskid);
         }
 
-        public void WriteXMLFile(String fileName,String format,int samplerate,int channels,String ID,int limit,string portno,string taskname,int taskid)
+        public void WriteXMLFile(String folder,String format,int samplerate,int channels,String ID,int limit,string portno,string taskname,int taskid)
         {
             try
             {
-                string xmlPath = SidecarPath(fileName, FileGuid);
+                string xmlPath = SidecarPath(folder, FileGuid);
                 AppendLog("Writing XML File to: " + xmlPath);
 
                 // close the last event at the time of writing
