@@ -310,7 +310,7 @@ namespace XMLWcfService
 
             AppendLog(string.Format("limit:{0}",limit));
             int limitMS = limit * 1000;
-            long listenLimitMS = Convert.ToInt64(limitMS - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]));
+            long listenLimitMS = limitMS - Convert.ToInt32(ConfigurationManager.AppSettings["XMLclosetime"]);
             AppendLog(string.Format("limitMS:{0}",limitMS));
 
             // Create a START RECORD entry before listening for events
@@ -350,7 +350,7 @@ namespace XMLWcfService
 
                     AppendLog(string.Format("ElapsedTime(MS):{0}|Time Limit(MS):{1}",stopwatch.ElapsedMilliseconds,listenLimitMS));
 
-                    string returningData = Encoding.ASCII.GetString(receiveBytes).ToString();
+                    string returningData = Encoding.ASCII.GetString(receiveBytes);
 
                     string[] words = returningData.Split(new char[] { '|' });
                     AppendLog("Incoming String Received: "+ returningData);
@@ -418,7 +418,7 @@ namespace XMLWcfService
 
 
                 writer.WriteStartElement("UserDomain");
-                writer.WriteString(Environment.MachineName.ToString());
+                writer.WriteString(Environment.MachineName);
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("PAD1");
