@@ -376,7 +376,6 @@ namespace XMLWcfService
                     var prevEntry = (from p in this.ProgramAssociatedData
                                   where p.Index == programAssociatedData.Index - 1
                                   select p)
-                                  .Select(prev => prev)
                                   .FirstOrDefault();
                     prevEntry.EndOffset = eventOffset;
 
