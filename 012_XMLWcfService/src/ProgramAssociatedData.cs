@@ -14,7 +14,7 @@ namespace XMLWcfService
 
         public override string ToString()
         {
-            string s = string.Format(
+            return string.Format(
                     "Index:{0}" +
                     "|EventType:{1}" +
                     "|Pad1:{2}" +
@@ -29,7 +29,6 @@ namespace XMLWcfService
                     Time,
                     StartOffset,
                     EndOffset);
-            return s;
         }
     }
 }
