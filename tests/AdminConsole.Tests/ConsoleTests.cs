@@ -212,7 +212,7 @@ namespace AdminConsole.Tests
             Defaults();
             var f = Ui.Open();
             // Each box is ticked on its own page, as a user does: Settings, then Recording Instances.
-            f.Press("metroTile5_Click");
+            f.Press("settingsTile_Click");
             Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked = true);
             Ui.Run(() => { f.Get<TabControl>("metroTabControl1").SelectTab(4); f.Get<CheckBox>("defPortbox").Checked = true; });
             f.Close();
@@ -224,7 +224,7 @@ namespace AdminConsole.Tests
                 Assert.Equal("True True", Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked + " " + f.Get<CheckBox>("defPortbox").Checked));
                 Assert.Equal("3005", Ui.Run(() => f.Get<TextBox>("txtPortNumber").Text));
                 Assert.Equal("local", Settings["LicensingMethod"]);
-                f.Press("metroTile5_Click");
+                f.Press("settingsTile_Click");
                 Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked = false);
                 f.Close();
                 Ui.Run(() => Settings.Reload());

@@ -203,10 +203,10 @@ namespace SideCARMultiChannel
             storageMeterCalc.Enabled = true;
 
             Load += Form1_Load;
-            settingsTile.Click += metroTile5_Click;
-            dashboardTile.Click += metroTile6_Click;
-            taskListTile.Click += metroTile7_Click;
-            helpTile.Click += metroTile8_Click;
+            settingsTile.Click += settingsTile_Click;
+            dashboardTile.Click += dashboardTile_Click;
+            taskListTile.Click += taskListTile_Click;
+            helpTile.Click += helpTile_Click;
             addTask.Click += addTask_Click;
             clearTask.Click += clearTask_Click;
             deleteTask.Click += deleteTask_Click;

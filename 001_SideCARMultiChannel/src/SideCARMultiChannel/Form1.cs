@@ -497,19 +497,19 @@ namespace SideCARMultiChannel
         /// The tiles select tabs by index, so reordering the tab pages changes which page each tile
         /// opens.
         /// </summary>
-        private void metroTile5_Click(object sender, EventArgs e) {
+        private void settingsTile_Click(object sender, EventArgs e) {
             metroTabControl1.SelectTab(2);
         }
 
-        private void metroTile7_Click(object sender, EventArgs e) {
+        private void taskListTile_Click(object sender, EventArgs e) {
             metroTabControl1.SelectTab(1);
         }
 
-        private void metroTile8_Click(object sender, EventArgs e) {
+        private void helpTile_Click(object sender, EventArgs e) {
             metroTabControl1.SelectTab(3);
         }
 
-        private void metroTile6_Click(object sender, EventArgs e) {
+        private void dashboardTile_Click(object sender, EventArgs e) {
             metroTabControl1.SelectTab(5);
         }
         #endregion
