@@ -378,7 +378,7 @@ namespace AdminConsole.Tests
                 Assert.Equal("False Link", Ui.Run(() => grid.Columns[0].Visible + " " + grid.Columns[8].GetType().Name.Replace("DataGridView", "").Replace("Column", "")));
                 int row = RowOf(grid, "Machine_Name", tag);
                 Assert.True(row >= 0);
-                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(8, row));
+                f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(8, row));
                 Assert.Equal(Wsdl, Ui.Run(() => f.Get<TextBox>("txtServiceURL").Text));
                 Assert.Equal("Update", Ui.Run(() => f.Get<Control>("btnSave").Text));
                 Ui.Run(() => f.Get<TextBox>("txtMachineName").Text = tag + "-renamed");
@@ -386,7 +386,7 @@ namespace AdminConsole.Tests
                 Assert.Equal("This SideCAR is only licensed for 0 instances. Please contact our sales team to upgrade the license. Click on the Help and Support tab for more information.", Ui.Messages.Last());
                 Assert.Contains(tag, Column(grid, "Machine_Name"));
 
-                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(9, row));
+                f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(9, row));
                 Assert.Equal("Are you sure to delete this machine?", Ui.Messages.Last());
                 Assert.DoesNotContain(tag, Column(grid, "Machine_Name"));
                 Assert.Equal("0", Sql("SELECT count(*) FROM dbo.\"tbl_MachineDetails\" WHERE \"Machine_Name\" = '" + tag + "'"));
@@ -404,8 +404,8 @@ namespace AdminConsole.Tests
             {
                 var grid = f.Get<DataGridView>("dgvMachineDetails");
                 Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(4));
-                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(8, RowOf(grid, "Machine_Name", tag)));
-                f.Call("dgvMachineDetails_CellContentClick_1", grid, new DataGridViewCellEventArgs(1, RowOf(grid, "Machine_Name", tag + "-b")));
+                f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(8, RowOf(grid, "Machine_Name", tag)));
+                f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(1, RowOf(grid, "Machine_Name", tag + "-b")));
                 Assert.DoesNotContain("Are you sure to delete this machine?", Ui.Messages);
                 Assert.Equal(a, f.Get<int>("id").ToString());
                 Assert.Equal(tag, Ui.Run(() => f.Get<TextBox>("txtMachineName").Text));

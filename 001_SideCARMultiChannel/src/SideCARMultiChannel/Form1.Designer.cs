@@ -217,7 +217,7 @@ namespace SideCARMultiChannel
             getRemDevs.Click += getRemDevs_Click;
             dgvInputDevices.CellContentClick += dgvInputDevices_CellContentClick;
             dgvSelectedDevices.CellContentClick += dgvSelectedDevices_CellContentClick;
-            dgvMachineDetails.CellContentClick += dgvMachineDetails_CellContentClick_1;
+            dgvMachineDetails.CellContentClick += dgvMachineDetails_CellContentClick;
             defPortbox.CheckedChanged += defPortbox_CheckedChanged;
             displaytlmetro.DataBindings.Add(new Binding("Checked", Properties.Settings.Default, "displayTL", true, DataSourceUpdateMode.OnPropertyChanged));
             defPortbox.DataBindings.Add(new Binding("Checked", Properties.Settings.Default, "useDefPort", true, DataSourceUpdateMode.OnPropertyChanged));

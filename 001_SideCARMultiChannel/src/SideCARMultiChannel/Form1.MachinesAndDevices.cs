@@ -565,7 +565,7 @@ namespace SideCARMultiChannel
                 txtPortNumber.Clear();
             }
         }
-        private void dgvMachineDetails_CellContentClick_1(object sender, DataGridViewCellEventArgs e)
+        private void dgvMachineDetails_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
 
             // Columns 8/9 and 0/1 are both handled as the Edit/Delete pair when they are the link
