@@ -129,7 +129,7 @@ namespace AdminConsole.Tests
                 Assert.Equal(meter.Value <= 50 ? "Blue" : meter.Value <= 80 ? "Yellow" : "Red", meter.ProgressColor.Name);
                 Assert.Equal("contact@vendor.example", Ui.Run(() => f.Get<Control>("sales_email").Text));
                 Assert.Equal("Task List", Ui.Run(() => f.Get<Control>("taskListTile").Text));
-                Assert.Equal(0, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
+                Assert.Equal(0, Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectedIndex));
             }
             finally { f.Close(); }
         }
@@ -214,13 +214,13 @@ namespace AdminConsole.Tests
             // Each box is ticked on its own page, as a user does: Settings, then Recording Instances.
             f.Press("settingsTile_Click");
             Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked = true);
-            Ui.Run(() => { f.Get<TabControl>("metroTabControl1").SelectTab(4); f.Get<CheckBox>("defPortbox").Checked = true; });
+            Ui.Run(() => { f.Get<TabControl>("mainTabControl").SelectTab(4); f.Get<CheckBox>("defPortbox").Checked = true; });
             f.Close();
             Ui.Run(() => Settings.Reload());
             f = Ui.Open();
             try
             {
-                Assert.Equal(1, Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex));
+                Assert.Equal(1, Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectedIndex));
                 Assert.Equal("True True", Ui.Run(() => f.Get<CheckBox>("displaytlmetro").Checked + " " + f.Get<CheckBox>("defPortbox").Checked));
                 Assert.Equal("3005", Ui.Run(() => f.Get<TextBox>("txtPortNumber").Text));
                 Assert.Equal("local", Settings["LicensingMethod"]);
@@ -230,7 +230,7 @@ namespace AdminConsole.Tests
                 Ui.Run(() => Settings.Reload());
                 f = Ui.Open();
                 // The port box, not changed in that run, is kept.
-                Assert.Equal("0 True", Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectedIndex + " " + f.Get<CheckBox>("defPortbox").Checked));
+                Assert.Equal("0 True", Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectedIndex + " " + f.Get<CheckBox>("defPortbox").Checked));
             }
             finally { f.Close(); Defaults(); }
         }
@@ -335,7 +335,7 @@ namespace AdminConsole.Tests
             {
                 Ui.Run(() =>
                 {
-                    f.Get<TabControl>("metroTabControl1").SelectTab(1);
+                    f.Get<TabControl>("mainTabControl").SelectTab(1);
                     f.Get<ComboBox>("audioDevice_combo").SelectedValue = tag;
                     f.Get<TextBox>("taskName_txt").Text = name == "" ? "" : tag;
                     f.Get<TextBox>("filePath_txt").Text = path;
@@ -374,7 +374,7 @@ namespace AdminConsole.Tests
             try
             {
                 var grid = f.Get<DataGridView>("dgvMachineDetails");
-                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(4));
+                Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectTab(4));
                 Assert.Equal("False Link", Ui.Run(() => grid.Columns[0].Visible + " " + grid.Columns[8].GetType().Name.Replace("DataGridView", "").Replace("Column", "")));
                 int row = RowOf(grid, "Machine_Name", tag);
                 Assert.True(row >= 0);
@@ -403,7 +403,7 @@ namespace AdminConsole.Tests
             try
             {
                 var grid = f.Get<DataGridView>("dgvMachineDetails");
-                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(4));
+                Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectTab(4));
                 f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(8, RowOf(grid, "Machine_Name", tag)));
                 f.Call("dgvMachineDetails_CellContentClick", grid, new DataGridViewCellEventArgs(1, RowOf(grid, "Machine_Name", tag + "-b")));
                 Assert.DoesNotContain("Are you sure to delete this machine?", Ui.Messages);
@@ -461,7 +461,7 @@ namespace AdminConsole.Tests
             var f = Ui.Open();
             try
             {
-                Ui.Run(() => f.Get<TabControl>("metroTabControl1").SelectTab(2));
+                Ui.Run(() => f.Get<TabControl>("mainTabControl").SelectTab(2));
                 Assert.Contains("Mic " + tag, Ui.Run(() => f.Get<ComboBox>("audioDevice_combo").Items.Cast<System.Data.DataRowView>().Select(r => (string)r["FriendlyName"]).ToList()));
                 Assert.Contains(tag, Column(f.Get<DataGridView>("dgvSelectedDevices"), "ProductGuid"));
                 Assert.Contains("Microphone (Stand-in USB Audio)", Column(f.Get<DataGridView>("dgvInputDevices"), "FriendlyName"));

@@ -65,8 +65,8 @@ namespace SideCARMultiChannel
             runatlogin = new MetroCheckBox(); displaytlmetro = new MetroCheckBox(); showGUIDs = new MetroCheckBox(); defPortbox = new MetroCheckBox(); ASIenable = new MetroCheckBox();
             error_semaphore = new MetroLink(); support_website_url = new MetroLink(); lblErrMsg = new MetroLink();
             settingsTile = new MetroTile(); dashboardTile = new MetroTile(); taskListTile = new MetroTile(); helpTile = new MetroTile();
-            metroTabControl1 = new MetroTabControl(); metroTabPage1 = new MetroTabPage(); metroTabPage2 = new MetroTabPage(); metroTabPage3 = new MetroTabPage();
-            metroTabPage4 = new MetroTabPage(); metroTabPage5 = new MetroTabPage(); metroTabPage6 = new MetroTabPage(); metroTabPage7 = new MetroTabPage();
+            mainTabControl = new MetroTabControl(); taskListPage = new MetroTabPage(); homePage = new MetroTabPage(); settingsPage = new MetroTabPage();
+            dashboardPage = new MetroTabPage(); licensePage = new MetroTabPage(); helpPage = new MetroTabPage(); recordingInstancesPage = new MetroTabPage();
             limit_numeric = new NumericUpDown(); startTime_picker = new DateTimePicker();
             folderBrowserDialog1 = new FolderBrowserDialog(); REGFileDialog = new OpenFileDialog();
             startImage = new PictureBox(); support_logo = new PictureBox();
@@ -81,12 +81,13 @@ namespace SideCARMultiChannel
             foreach (var tile in new[] { dashboardTile, taskListTile, settingsTile, helpTile }) tile.Height = 70;
             Table(tableLayoutPanel13, 4, dashboardTile, taskListTile, settingsTile, helpTile);
             for (int i = 0; i < 4; i++) tableLayoutPanel13.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
-            Table(tableLayoutPanel1, 1, tableLayoutPanel13, metroTabControl1);
+            Table(tableLayoutPanel1, 1, tableLayoutPanel13, mainTabControl);
             tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 80));
             tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
-            metroTabControl1.TabPages.AddRange(new TabPage[] { metroTabPage2, metroTabPage1, metroTabPage3, metroTabPage6, metroTabPage7, metroTabPage4, metroTabPage5 });
+            mainTabControl.TabPages.AddRange(new TabPage[] { homePage, taskListPage, settingsPage, helpPage, recordingInstancesPage, dashboardPage, licensePage });
             string[] pageTexts = { "Home", "Task List", "Settings", "Help and Support", "Recording Instances", "Dashboard", "License" };
-            for (int i = 0; i < 7; i++) { var p = metroTabControl1.TabPages[i]; p.Name = "metroTabPage" + new[] { 2, 1, 3, 6, 7, 4, 5 }[i]; p.Text = pageTexts[i]; p.Padding = new Padding(8); }
+            string[] pageNames = { "homePage", "taskListPage", "settingsPage", "helpPage", "recordingInstancesPage", "dashboardPage", "licensePage" };
+            for (int i = 0; i < 7; i++) { var p = mainTabControl.TabPages[i]; p.Name = pageNames[i]; p.Text = pageTexts[i]; p.Padding = new Padding(8); }
 
             // 0 Home
             startImage.Image = Properties.Resources.summit_mts_text_square;
@@ -98,7 +99,7 @@ namespace SideCARMultiChannel
             groupBox1.Height = 200;
             announcementBrowser.Dock = DockStyle.Fill;
             groupBox1.Controls.Add(announcementBrowser);
-            metroTabPage2.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, metroLabel9, exp_label, metroLabel4, cliID, groupBox1));
+            homePage.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, metroLabel9, exp_label, metroLabel4, cliID, groupBox1));
             tableLayoutPanel11.SetColumnSpan(groupBox1, 2);
 
             // 1 Task list: the task form, its buttons and the task grid
@@ -122,7 +123,7 @@ namespace SideCARMultiChannel
             error_semaphore.Visible = false;
             Table(tableLayoutPanel6, 4, addTask, deleteTask, clearTask, error_semaphore);
             Table(tableLayoutPanel4, 1, tableLayoutPanel3, tableLayoutPanel6);
-            metroTabPage1.Controls.Add(Table(tableLayoutPanel2, 1, tableLayoutPanel4, Grid(dataTaskView)));
+            taskListPage.Controls.Add(Table(tableLayoutPanel2, 1, tableLayoutPanel4, Grid(dataTaskView)));
             tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             // 2 Settings, with the audio devices beside them
@@ -138,7 +139,7 @@ namespace SideCARMultiChannel
             splitContainer1.Dock = DockStyle.Fill;
             splitContainer1.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
             splitContainer1.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
-            metroTabPage3.Controls.Add(splitContainer1);
+            settingsPage.Controls.Add(splitContainer1);
 
             // 3 Help & support
             support_logo.SizeMode = PictureBoxSizeMode.Zoom;
@@ -149,7 +150,7 @@ namespace SideCARMultiChannel
             Table(tableLayoutPanel17, 2, sales_email, support_email);
             foreach (var t in new[] { tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17 })
             { t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); }
-            metroTabPage6.Controls.Add(Table(tableLayoutPanel14, 1, support_logo, tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17, support_website_url));
+            helpPage.Controls.Add(Table(tableLayoutPanel14, 1, support_logo, tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17, support_website_url));
 
             // 4 Recording instances (machines) and a machine's devices
             metroLabel1.Text = "Metadata Service URL";
@@ -161,7 +162,7 @@ namespace SideCARMultiChannel
             remoteDeviceList.Columns.AddRange(new[] { columnHeader1, columnHeader2, columnHeader3 });
             txtRemarks.Multiline = true;
             txtRemarks.Height = 40;
-            metroTabPage7.Controls.Add(Table(tableLayoutPanel18, 4,
+            recordingInstancesPage.Controls.Add(Table(tableLayoutPanel18, 4,
                 instanceNameLBL, txtMachineName, availDevsLBL, getRemDevs,
                 serviceAddressLBL, txtServiceURL, remoteDeviceList, null,
                 metroLabel1, metadataServiceUrlTxt, null, null,
@@ -181,7 +182,7 @@ namespace SideCARMultiChannel
             circularProgressBar2.Text = "Transcription";
             metroLabel2.Text = "Billing";
             metroButton2.Text = "Billing portal";
-            metroTabPage4.Controls.Add(Table(tableLayoutPanel12, 4,
+            dashboardPage.Controls.Add(Table(tableLayoutPanel12, 4,
                 storageMeter, channelsMeter, circularProgressBar2, billingCal,
                 learnCompliance, increaseChannels, upgradeCloud, metroButton2, null, null, null, metroLabel2));
             billingCal.Dock = DockStyle.None;
@@ -193,7 +194,7 @@ namespace SideCARMultiChannel
             browse4lic.Text = "...";
             reg_btn.Text = "Register";
             activate_lic.Text = "Activate"; deactivate_lic.Text = "Deactivate"; manage_license_btn.Text = "Manage"; cancel_btn_lic.Text = "Cancel";
-            metroTabPage5.Controls.Add(Table(tableLayoutPanel9, 4,
+            licensePage.Controls.Add(Table(tableLayoutPanel9, 4,
                 metroLabel11, cpuid_box, copy2clipboard, null,
                 metroLabel12, serial_text, null, null,
                 null, regfile_path, browse4lic, reg_btn,
@@ -226,7 +227,7 @@ namespace SideCARMultiChannel
             storageMeterCalc.Tick += storageMeterCalc_Tick;
             audioDevice_combo.SelectedIndexChanged += audioDevice_combo_SelectedIndexChanged;
             language_selector.SelectedIndexChanged += language_selector_SelectedIndexChanged;
-            metroTabControl1.Selected += metroTabControl1_Selected;
+            mainTabControl.Selected += mainTabControl_Selected;
             dataTaskView.CellClick += dataTaskView_CellClick;
 
             // Mono binds a grid again when its window is made (on a hidden tab page: when first shown),

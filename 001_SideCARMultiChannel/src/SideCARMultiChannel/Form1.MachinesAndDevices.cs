@@ -864,11 +864,11 @@ namespace SideCARMultiChannel
         }
 
 
-        private void metroTabControl1_Selected(object sender, TabControlEventArgs e)
+        private void mainTabControl_Selected(object sender, TabControlEventArgs e)
         {
             // The machine list for the combo is reloaded every time this tab is selected, so edits
             // made on other tabs show up.
-            if (e.TabPage.Name == "metroTabPage1")
+            if (e.TabPage.Name == "taskListPage")
             {
                 LoadMachineDevices();
             }

@@ -93,11 +93,11 @@ namespace SideCARMultiChannel
         private MetroButton clearTask;
         private MetroButton deleteTask;
         private MetroButton addTask;
-        private MetroTabControl metroTabControl1;
-        private MetroTabPage metroTabPage1;
-        private MetroTabPage metroTabPage2;
-        private MetroTabPage metroTabPage3;
-        private MetroTabPage metroTabPage4;
+        private MetroTabControl mainTabControl;
+        private MetroTabPage taskListPage;
+        private MetroTabPage homePage;
+        private MetroTabPage settingsPage;
+        private MetroTabPage dashboardPage;
         private NumericUpDown limit_numeric;
         private DateTimePicker startTime_picker;
         private MetroLink error_semaphore;
@@ -112,7 +112,7 @@ namespace SideCARMultiChannel
         private MetroTile dashboardTile;
         private MetroTile taskListTile;
         private MetroTile helpTile;
-        private MetroTabPage metroTabPage5;
+        private MetroTabPage licensePage;
         private MetroButton reg_btn;
         private MetroTextBox cpuid_box;
         private MetroTextBox regfile_path;
@@ -149,12 +149,12 @@ namespace SideCARMultiChannel
         private MetroButton manage_license_btn;
         private MetroButton deactivate_lic;
         private MetroButton activate_lic;
-        private MetroTabPage metroTabPage6;
+        private MetroTabPage helpPage;
         private TableLayoutPanel tableLayoutPanel18;
         private MetroLabel portLBL;
         private MetroTextBox portNo;
         private MetroButton cancel_btn_lic;
-        private MetroTabPage metroTabPage7;
+        private MetroTabPage recordingInstancesPage;
         private MetroButton btnCancel;
         private MetroButton btnSave;
         private MetroTextBox txtRemarks;
@@ -346,9 +346,9 @@ namespace SideCARMultiChannel
             getTotalCapacity();
             lblErrMsg.Text = string.Empty;
             if (Properties.Settings.Default.displayTL) {
-                metroTabControl1.SelectTab(1);
+                mainTabControl.SelectTab(1);
             } else {
-                metroTabControl1.SelectTab(0);
+                mainTabControl.SelectTab(0);
             }
             if (Properties.Settings.Default.useDefPort) {
                 txtPortNumber.Text = defPort.ToString();
@@ -498,19 +498,19 @@ namespace SideCARMultiChannel
         /// opens.
         /// </summary>
         private void settingsTile_Click(object sender, EventArgs e) {
-            metroTabControl1.SelectTab(2);
+            mainTabControl.SelectTab(2);
         }
 
         private void taskListTile_Click(object sender, EventArgs e) {
-            metroTabControl1.SelectTab(1);
+            mainTabControl.SelectTab(1);
         }
 
         private void helpTile_Click(object sender, EventArgs e) {
-            metroTabControl1.SelectTab(3);
+            mainTabControl.SelectTab(3);
         }
 
         private void dashboardTile_Click(object sender, EventArgs e) {
-            metroTabControl1.SelectTab(5);
+            mainTabControl.SelectTab(5);
         }
         #endregion
 
