@@ -42,12 +42,12 @@ namespace SideCARMultiChannel
             tableLayoutPanel10 = new TableLayoutPanel(); tableLayoutPanel11 = new TableLayoutPanel(); tableLayoutPanel12 = new TableLayoutPanel();
             tableLayoutPanel13 = new TableLayoutPanel(); tableLayoutPanel14 = new TableLayoutPanel(); tableLayoutPanel15 = new TableLayoutPanel();
             tableLayoutPanel16 = new TableLayoutPanel(); tableLayoutPanel17 = new TableLayoutPanel(); tableLayoutPanel18 = new TableLayoutPanel();
-            tableLayoutPanel20 = new TableLayoutPanel(); settingsubpanel = new TableLayoutPanel(); splitContainer1 = new SplitContainer();
+            tableLayoutPanel20 = new TableLayoutPanel(); settingsubpanel = new TableLayoutPanel(); settingsSplitContainer = new SplitContainer();
             filePathLBL = new MetroLabel(); channelsLBL = new MetroLabel(); formatLBL = new MetroLabel(); sampleRateLBL = new MetroLabel();
             audioDevLBL = new MetroLabel(); taskNameLBL = new MetroLabel(); startTimeLBL = new MetroLabel(); limitLBL = new MetroLabel();
             min_sec_lbl = new MetroLabel(); instanceLBL = new MetroLabel(); portLBL = new MetroLabel(); license_label = new MetroLabel();
-            metroLabel1 = new MetroLabel(); metroLabel2 = new MetroLabel(); metroLabel4 = new MetroLabel(); metroLabel9 = new MetroLabel();
-            metroLabel11 = new MetroLabel(); metroLabel12 = new MetroLabel(); exp_label = new MetroLabel(); lang_lbl = new MetroLabel();
+            metadataServiceUrlLBL = new MetroLabel(); billingLBL = new MetroLabel(); clientIdLBL = new MetroLabel(); expiresLBL = new MetroLabel();
+            machineIdLBL = new MetroLabel(); serialLBL = new MetroLabel(); exp_label = new MetroLabel(); lang_lbl = new MetroLabel();
             support_header = new MetroLabel(); sales_header = new MetroLabel(); support_telephone = new MetroLabel(); sales_telephone = new MetroLabel();
             support_email = new MetroLabel(); sales_email = new MetroLabel(); availDevsLBL = new MetroLabel(); notesLBL = new MetroLabel();
             instancePortLBL = new MetroLabel(); serviceAddressLBL = new MetroLabel(); instanceNameLBL = new MetroLabel();
@@ -58,7 +58,7 @@ namespace SideCARMultiChannel
             txtServiceURL = new MetroTextBox(); txtMachineName = new MetroTextBox(); metadataServiceUrlTxt = new MetroTextBox(); cliID = new MetroTextBox();
             clearTask = new MetroButton(); deleteTask = new MetroButton(); addTask = new MetroButton(); browse = new MetroButton();
             refreshDevs = new MetroButton(); reg_btn = new MetroButton(); browse4lic = new MetroButton(); copy2clipboard = new MetroButton();
-            metroButton1 = new MetroButton(); metroButton2 = new MetroButton(); manage_license_btn = new MetroButton(); deactivate_lic = new MetroButton();
+            supportWebsiteBtn = new MetroButton(); billingPortalBtn = new MetroButton(); manage_license_btn = new MetroButton(); deactivate_lic = new MetroButton();
             activate_lic = new MetroButton(); cancel_btn_lic = new MetroButton(); btnCancel = new MetroButton(); btnSave = new MetroButton();
             getRemDevs = new MetroButton(); learnCompliance = new MetroButton(); increaseChannels = new MetroButton(); upgradeCloud = new MetroButton();
             stopsvc = new MetroButton(); strtsvc = new MetroButton();
@@ -68,13 +68,13 @@ namespace SideCARMultiChannel
             mainTabControl = new MetroTabControl(); taskListPage = new MetroTabPage(); homePage = new MetroTabPage(); settingsPage = new MetroTabPage();
             dashboardPage = new MetroTabPage(); licensePage = new MetroTabPage(); helpPage = new MetroTabPage(); recordingInstancesPage = new MetroTabPage();
             limit_numeric = new NumericUpDown(); startTime_picker = new DateTimePicker();
-            folderBrowserDialog1 = new FolderBrowserDialog(); REGFileDialog = new OpenFileDialog();
+            outputFolderDialog = new FolderBrowserDialog(); REGFileDialog = new OpenFileDialog();
             startImage = new PictureBox(); support_logo = new PictureBox();
             dataTaskView = new DataGridView(); dgvMachineDetails = new DataGridView(); dgvInputDevices = new DataGridView(); dgvSelectedDevices = new DataGridView();
-            remoteDeviceList = new ListView(); columnHeader1 = new ColumnHeader(); columnHeader2 = new ColumnHeader(); columnHeader3 = new ColumnHeader();
+            remoteDeviceList = new ListView(); deviceHeader = new ColumnHeader(); nameHeader = new ColumnHeader(); channelsHeader = new ColumnHeader();
             storageMeter = new CircularProgressBar.CircularProgressBar(); channelsMeter = new CircularProgressBar.CircularProgressBar();
-            circularProgressBar2 = new CircularProgressBar.CircularProgressBar();
-            storageMeterCalc = new Timer(components); billingCal = new MonthCalendar(); groupBox1 = new GroupBox(); announcementBrowser = new WebBrowser();
+            transcriptionMeter = new CircularProgressBar.CircularProgressBar();
+            storageMeterCalc = new Timer(components); billingCal = new MonthCalendar(); announcementsBox = new GroupBox(); announcementBrowser = new WebBrowser();
 
             // Top tiles and the tab control; the tiles and displayTL select pages by index:
             // 0 home, 1 task list, 2 settings, 3 help & support, 4 recording instances, 5 dashboard, 6 licence.
@@ -93,14 +93,14 @@ namespace SideCARMultiChannel
             startImage.Image = Properties.Resources.summit_mts_text_square;
             startImage.SizeMode = PictureBoxSizeMode.Zoom;
             startImage.Height = 160;
-            metroLabel9.Text = "License expires:";
-            metroLabel4.Text = "Client ID";
-            groupBox1.Text = "Announcements";
-            groupBox1.Height = 200;
+            expiresLBL.Text = "License expires:";
+            clientIdLBL.Text = "Client ID";
+            announcementsBox.Text = "Announcements";
+            announcementsBox.Height = 200;
             announcementBrowser.Dock = DockStyle.Fill;
-            groupBox1.Controls.Add(announcementBrowser);
-            homePage.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, metroLabel9, exp_label, metroLabel4, cliID, groupBox1));
-            tableLayoutPanel11.SetColumnSpan(groupBox1, 2);
+            announcementsBox.Controls.Add(announcementBrowser);
+            homePage.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, expiresLBL, exp_label, clientIdLBL, cliID, announcementsBox));
+            tableLayoutPanel11.SetColumnSpan(announcementsBox, 2);
 
             // 1 Task list: the task form, its buttons and the task grid
             format_combo.Items.AddRange(new object[] { "WAV", "MP3" });
@@ -134,17 +134,17 @@ namespace SideCARMultiChannel
             refreshDevs.Text = "Refresh devices";
             Table(tableLayoutPanel7, 2, lang_lbl, language_selector);
             Table(tableLayoutPanel20, 1, strtsvc, stopsvc);
-            splitContainer1.Size = new Size(1060, 560);
-            splitContainer1.SplitterDistance = 380;
-            splitContainer1.Dock = DockStyle.Fill;
-            splitContainer1.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
-            splitContainer1.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
-            settingsPage.Controls.Add(splitContainer1);
+            settingsSplitContainer.Size = new Size(1060, 560);
+            settingsSplitContainer.SplitterDistance = 380;
+            settingsSplitContainer.Dock = DockStyle.Fill;
+            settingsSplitContainer.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
+            settingsSplitContainer.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
+            settingsPage.Controls.Add(settingsSplitContainer);
 
             // 3 Help & support
             support_logo.SizeMode = PictureBoxSizeMode.Zoom;
             support_logo.Height = 120;
-            metroButton1.Text = "Support website";
+            supportWebsiteBtn.Text = "Support website";
             Table(tableLayoutPanel15, 2, sales_header, support_header);
             Table(tableLayoutPanel16, 2, sales_telephone, support_telephone);
             Table(tableLayoutPanel17, 2, sales_email, support_email);
@@ -153,19 +153,19 @@ namespace SideCARMultiChannel
             helpPage.Controls.Add(Table(tableLayoutPanel14, 1, support_logo, tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17, support_website_url));
 
             // 4 Recording instances (machines) and a machine's devices
-            metroLabel1.Text = "Metadata Service URL";
+            metadataServiceUrlLBL.Text = "Metadata Service URL";
             btnSave.Text = "Save";
             remoteDeviceList.View = View.Details;
             remoteDeviceList.Height = 120;
-            columnHeader1.Text = "Device"; columnHeader2.Text = "Name"; columnHeader3.Text = "Channels";
-            columnHeader1.Width = columnHeader2.Width = 200;
-            remoteDeviceList.Columns.AddRange(new[] { columnHeader1, columnHeader2, columnHeader3 });
+            deviceHeader.Text = "Device"; nameHeader.Text = "Name"; channelsHeader.Text = "Channels";
+            deviceHeader.Width = nameHeader.Width = 200;
+            remoteDeviceList.Columns.AddRange(new[] { deviceHeader, nameHeader, channelsHeader });
             txtRemarks.Multiline = true;
             txtRemarks.Height = 40;
             recordingInstancesPage.Controls.Add(Table(tableLayoutPanel18, 4,
                 instanceNameLBL, txtMachineName, availDevsLBL, getRemDevs,
                 serviceAddressLBL, txtServiceURL, remoteDeviceList, null,
-                metroLabel1, metadataServiceUrlTxt, null, null,
+                metadataServiceUrlLBL, metadataServiceUrlTxt, null, null,
                 instancePortLBL, txtPortNumber, defPortbox, null,
                 notesLBL, txtRemarks, null, null,
                 btnSave, btnCancel, lblErrMsg, null,
@@ -178,25 +178,25 @@ namespace SideCARMultiChannel
             for (int i = 0; i < 6; i++) tableLayoutPanel18.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             // 5 Dashboard: storage and channel meters, billing date, upgrades
-            foreach (var m in new[] { storageMeter, channelsMeter, circularProgressBar2 }) m.Size = new Size(180, 180);
-            circularProgressBar2.Text = "Transcription";
-            metroLabel2.Text = "Billing";
-            metroButton2.Text = "Billing portal";
+            foreach (var m in new[] { storageMeter, channelsMeter, transcriptionMeter }) m.Size = new Size(180, 180);
+            transcriptionMeter.Text = "Transcription";
+            billingLBL.Text = "Billing";
+            billingPortalBtn.Text = "Billing portal";
             dashboardPage.Controls.Add(Table(tableLayoutPanel12, 4,
-                storageMeter, channelsMeter, circularProgressBar2, billingCal,
-                learnCompliance, increaseChannels, upgradeCloud, metroButton2, null, null, null, metroLabel2));
+                storageMeter, channelsMeter, transcriptionMeter, billingCal,
+                learnCompliance, increaseChannels, upgradeCloud, billingPortalBtn, null, null, null, billingLBL));
             billingCal.Dock = DockStyle.None;
 
             // 6 Licence
-            metroLabel11.Text = "Machine ID";
-            metroLabel12.Text = "Serial";
+            machineIdLBL.Text = "Machine ID";
+            serialLBL.Text = "Serial";
             copy2clipboard.Text = "Copy";
             browse4lic.Text = "...";
             reg_btn.Text = "Register";
             activate_lic.Text = "Activate"; deactivate_lic.Text = "Deactivate"; manage_license_btn.Text = "Manage"; cancel_btn_lic.Text = "Cancel";
             licensePage.Controls.Add(Table(tableLayoutPanel9, 4,
-                metroLabel11, cpuid_box, copy2clipboard, null,
-                metroLabel12, serial_text, null, null,
+                machineIdLBL, cpuid_box, copy2clipboard, null,
+                serialLBL, serial_text, null, null,
                 null, regfile_path, browse4lic, reg_btn,
                 activate_lic, deactivate_lic, manage_license_btn, cancel_btn_lic));
 

@@ -102,7 +102,7 @@ namespace SideCARMultiChannel
         private DateTimePicker startTime_picker;
         private MetroLink error_semaphore;
         private MetroButton browse;
-        private FolderBrowserDialog folderBrowserDialog1;
+        private FolderBrowserDialog outputFolderDialog;
         private TableLayoutPanel tableLayoutPanel10;
         private MetroButton refreshDevs;
         private TableLayoutPanel tableLayoutPanel11;
@@ -120,12 +120,12 @@ namespace SideCARMultiChannel
         private MetroButton browse4lic;
         private OpenFileDialog REGFileDialog;
         private MetroLabel license_label;
-        private MetroLabel metroLabel12;
-        private MetroLabel metroLabel11;
-        private MetroLabel metroLabel9;
+        private MetroLabel serialLBL;
+        private MetroLabel machineIdLBL;
+        private MetroLabel expiresLBL;
         private MetroButton copy2clipboard;
         private PictureBox startImage;
-        private MetroButton metroButton1;
+        private MetroButton supportWebsiteBtn;
         private TableLayoutPanel tableLayoutPanel14;
         private TableLayoutPanel tableLayoutPanel15;
         private MetroLabel support_header;
@@ -144,7 +144,7 @@ namespace SideCARMultiChannel
         private TableLayoutPanel tableLayoutPanel8;
         private MetroLabel instanceLBL;
         private MetroCheckBox displaytlmetro;
-        private SplitContainer splitContainer1;
+        private SplitContainer settingsSplitContainer;
         private TableLayoutPanel tableLayoutPanel9;
         private MetroButton manage_license_btn;
         private MetroButton deactivate_lic;
@@ -183,24 +183,24 @@ namespace SideCARMultiChannel
         private TableLayoutPanel tableLayoutPanel20;
         private MetroButton stopsvc;
         private MetroButton strtsvc;
-        private ColumnHeader columnHeader1;
-        private ColumnHeader columnHeader2;
-        private ColumnHeader columnHeader3;
+        private ColumnHeader deviceHeader;
+        private ColumnHeader nameHeader;
+        private ColumnHeader channelsHeader;
         private System.Windows.Forms.Timer storageMeterCalc;
         private TableLayoutPanel tableLayoutPanel7;
         private MetroLabel lang_lbl;
         private MetroComboBox language_selector;
-        private MetroLabel metroLabel1;
+        private MetroLabel metadataServiceUrlLBL;
         private MetroTextBox metadataServiceUrlTxt;
         private MetroLabel exp_label;
-        private MetroLabel metroLabel4;
+        private MetroLabel clientIdLBL;
         private MetroTextBox cliID;
         private MonthCalendar billingCal;
-        private MetroLabel metroLabel2;
-        private GroupBox groupBox1;
+        private MetroLabel billingLBL;
+        private GroupBox announcementsBox;
         private WebBrowser announcementBrowser;
-        private CircularProgressBar.CircularProgressBar circularProgressBar2;
-        private MetroButton metroButton2;
+        private CircularProgressBar.CircularProgressBar transcriptionMeter;
+        private MetroButton billingPortalBtn;
         private MetroCheckBox ASIenable;
         #endregion
 
@@ -648,10 +648,10 @@ namespace SideCARMultiChannel
         }
         #region Form Events
         private void browse_Click(object sender, EventArgs e) {
-            if (folderBrowserDialog1.ShowDialog() == DialogResult.OK) {
+            if (outputFolderDialog.ShowDialog() == DialogResult.OK) {
                 // Backslashes are doubled and a doubled separator is appended, so C:\Rec becomes
                 // C:\\Rec\\ in the text box and is stored in that form.
-                string fileLoc = folderBrowserDialog1.SelectedPath.Replace("\\", "\\\\") + "\\\\";
+                string fileLoc = outputFolderDialog.SelectedPath.Replace("\\", "\\\\") + "\\\\";
                 filePath_txt.Text = fileLoc;
             }
         }
