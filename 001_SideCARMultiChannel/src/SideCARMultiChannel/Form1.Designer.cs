@@ -36,13 +36,13 @@ namespace SideCARMultiChannel
         private void InitializeComponent()
         {
             components = new System.ComponentModel.Container();
-            tableLayoutPanel1 = new TableLayoutPanel(); tableLayoutPanel2 = new TableLayoutPanel(); tableLayoutPanel3 = new TableLayoutPanel();
-            tableLayoutPanel4 = new TableLayoutPanel(); tableLayoutPanel5 = new TableLayoutPanel(); tableLayoutPanel6 = new TableLayoutPanel();
-            tableLayoutPanel7 = new TableLayoutPanel(); tableLayoutPanel8 = new TableLayoutPanel(); tableLayoutPanel9 = new TableLayoutPanel();
-            tableLayoutPanel10 = new TableLayoutPanel(); tableLayoutPanel11 = new TableLayoutPanel(); tableLayoutPanel12 = new TableLayoutPanel();
-            tableLayoutPanel13 = new TableLayoutPanel(); tableLayoutPanel14 = new TableLayoutPanel(); tableLayoutPanel15 = new TableLayoutPanel();
-            tableLayoutPanel16 = new TableLayoutPanel(); tableLayoutPanel17 = new TableLayoutPanel(); tableLayoutPanel18 = new TableLayoutPanel();
-            tableLayoutPanel20 = new TableLayoutPanel(); settingsubpanel = new TableLayoutPanel(); settingsSplitContainer = new SplitContainer();
+            mainLayout = new TableLayoutPanel(); taskListLayout = new TableLayoutPanel(); taskFieldsLayout = new TableLayoutPanel();
+            taskFormLayout = new TableLayoutPanel(); limitLayout = new TableLayoutPanel(); taskButtonsLayout = new TableLayoutPanel();
+            languageLayout = new TableLayoutPanel(); devicesLayout = new TableLayoutPanel(); licenseLayout = new TableLayoutPanel();
+            filePathLayout = new TableLayoutPanel(); homeLayout = new TableLayoutPanel(); dashboardLayout = new TableLayoutPanel();
+            tilesLayout = new TableLayoutPanel(); helpLayout = new TableLayoutPanel(); contactHeadersLayout = new TableLayoutPanel();
+            contactPhonesLayout = new TableLayoutPanel(); contactEmailsLayout = new TableLayoutPanel(); recordingInstancesLayout = new TableLayoutPanel();
+            serviceButtonsLayout = new TableLayoutPanel(); settingsubpanel = new TableLayoutPanel(); settingsSplitContainer = new SplitContainer();
             filePathLBL = new MetroLabel(); channelsLBL = new MetroLabel(); formatLBL = new MetroLabel(); sampleRateLBL = new MetroLabel();
             audioDevLBL = new MetroLabel(); taskNameLBL = new MetroLabel(); startTimeLBL = new MetroLabel(); limitLBL = new MetroLabel();
             min_sec_lbl = new MetroLabel(); instanceLBL = new MetroLabel(); portLBL = new MetroLabel(); license_label = new MetroLabel();
@@ -79,11 +79,11 @@ namespace SideCARMultiChannel
             // Top tiles and the tab control; the tiles and displayTL select pages by index:
             // 0 home, 1 task list, 2 settings, 3 help & support, 4 recording instances, 5 dashboard, 6 licence.
             foreach (var tile in new[] { dashboardTile, taskListTile, settingsTile, helpTile }) tile.Height = 70;
-            Table(tableLayoutPanel13, 4, dashboardTile, taskListTile, settingsTile, helpTile);
-            for (int i = 0; i < 4; i++) tableLayoutPanel13.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
-            Table(tableLayoutPanel1, 1, tableLayoutPanel13, mainTabControl);
-            tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Absolute, 80));
-            tableLayoutPanel1.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
+            Table(tilesLayout, 4, dashboardTile, taskListTile, settingsTile, helpTile);
+            for (int i = 0; i < 4; i++) tilesLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 25));
+            Table(mainLayout, 1, tilesLayout, mainTabControl);
+            mainLayout.RowStyles.Add(new RowStyle(SizeType.Absolute, 80));
+            mainLayout.RowStyles.Add(new RowStyle(SizeType.Percent, 100));
             mainTabControl.TabPages.AddRange(new TabPage[] { homePage, taskListPage, settingsPage, helpPage, recordingInstancesPage, dashboardPage, licensePage });
             string[] pageTexts = { "Home", "Task List", "Settings", "Help and Support", "Recording Instances", "Dashboard", "License" };
             string[] pageNames = { "homePage", "taskListPage", "settingsPage", "helpPage", "recordingInstancesPage", "dashboardPage", "licensePage" };
@@ -99,8 +99,8 @@ namespace SideCARMultiChannel
             announcementsBox.Height = 200;
             announcementBrowser.Dock = DockStyle.Fill;
             announcementsBox.Controls.Add(announcementBrowser);
-            homePage.Controls.Add(Table(tableLayoutPanel11, 2, startImage, null, license_label, null, expiresLBL, exp_label, clientIdLBL, cliID, announcementsBox));
-            tableLayoutPanel11.SetColumnSpan(announcementsBox, 2);
+            homePage.Controls.Add(Table(homeLayout, 2, startImage, null, license_label, null, expiresLBL, exp_label, clientIdLBL, cliID, announcementsBox));
+            homeLayout.SetColumnSpan(announcementsBox, 2);
 
             // 1 Task list: the task form, its buttons and the task grid
             format_combo.Items.AddRange(new object[] { "WAV", "MP3" });
@@ -110,21 +110,21 @@ namespace SideCARMultiChannel
             limit_numeric.Maximum = 86400;
             limit_numeric.Value = 60;
             browse.Text = "...";
-            Table(tableLayoutPanel5, 2, limit_numeric, min_sec_lbl);
-            Table(tableLayoutPanel10, 2, filePath_txt, browse);
-            tableLayoutPanel10.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            Table(tableLayoutPanel3, 4,
+            Table(limitLayout, 2, limit_numeric, min_sec_lbl);
+            Table(filePathLayout, 2, filePath_txt, browse);
+            filePathLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
+            Table(taskFieldsLayout, 4,
                 taskNameLBL, taskName_txt, audioDevLBL, audioDevice_combo,
                 startTimeLBL, startTime_picker, formatLBL, format_combo,
-                limitLBL, tableLayoutPanel5, sampleRateLBL, sampleRate_combo,
+                limitLBL, limitLayout, sampleRateLBL, sampleRate_combo,
                 instanceLBL, cmbMachine, channelsLBL, channels_combo,
-                portLBL, portNo, filePathLBL, tableLayoutPanel10);
-            for (int i = 0; i < 4; i++) tableLayoutPanel3.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, i % 2 == 0 ? 15 : 35));
+                portLBL, portNo, filePathLBL, filePathLayout);
+            for (int i = 0; i < 4; i++) taskFieldsLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, i % 2 == 0 ? 15 : 35));
             error_semaphore.Visible = false;
-            Table(tableLayoutPanel6, 4, addTask, deleteTask, clearTask, error_semaphore);
-            Table(tableLayoutPanel4, 1, tableLayoutPanel3, tableLayoutPanel6);
-            taskListPage.Controls.Add(Table(tableLayoutPanel2, 1, tableLayoutPanel4, Grid(dataTaskView)));
-            tableLayoutPanel2.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            Table(taskButtonsLayout, 4, addTask, deleteTask, clearTask, error_semaphore);
+            Table(taskFormLayout, 1, taskFieldsLayout, taskButtonsLayout);
+            taskListPage.Controls.Add(Table(taskListLayout, 1, taskFormLayout, Grid(dataTaskView)));
+            taskListLayout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             // 2 Settings, with the audio devices beside them
             language_selector.Items.AddRange(new object[] { "English", "Français", "Español", "Русский", "Deutsch" });
@@ -132,25 +132,25 @@ namespace SideCARMultiChannel
             strtsvc.Text = "Start scheduling service";
             stopsvc.Text = "Stop scheduling service";
             refreshDevs.Text = "Refresh devices";
-            Table(tableLayoutPanel7, 2, lang_lbl, language_selector);
-            Table(tableLayoutPanel20, 1, strtsvc, stopsvc);
+            Table(languageLayout, 2, lang_lbl, language_selector);
+            Table(serviceButtonsLayout, 1, strtsvc, stopsvc);
             settingsSplitContainer.Size = new Size(1060, 560);
             settingsSplitContainer.SplitterDistance = 380;
             settingsSplitContainer.Dock = DockStyle.Fill;
-            settingsSplitContainer.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, tableLayoutPanel7, tableLayoutPanel20));
-            settingsSplitContainer.Panel2.Controls.Add(Table(tableLayoutPanel8, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
+            settingsSplitContainer.Panel1.Controls.Add(Table(settingsubpanel, 1, runatlogin, displaytlmetro, showGUIDs, ASIenable, languageLayout, serviceButtonsLayout));
+            settingsSplitContainer.Panel2.Controls.Add(Table(devicesLayout, 1, refreshDevs, Grid(dgvInputDevices), Grid(dgvSelectedDevices)));
             settingsPage.Controls.Add(settingsSplitContainer);
 
             // 3 Help & support
             support_logo.SizeMode = PictureBoxSizeMode.Zoom;
             support_logo.Height = 120;
             supportWebsiteBtn.Text = "Support website";
-            Table(tableLayoutPanel15, 2, sales_header, support_header);
-            Table(tableLayoutPanel16, 2, sales_telephone, support_telephone);
-            Table(tableLayoutPanel17, 2, sales_email, support_email);
-            foreach (var t in new[] { tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17 })
+            Table(contactHeadersLayout, 2, sales_header, support_header);
+            Table(contactPhonesLayout, 2, sales_telephone, support_telephone);
+            Table(contactEmailsLayout, 2, sales_email, support_email);
+            foreach (var t in new[] { contactHeadersLayout, contactPhonesLayout, contactEmailsLayout })
             { t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50)); }
-            helpPage.Controls.Add(Table(tableLayoutPanel14, 1, support_logo, tableLayoutPanel15, tableLayoutPanel16, tableLayoutPanel17, support_website_url));
+            helpPage.Controls.Add(Table(helpLayout, 1, support_logo, contactHeadersLayout, contactPhonesLayout, contactEmailsLayout, support_website_url));
 
             // 4 Recording instances (machines) and a machine's devices
             metadataServiceUrlLBL.Text = "Metadata Service URL";
@@ -162,7 +162,7 @@ namespace SideCARMultiChannel
             remoteDeviceList.Columns.AddRange(new[] { deviceHeader, nameHeader, channelsHeader });
             txtRemarks.Multiline = true;
             txtRemarks.Height = 40;
-            recordingInstancesPage.Controls.Add(Table(tableLayoutPanel18, 4,
+            recordingInstancesPage.Controls.Add(Table(recordingInstancesLayout, 4,
                 instanceNameLBL, txtMachineName, availDevsLBL, getRemDevs,
                 serviceAddressLBL, txtServiceURL, remoteDeviceList, null,
                 metadataServiceUrlLBL, metadataServiceUrlTxt, null, null,
@@ -170,19 +170,19 @@ namespace SideCARMultiChannel
                 notesLBL, txtRemarks, null, null,
                 btnSave, btnCancel, lblErrMsg, null,
                 Grid(dgvMachineDetails)));
-            tableLayoutPanel18.SetRowSpan(remoteDeviceList, 4);
-            tableLayoutPanel18.SetColumnSpan(remoteDeviceList, 2);
-            tableLayoutPanel18.SetColumnSpan(lblErrMsg, 2);
-            tableLayoutPanel18.SetColumnSpan(dgvMachineDetails, 4);
-            foreach (float w in new float[] { 15, 35, 25, 25 }) tableLayoutPanel18.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, w));
-            for (int i = 0; i < 6; i++) tableLayoutPanel18.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+            recordingInstancesLayout.SetRowSpan(remoteDeviceList, 4);
+            recordingInstancesLayout.SetColumnSpan(remoteDeviceList, 2);
+            recordingInstancesLayout.SetColumnSpan(lblErrMsg, 2);
+            recordingInstancesLayout.SetColumnSpan(dgvMachineDetails, 4);
+            foreach (float w in new float[] { 15, 35, 25, 25 }) recordingInstancesLayout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, w));
+            for (int i = 0; i < 6; i++) recordingInstancesLayout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
             // 5 Dashboard: storage and channel meters, billing date, upgrades
             foreach (var m in new[] { storageMeter, channelsMeter, transcriptionMeter }) m.Size = new Size(180, 180);
             transcriptionMeter.Text = "Transcription";
             billingLBL.Text = "Billing";
             billingPortalBtn.Text = "Billing portal";
-            dashboardPage.Controls.Add(Table(tableLayoutPanel12, 4,
+            dashboardPage.Controls.Add(Table(dashboardLayout, 4,
                 storageMeter, channelsMeter, transcriptionMeter, billingCal,
                 learnCompliance, increaseChannels, upgradeCloud, billingPortalBtn, null, null, null, billingLBL));
             billingCal.Dock = DockStyle.None;
@@ -194,7 +194,7 @@ namespace SideCARMultiChannel
             browse4lic.Text = "...";
             reg_btn.Text = "Register";
             activate_lic.Text = "Activate"; deactivate_lic.Text = "Deactivate"; manage_license_btn.Text = "Manage"; cancel_btn_lic.Text = "Cancel";
-            licensePage.Controls.Add(Table(tableLayoutPanel9, 4,
+            licensePage.Controls.Add(Table(licenseLayout, 4,
                 machineIdLBL, cpuid_box, copy2clipboard, null,
                 serialLBL, serial_text, null, null,
                 null, regfile_path, browse4lic, reg_btn,
@@ -234,7 +234,7 @@ namespace SideCARMultiChannel
             // which rebuilds its columns; the windows are made now.
             foreach (var g in new[] { dataTaskView, dgvMachineDetails, dgvInputDevices, dgvSelectedDevices }) g.Handle.ToString();
 
-            Controls.Add(tableLayoutPanel1);
+            Controls.Add(mainLayout);
             ClientSize = new Size(1100, 720);
             Name = "Form1";
             Text = "SideCAR Admin Console";
