@@ -88,7 +88,7 @@ namespace AdminConsole.Tests
         {
             Run(() => f.Close());
             Collect();
-            f.Get<System.ServiceModel.ICommunicationObject>("wcf_obj0").Abort();
+            f.Get<System.ServiceModel.ICommunicationObject>("audioEngineClient").Abort();
         }
     }
 

@@ -48,7 +48,7 @@ namespace SideCARMultiChannel
         string friendlyName = String.Empty;
         string serviceName = "SideCAR_Schedule_Service";
         int defPort = 3005;
-        AudioEngine0.AudioServiceClient wcf_obj0 = new SideCARMultiChannel.AudioEngine0.AudioServiceClient();
+        AudioEngine0.AudioServiceClient audioEngineClient = new SideCARMultiChannel.AudioEngine0.AudioServiceClient();
         #endregion
 
         #region UI Variables & Methods
@@ -659,7 +659,7 @@ namespace SideCARMultiChannel
         #endregion
 
         private void reEnumerate() {
-            foreach (SideCARMultiChannel.AudioEngine0.AudioInputDevices aD in wcf_obj0.GetAllAudioDevices().AudioIN) {
+            foreach (SideCARMultiChannel.AudioEngine0.AudioInputDevices aD in audioEngineClient.GetAllAudioDevices().AudioIN) {
                 try {
                     // Items built here are never added to a ListView, so this loop changes no
                     // visible list.
@@ -684,7 +684,7 @@ namespace SideCARMultiChannel
         public void LoadInputDevices() {
             try {
                 Cursor.Current = Cursors.WaitCursor;
-                AudioEngine0.AudioInputDevices[] aIDs = wcf_obj0.GetAllAudioDevices().AudioIN;
+                AudioEngine0.AudioInputDevices[] aIDs = audioEngineClient.GetAllAudioDevices().AudioIN;
                 // The grid is bound after the empty check as well, so an empty device array also
                 // empties the grid.
                 lstInputDevices.Clear();
