@@ -389,31 +389,31 @@ namespace SideCARMultiChannel
             remoteDeviceList.Items.Clear();
             // RemoteService blocks on network calls and on the compile, so it runs on a pool
             // thread to keep the form responsive. The URL text is read here, on the form's thread.
-            string tempURI = this.txtServiceURL.Text.ToString();
-            var getRemoteDevictTask = Task.Factory.StartNew(() => RemoteService(tempURI));
-            await getRemoteDevictTask.ContinueWith((ei) =>
+            string wsdlURI = this.txtServiceURL.Text.ToString();
+            var getRemoteDevicesTask = Task.Factory.StartNew(() => RemoteService(wsdlURI));
+            await getRemoteDevicesTask.ContinueWith((ei) =>
                {
                    // A faulted task counts as completed too, and its Result throws.
-                   if (getRemoteDevictTask.Status == TaskStatus.RanToCompletion)
+                   if (getRemoteDevicesTask.Status == TaskStatus.RanToCompletion)
                    {
-                       Console.WriteLine(getRemoteDevictTask.Result.Result);
+                       Console.WriteLine(getRemoteDevicesTask.Result.Result);
                    }
                });
             // Back on the form's thread, the devices' JSON fills the list ("Error" means no proxy
             // was built).
-            if (getRemoteDevictTask.Status == TaskStatus.RanToCompletion && getRemoteDevictTask.Result.Result != "Error")
-                foreach (JToken aD in JObject.Parse(getRemoteDevictTask.Result.Result)["AudioIN"])
+            if (getRemoteDevicesTask.Status == TaskStatus.RanToCompletion && getRemoteDevicesTask.Result.Result != "Error")
+                foreach (JToken aD in JObject.Parse(getRemoteDevicesTask.Result.Result)["AudioIN"])
                     remoteDeviceList.Items.Add(new ListViewItem(new[] { (string)aD["DeviceFriendlyName"], (string)aD["FriendlyName"], (string)aD["Channels"] }));
 
         }
 
-        public static Task<string> RemoteService(string tempURI)
+        public static Task<string> RemoteService(string wsdlURI)
         {
             // Fetches the service's WSDL over HTTP GET, generates a client proxy from it, compiles
             // that proxy in memory and calls GetAllAudioDevices through reflection. The URL must
             // point at the metadata document itself, which is why ValidateForm requires it to end
             // in "wsdl".
-            Uri address = new Uri(tempURI);
+            Uri address = new Uri(wsdlURI);
             var mode = MetadataExchangeClientMode.HttpGet;
             var contractName = "IAudioService";
             var methodName = "GetAllAudioDevices";

@@ -334,8 +334,8 @@ namespace SideCARMultiChannel
                     support_logo.Image = Properties.Resources.summit_mts_text_square;
                 }
             }
-            catch (Exception xyz) {
-                Console.WriteLine(xyz);
+            catch (Exception ex) {
+                Console.WriteLine(ex);
             }
             // Devices, machine details and capacity are loaded after licensing and contact
             // details, so a licensing exception stops them from loading.
@@ -629,8 +629,8 @@ namespace SideCARMultiChannel
         }
 
         private void deleteTask_Click(object sender, EventArgs e) {
-            var loop = MessageBox.Show("Are you sure you want to remove this task? This cannot be undone.", "Confirm Delete", MessageBoxButtons.YesNo);
-            if (loop == DialogResult.Yes) {
+            var answer = MessageBox.Show("Are you sure you want to remove this task? This cannot be undone.", "Confirm Delete", MessageBoxButtons.YesNo);
+            if (answer == DialogResult.Yes) {
                 try {
                     // A delete passes only the mode and Recording_Id; every other field is empty.
                     SaveRecordDetails("Delete", Recording_Id, "", "", "", "", "", "", "", "", "", "", "");
@@ -642,7 +642,7 @@ namespace SideCARMultiChannel
                     MessageBox.Show(ex.Message, "Error Exception", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
-            else if (loop == DialogResult.No) {
+            else if (answer == DialogResult.No) {
                 Console.WriteLine("Delete canceled by user");
             }
         }
