@@ -389,7 +389,7 @@ namespace SideCARMultiChannel
             remoteDeviceList.Items.Clear();
             // RemoteService blocks on network calls and on the compile, so it runs on a pool
             // thread to keep the form responsive. The URL text is read here, on the form's thread.
-            string wsdlURI = this.txtServiceURL.Text.ToString();
+            string wsdlURI = this.txtServiceURL.Text;
             var getRemoteDevicesTask = Task.Factory.StartNew(() => RemoteService(wsdlURI));
             await getRemoteDevicesTask.ContinueWith((ei) =>
                {

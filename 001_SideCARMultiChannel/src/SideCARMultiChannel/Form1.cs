@@ -565,7 +565,7 @@ namespace SideCARMultiChannel
                 string Limit = limit_numeric.Value.ToString();
                 string StartTime = startTime_picker.Value.ToLongTimeString();
                 string MachineName = cmbMachine.SelectedValue.ToString();
-                string Port = portNo.Text.ToString();
+                string Port = portNo.Text;
                 // add_mode picks between inserting a new task and updating the one identified by
                 // Recording_Id.
                 string mode = add_mode == true ? "Add" : "Update";
