@@ -362,12 +362,12 @@ namespace SideCARMultiChannel
             LoadLanguageResource();
 
             // Register Closing Procedure
-            FormClosing += new FormClosingEventHandler(myForm_FormClosing);
+            FormClosing += new FormClosingEventHandler(Form1_FormClosing);
 
             Console.WriteLine("SideCAR initialization procedure completed: " + DateTime.Now);
         }
 
-        private void myForm_FormClosing(object sender, FormClosingEventArgs e) {
+        private void Form1_FormClosing(object sender, FormClosingEventArgs e) {
             Console.WriteLine("SideCAR closing procedure initiated: " + DateTime.Now);
             // Saving on close keeps the settings changed during the session, such as the language
             // index.
