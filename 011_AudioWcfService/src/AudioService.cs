@@ -26,10 +26,10 @@ namespace AudioWcfService
             try
             {
                 Directory.CreateDirectory(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\");
-                StreamWriter Log0 = File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
-                Log0.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
-                Log0.Close();
-                Log0.Dispose();
+                StreamWriter logWriter = File.AppendText(AppDomain.CurrentDomain.BaseDirectory + "\\Logs\\" + DateTime.Now.ToString("MMddyyyy") + ".log");
+                logWriter.WriteLine(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + " :: " + Log);
+                logWriter.Close();
+                logWriter.Dispose();
 
                 GC.WaitForPendingFinalizers();
                 GC.Collect();
@@ -86,14 +86,14 @@ namespace AudioWcfService
         {
             AppendLog("GetAllAudio Device Started");
             AudioDevices audiodevices = new AudioDevices();
-            MMDeviceEnumerator enumerator1 = new MMDeviceEnumerator();
+            MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
             int waveInDevices = WaveIn.DeviceCount;
 
             List<AudioInputDevices> lstaudiodevices = new List<AudioInputDevices>();
             for (int waveInDevice = 0; waveInDevice < waveInDevices; waveInDevice++)
             {
                 WaveInCapabilities deviceInfo = WaveIn.GetCapabilities(waveInDevice);
-                foreach (MMDevice device in enumerator1.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active))
+                foreach (MMDevice device in enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active))
                 {
                     if (device.FriendlyName.StartsWith(deviceInfo.ProductName))
                     {
@@ -117,7 +117,7 @@ namespace AudioWcfService
                 for (int waveOutDevice = 0; waveOutDevice < waveOutDevices; waveOutDevice++)
                 {
                     WaveOutCapabilities deviceInfo = WaveOut.GetCapabilities(waveOutDevice);
-                    foreach (MMDevice device in enumerator1.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active))
+                    foreach (MMDevice device in enumerator.EnumerateAudioEndPoints(DataFlow.Render, DeviceState.Active))
                     {
                         if (device.FriendlyName.StartsWith(deviceInfo.ProductName))
                         {
