@@ -181,7 +181,7 @@ namespace AudioWcfService
                 int deviceNumber = 0;
                 int waveInDevice = 0;
                 int innerIndex = 0;
-                bool flag = false;
+                bool deviceFound = false;
 
                 for (waveInDevice = 0; waveInDevice < waveInDevices; waveInDevice++)
                 {
@@ -197,12 +197,12 @@ namespace AudioWcfService
                         {
                             AppendLog("Found match for incoming ID: " + ID + " tempGUID: " + tempGUID);
                             deviceNumber = waveInDevice;
-                            flag = true;
+                            deviceFound = true;
                             break;
                         }
                         innerIndex++;
                     }
-                    if (flag) break;
+                    if (deviceFound) break;
                 }
                 Console.WriteLine(deviceNumber + "|" + waveInDevice + "|" + innerIndex);
                 AppendLog(deviceNumber + "|" + waveInDevice + "|" + innerIndex);
@@ -279,7 +279,7 @@ namespace AudioWcfService
 
                 int waveOutDevices = WaveOut.DeviceCount;
                 device_count = 0;
-                bool flag = false;
+                bool deviceFound = false;
                 for (int waveOutDevice = 0; waveOutDevice < waveOutDevices; waveOutDevice++)
                 {
                     WaveOutCapabilities deviceInfo = WaveOut.GetCapabilities(waveOutDevice);
@@ -288,11 +288,11 @@ namespace AudioWcfService
                         if (deviceInfo.ProductGuid.ToString() == Product_GUID)
                         {
                             device_count = waveOutDevice;
-                            flag = true;
+                            deviceFound = true;
                             break;
                         }
                     }
-                    if (flag) break;
+                    if (deviceFound) break;
                 }
                 CreateInstance(Product_GUID, device_count, filespec, StartOffset, EndOffset);
                 return "Playing";
