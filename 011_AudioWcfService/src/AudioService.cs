@@ -97,14 +97,14 @@ namespace AudioWcfService
                 {
                     if (device.FriendlyName.StartsWith(deviceInfo.ProductName))
                     {
-                        AudioInputDevices temp = new AudioInputDevices();
-                        temp.ID = device.ID.Split('.').Last().ToString();
-                        temp.FriendlyName = device.FriendlyName;
-                        temp.DeviceFriendlyName = device.DeviceFriendlyName;
-                        temp.State = device.State.ToString();
-                        temp.SampleRate = (device.AudioClient.MixFormat.SampleRate).ToString();
-                        temp.Channels = device.AudioClient.MixFormat.Channels.ToString();
-                        lstaudiodevices.Add(temp);
+                        AudioInputDevices inputDevice = new AudioInputDevices();
+                        inputDevice.ID = device.ID.Split('.').Last().ToString();
+                        inputDevice.FriendlyName = device.FriendlyName;
+                        inputDevice.DeviceFriendlyName = device.DeviceFriendlyName;
+                        inputDevice.State = device.State.ToString();
+                        inputDevice.SampleRate = (device.AudioClient.MixFormat.SampleRate).ToString();
+                        inputDevice.Channels = device.AudioClient.MixFormat.Channels.ToString();
+                        lstaudiodevices.Add(inputDevice);
                         break;
                     }
                 }
@@ -121,12 +121,12 @@ namespace AudioWcfService
                     {
                         if (device.FriendlyName.StartsWith(deviceInfo.ProductName))
                         {
-                            AudioOutputDevices temp = new AudioOutputDevices();
-                            temp.ID = deviceInfo.ProductGuid.ToString();
-                            temp.FriendlyName = device.FriendlyName;
-                            temp.DeviceFriendlyName = device.DeviceFriendlyName;
-                            temp.State = device.State.ToString();
-                            lstspeakers.Add(temp);
+                            AudioOutputDevices outputDevice = new AudioOutputDevices();
+                            outputDevice.ID = deviceInfo.ProductGuid.ToString();
+                            outputDevice.FriendlyName = device.FriendlyName;
+                            outputDevice.DeviceFriendlyName = device.DeviceFriendlyName;
+                            outputDevice.State = device.State.ToString();
+                            lstspeakers.Add(outputDevice);
                             break;
                         }
                     }
@@ -332,14 +332,14 @@ namespace AudioWcfService
                     players.Remove(player[0]);
                 }
 
-                WaveOutPlayer temp = new WaveOutPlayer();
-                temp.ID = Product_GUID;
-                temp.WaveOut_evnt = waveOut_inst;
-                players.Add(temp);
+                WaveOutPlayer newPlayer = new WaveOutPlayer();
+                newPlayer.ID = Product_GUID;
+                newPlayer.WaveOut_evnt = waveOut_inst;
+                players.Add(newPlayer);
 
-                temp.WaveOut_evnt.Init(sampleProvider);
+                newPlayer.WaveOut_evnt.Init(sampleProvider);
 
-                temp.WaveOut_evnt.Play();
+                newPlayer.WaveOut_evnt.Play();
             }
             catch (Exception ex)
             {
