@@ -273,12 +273,12 @@ namespace AudioWcfService
             try
             {
                 string result = string.Empty;
-                int device_count;
+                int deviceNumber;
 
                 MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
 
                 int waveOutDevices = WaveOut.DeviceCount;
-                device_count = 0;
+                deviceNumber = 0;
                 bool deviceFound = false;
                 for (int waveOutDevice = 0; waveOutDevice < waveOutDevices; waveOutDevice++)
                 {
@@ -287,14 +287,14 @@ namespace AudioWcfService
                     {
                         if (deviceInfo.ProductGuid.ToString() == Product_GUID)
                         {
-                            device_count = waveOutDevice;
+                            deviceNumber = waveOutDevice;
                             deviceFound = true;
                             break;
                         }
                     }
                     if (deviceFound) break;
                 }
-                CreateInstance(Product_GUID, device_count, filespec, StartOffset, EndOffset);
+                CreateInstance(Product_GUID, deviceNumber, filespec, StartOffset, EndOffset);
                 return "Playing";
             }
             catch (Exception ex)
@@ -306,7 +306,7 @@ namespace AudioWcfService
 
         #region Player
 
-        public static void CreateInstance(string Product_GUID, int device_count, string filespec, int StartOffset, int EndOffset)
+        public static void CreateInstance(string Product_GUID, int deviceNumber, string filespec, int StartOffset, int EndOffset)
         {
             try
             {
@@ -322,7 +322,7 @@ namespace AudioWcfService
 
                 var waveOut_inst = new WaveOutEvent
                 {
-                    DeviceNumber = device_count
+                    DeviceNumber = deviceNumber
                 };
                 waveOut_inst.PlaybackStopped += (s, e) => { waveOut_inst.Dispose(); reader.Dispose(); };
                 var player = players.Where(a => a.ID == Product_GUID).ToList();
