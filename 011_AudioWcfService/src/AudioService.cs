@@ -15,7 +15,7 @@ namespace AudioWcfService
     public class AudioService : IAudioService
     {
         private IWaveIn waveSource;
-        private Stream wfw;
+        private Stream fileWriter;
 
         int length;
         public static List<WaveOutPlayer> players = new List<WaveOutPlayer>();
@@ -221,7 +221,7 @@ namespace AudioWcfService
                 waveSource.WaveFormat = new WaveFormat(samplerate, channels);
 
                 aTimer.Interval = length * 1000;
-                wfw = format.ToLower() == "mp3" ? (Stream)new LameMP3FileWriter(specfilepath, waveSource.WaveFormat, 128) : new WaveFileWriter(specfilepath, waveSource.WaveFormat);
+                fileWriter = format.ToLower() == "mp3" ? (Stream)new LameMP3FileWriter(specfilepath, waveSource.WaveFormat, 128) : new WaveFileWriter(specfilepath, waveSource.WaveFormat);
 
                 AppendLog("Recording....");
                 waveSource.StartRecording();
@@ -239,10 +239,10 @@ namespace AudioWcfService
         {
             try
             {
-                if (wfw != null)
+                if (fileWriter != null)
                 {
-                    wfw.Write(e.Buffer, 0, e.BytesRecorded);
-                    var time_sec = wfw.Length / waveSource.WaveFormat.AverageBytesPerSecond;
+                    fileWriter.Write(e.Buffer, 0, e.BytesRecorded);
+                    var time_sec = fileWriter.Length / waveSource.WaveFormat.AverageBytesPerSecond;
                 }
             }
             catch (Exception ex)
@@ -257,8 +257,8 @@ namespace AudioWcfService
             try
             {
                 waveSource.Dispose();
-                wfw.Close();
-                wfw.Dispose();
+                fileWriter.Close();
+                fileWriter.Dispose();
                 AppendLog("Record Stopped");
             }
             catch (Exception ex)
