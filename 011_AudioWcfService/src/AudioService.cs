@@ -142,22 +142,18 @@ namespace AudioWcfService
 
         public async Task<string> StartRecording(int samplerate, string format, int channels, string filespec, string ID, int limit, string fileGuid)
         {
-            string result = string.Empty;
             AppendLog("Record Started");
-            var ret = await Task.Factory.StartNew<string>(() =>
+            return await Task.Factory.StartNew<string>(() =>
             {
                 waveSource_StartRecording(samplerate, format, channels, filespec, ID, limit, fileGuid);
                 return "Recording";
             }).ConfigureAwait(false);
-
-            return ret;
         }
 
         public string StartRecordings(int samplerate, string format, int channels, string filespec, string ID, int limit, string fileGuid)
         {
             try
             {
-                string result = string.Empty;
                 waveSource_StartRecording(samplerate, format, channels, filespec, ID, limit, fileGuid);
                 return "Recording";
             }
@@ -272,7 +268,6 @@ namespace AudioWcfService
         {
             try
             {
-                string result = string.Empty;
                 int deviceNumber;
 
                 MMDeviceEnumerator enumerator = new MMDeviceEnumerator();
