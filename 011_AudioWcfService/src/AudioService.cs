@@ -98,7 +98,7 @@ namespace AudioWcfService
                     if (device.FriendlyName.StartsWith(deviceInfo.ProductName))
                     {
                         AudioInputDevices inputDevice = new AudioInputDevices();
-                        inputDevice.ID = device.ID.Split('.').Last().ToString();
+                        inputDevice.ID = device.ID.Split('.').Last();
                         inputDevice.FriendlyName = device.FriendlyName;
                         inputDevice.DeviceFriendlyName = device.DeviceFriendlyName;
                         inputDevice.State = device.State.ToString();
@@ -159,8 +159,8 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in StartRecordings " + ex.Message.ToString());
-                return ex.Message.ToString();
+                AppendLog("Exception in StartRecordings " + ex.Message);
+                return ex.Message;
             }
         }
 
@@ -187,7 +187,7 @@ namespace AudioWcfService
                     foreach (MMDevice device in enumerator.EnumerateAudioEndPoints(DataFlow.Capture, DeviceState.Active))
                     {
                         AppendLog("InnerIndex: " + innerIndex);
-                        tempGUID = device.ID.Split('.').Last().ToString().Replace("{", "").Replace("}", "");
+                        tempGUID = device.ID.Split('.').Last().Replace("{", "").Replace("}", "");
                         AppendLog("tempGUID: " + tempGUID);
                         if (device.FriendlyName.StartsWith(deviceInfo.ProductName) && tempGUID == ID.Replace("{", "").Replace("}", ""))
                         {
@@ -225,7 +225,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in waveSource_StartRecording " + ex.Message.ToString());
+                AppendLog("Exception in waveSource_StartRecording " + ex.Message);
                 throw ex;
             }
 
@@ -243,7 +243,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in waveSource_DataAvailable " + ex.Message.ToString());
+                AppendLog("Exception in waveSource_DataAvailable " + ex.Message);
                 throw ex;
             }
         }
@@ -259,7 +259,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in waveSource_RecordingStopped " + ex.Message.ToString());
+                AppendLog("Exception in waveSource_RecordingStopped " + ex.Message);
                 throw ex;
             }
         }
@@ -294,7 +294,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                return ex.Message.ToString();
+                return ex.Message;
             }
 
         }
@@ -355,7 +355,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in Stop " + ex.Message.ToString());
+                AppendLog("Exception in Stop " + ex.Message);
                 throw ex;
             }
         }
@@ -372,7 +372,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in Pause " + ex.Message.ToString());
+                AppendLog("Exception in Pause " + ex.Message);
                 throw ex;
             }
         }
@@ -396,7 +396,7 @@ namespace AudioWcfService
             }
             catch (Exception ex)
             {
-                AppendLog("Exception in Convert " + ex.Message.ToString());
+                AppendLog("Exception in Convert " + ex.Message);
                 throw ex;
             }
         }
@@ -429,7 +429,7 @@ namespace AudioWcfService
             {
                 try
                 {
-                    new AudioService().AppendLog(ex.Message.ToString());
+                    new AudioService().AppendLog(ex.Message);
                     using (WaveFileReader reader = new WaveFileReader(mp3FileName))
                     using (WaveFileWriter writer = new WaveFileWriter(waveFileName, reader.WaveFormat))
                         reader.CopyTo(writer);
