@@ -5,7 +5,7 @@ using SideCAR.Business.Services.Audio;
 namespace SideCAR.Business.Services.Example
 {
     /// <summary>
-    /// Job I1: asks AudioDeviceService whether recording tasks are assigned to two audio devices, one
+    /// Asks AudioDeviceService whether recording tasks are assigned to two audio devices, one
     /// given a recording task here (removed again at the end) and one without. Optional argument: the
     /// connection string (default: the admin console's).
     /// </summary>
