@@ -9,7 +9,6 @@ namespace Audio_Demo_Project
 {
     public partial class SiteMaster : MasterPage
     {
-        #region CARDS-3399
         private const string AntiXsrfTokenKey = "__AntiXsrfToken";
         private const string AntiXsrfUserNameKey = "__AntiXsrfUserName";
         private string _antiXsrfTokenValue;
@@ -63,7 +62,6 @@ namespace Audio_Demo_Project
                 }
             }
         }
-        #endregion
 
         protected void Page_Load(object sender, EventArgs e)
         {
