@@ -161,29 +161,29 @@ namespace Audio_Demo_Project
             }
 
             // Each export cuts its spans in its own folder, so exports at the same time do not share them.
-            string chemin = HttpContext.Current.Server.MapPath("/Upload/TempDir/" + Guid.NewGuid().ToString("N"));
+            string tempFolder = HttpContext.Current.Server.MapPath("/Upload/TempDir/" + Guid.NewGuid().ToString("N"));
             string structureAudio = wavFileName;
             int i = 1;
-            Directory.CreateDirectory(chemin);
+            Directory.CreateDirectory(tempFolder);
             if (!Directory.Exists(outputFilePath))
             {
                 Directory.CreateDirectory(outputFilePath);
             }
-            for (int selevtIndex = 0; selevtIndex < audioEventList.Count; selevtIndex++)
+            for (int eventIndex = 0; eventIndex < audioEventList.Count; eventIndex++)
             {
-                string pathFossile5 = chemin + "\\" + i + ".wav";
-                TimeSpan startingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[selevtIndex].Startoffset));
-                TimeSpan endingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[selevtIndex].Endoffset) - Convert.ToDouble(audioEventList[selevtIndex].Startoffset));
+                string spanFilePath = tempFolder + "\\" + i + ".wav";
+                TimeSpan startingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[eventIndex].Startoffset));
+                TimeSpan spanLength = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[eventIndex].Endoffset) - Convert.ToDouble(audioEventList[eventIndex].Startoffset));
                 using (var reader = new WaveFileReader(GetPathWithin(HttpContext.Current.Server.MapPath("/Upload/"), structureAudio)))
                 {
                     reader.CurrentTime = startingOffset;
                     // calculate the number of bytes for the requested duration
-                    int bytesRequired = (int)(reader.WaveFormat.AverageBytesPerSecond * endingOffset.TotalSeconds);
+                    int bytesRequired = (int)(reader.WaveFormat.AverageBytesPerSecond * spanLength.TotalSeconds);
                     // round down so it is an integral number of blocks
                     bytesRequired -= bytesRequired % reader.WaveFormat.BlockAlign;
                     byte[] buffer = new byte[reader.WaveFormat.AverageBytesPerSecond * 4];
 
-                    using (WaveFileWriter writer = new WaveFileWriter(pathFossile5, reader.WaveFormat))
+                    using (WaveFileWriter writer = new WaveFileWriter(spanFilePath, reader.WaveFormat))
                     {
                         int bytesRead = 0;
                         while (bytesRead < bytesRequired)
@@ -201,14 +201,14 @@ namespace Audio_Demo_Project
                     }
                 }
             }
-            string[] pathFossile4 = new string[i];
+            string[] spanFilePaths = new string[i];
             List<Object> filedata = new List<Object>();
             IEnumerable<string> concatenated = new string[] { };
             for (int k = 1; k < i; k++)
             {
-                pathFossile4[k - 1] = chemin + "\\" + k + ".wav";
-                filedata.Add(chemin + "\\" + k + ".wav");
-                concatenated = concatenated.Concat(new[] { (chemin + "\\" + k + ".wav") });
+                spanFilePaths[k - 1] = tempFolder + "\\" + k + ".wav";
+                filedata.Add(tempFolder + "\\" + k + ".wav");
+                concatenated = concatenated.Concat(new[] { (tempFolder + "\\" + k + ".wav") });
             }
             string AudioFilename = Concatenate(outputFilePath, concatenated, foldername);
 
@@ -240,7 +240,7 @@ namespace Audio_Demo_Project
                 request.GetResponse().Close();
             }
 
-            Directory.Delete(chemin, true);
+            Directory.Delete(tempFolder, true);
             return AudioFilename;
         }
 
