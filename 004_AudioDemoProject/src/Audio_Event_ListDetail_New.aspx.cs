@@ -149,15 +149,15 @@ namespace Audio_Demo_Project
         private string GetEventNode(string wavFileName, List<AudioEvents> audioEventList, string foldername)
         {
 
-            string outputFilePath = string.Empty;
+            string outputFolder = string.Empty;
 
             if (foldername == "")
             {
-                outputFilePath = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
+                outputFolder = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
             }
             else
             {
-                outputFilePath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
+                outputFolder = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
             }
 
             // Each export cuts its spans in its own folder, so exports at the same time do not share them.
@@ -165,9 +165,9 @@ namespace Audio_Demo_Project
             string structureAudio = wavFileName;
             int i = 1;
             Directory.CreateDirectory(tempFolder);
-            if (!Directory.Exists(outputFilePath))
+            if (!Directory.Exists(outputFolder))
             {
-                Directory.CreateDirectory(outputFilePath);
+                Directory.CreateDirectory(outputFolder);
             }
             for (int eventIndex = 0; eventIndex < audioEventList.Count; eventIndex++)
             {
@@ -210,7 +210,7 @@ namespace Audio_Demo_Project
                 filedata.Add(tempFolder + "\\" + k + ".wav");
                 concatenated = concatenated.Concat(new[] { (tempFolder + "\\" + k + ".wav") });
             }
-            string AudioFilename = Concatenate(outputFilePath, concatenated, foldername);
+            string AudioFilename = Concatenate(outputFolder, concatenated, foldername);
 
             string allowRename = Request.Form["AllowRename"];
             string FtpAddress = Request.Form["FtpAddress"];
@@ -221,7 +221,7 @@ namespace Audio_Demo_Project
             if ((FtpAddress != "") && (FtpUsername != null) && (FtpPassword != "undefined"))
             {
                 string sFile = AudioFilename.Replace("\\", "");
-                string filepath = outputFilePath + AudioFilename;
+                string filepath = outputFolder + AudioFilename;
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(FtpAddress + "/" + StartingDirectory + "/" + sFile);
                 request.Credentials = new NetworkCredential(FtpUsername, FtpPassword);
                 request.KeepAlive = true;
@@ -246,17 +246,17 @@ namespace Audio_Demo_Project
 
         public static void DeletefileDownload(string filename, string foldername)
         {
-            string filepath = string.Empty;
+            string outputFolder = string.Empty;
             if (foldername == "")
             {
-                filepath = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
+                outputFolder = HttpContext.Current.Server.MapPath("/Upload/OutPutDir");
             }
             else
             {
-                filepath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
+                outputFolder = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername);
             }
 
-            var dir = new DirectoryInfo(filepath);
+            var dir = new DirectoryInfo(outputFolder);
             foreach (var file in dir.GetFiles("*.wav"))
             {
                 // only delete file if it is at least 2 days old.
@@ -267,7 +267,7 @@ namespace Audio_Demo_Project
             }
         }
 
-        public static string Concatenate(string outputFile, IEnumerable<string> sourceFiles, string foldername)
+        public static string Concatenate(string outputFolder, IEnumerable<string> sourceFiles, string foldername)
         {
             byte[] buffer = new byte[1024];
             WaveFileWriter waveFileWriter = null;
@@ -283,7 +283,7 @@ namespace Audio_Demo_Project
                             filename = "\\File_" + DateTime.Now.ToString("yyyyMMdd_HH_mm_ss") + "_" + Guid.NewGuid().ToString("N") + ".wav";
                             DeletefileDownload("", foldername);
                             // first time in create new Writer 
-                            waveFileWriter = new WaveFileWriter(outputFile + filename, waveFileReader.WaveFormat);
+                            waveFileWriter = new WaveFileWriter(outputFolder + filename, waveFileReader.WaveFormat);
                         }
                         else
                         {
