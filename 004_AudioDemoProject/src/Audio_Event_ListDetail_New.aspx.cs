@@ -162,7 +162,6 @@ namespace Audio_Demo_Project
 
             // Each export cuts its spans in its own folder, so exports at the same time do not share them.
             string tempFolder = HttpContext.Current.Server.MapPath("/Upload/TempDir/" + Guid.NewGuid().ToString("N"));
-            string structureAudio = wavFileName;
             int i = 1;
             Directory.CreateDirectory(tempFolder);
             if (!Directory.Exists(outputFolder))
@@ -174,7 +173,7 @@ namespace Audio_Demo_Project
                 string spanFilePath = tempFolder + "\\" + i + ".wav";
                 TimeSpan startingOffset = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[eventIndex].Startoffset));
                 TimeSpan spanLength = TimeSpan.FromMilliseconds(Convert.ToDouble(audioEventList[eventIndex].Endoffset) - Convert.ToDouble(audioEventList[eventIndex].Startoffset));
-                using (var reader = new WaveFileReader(GetPathWithin(HttpContext.Current.Server.MapPath("/Upload/"), structureAudio)))
+                using (var reader = new WaveFileReader(GetPathWithin(HttpContext.Current.Server.MapPath("/Upload/"), wavFileName)))
                 {
                     reader.CurrentTime = startingOffset;
                     // calculate the number of bytes for the requested duration
