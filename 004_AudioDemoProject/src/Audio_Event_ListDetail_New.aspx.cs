@@ -137,7 +137,7 @@ namespace Audio_Demo_Project
                     _lstAudio.Add(_lst);
 
                 }
-                param = GetEventNode(Audiofile, _lstAudio, folder);
+                param = ExportEventSpans(Audiofile, _lstAudio, folder);
             }
             catch (Exception e)
             {
@@ -146,7 +146,7 @@ namespace Audio_Demo_Project
             return param;
         }
 
-        private string GetEventNode(string wavFileName, List<AudioEvents> audioEventList, string foldername)
+        private string ExportEventSpans(string wavFileName, List<AudioEvents> audioEventList, string foldername)
         {
 
             string outputFolder = string.Empty;
