@@ -103,7 +103,7 @@ namespace Audio_Demo_Project
 
         public string AudioDetails()
         {
-            string param = string.Empty;
+            string result = string.Empty;
             try
             {
                 string folder = Request.Form["Folder"];
@@ -111,39 +111,39 @@ namespace Audio_Demo_Project
                 List<int> selectedEventArray = lstSelEvents.Select(int.Parse).ToList();
                 selectedEventArray.Sort();
               
-                string strwavfile = Request.Form["AudioEvent"];
-                List<AudioEvents> _lstAudio = new List<AudioEvents>();
-                XDocument xDoc = XDocument.Load(GetPathWithin(System.Web.HttpContext.Current.Server.MapPath("/Upload/"), strwavfile + ".xml"));
+                string reference = Request.Form["AudioEvent"];
+                List<AudioEvents> audioEvents = new List<AudioEvents>();
+                XDocument xDoc = XDocument.Load(GetPathWithin(System.Web.HttpContext.Current.Server.MapPath("/Upload/"), reference + ".xml"));
                 string Audiofile = xDoc.Root.Element("Preamble").Element("AudioFileSpec").Value;
                 for (int i = 0; i < selectedEventArray.Count; i++)
                 {
-                    IEnumerable<XElement> actors = xDoc.Descendants("Event").Where(xml => (string)xml.Element("EventId") == selectedEventArray[i].ToString());
-                    AudioEvents _lst = new AudioEvents();
-                    foreach (XElement xElement in actors.Elements())
+                    IEnumerable<XElement> eventElements = xDoc.Descendants("Event").Where(xml => (string)xml.Element("EventId") == selectedEventArray[i].ToString());
+                    AudioEvents audioEvent = new AudioEvents();
+                    foreach (XElement xElement in eventElements.Elements())
                     {
                         if (xElement.Name.ToString() == "EventId")
                         {
-                            _lst.EventId = xElement.Value;
+                            audioEvent.EventId = xElement.Value;
                         }
                         else if (xElement.Name.ToString() == "StartOffset")
                         {
-                            _lst.Startoffset = xElement.Value;
+                            audioEvent.Startoffset = xElement.Value;
                         }
                         else if (xElement.Name.ToString() == "EndOffset")
                         {
-                            _lst.Endoffset = xElement.Value;
+                            audioEvent.Endoffset = xElement.Value;
                         }
                     }
-                    _lstAudio.Add(_lst);
+                    audioEvents.Add(audioEvent);
 
                 }
-                param = ExportEventSpans(Audiofile, _lstAudio, folder);
+                result = ExportEventSpans(Audiofile, audioEvents, folder);
             }
             catch (Exception e)
             {
-                param = e.Message.ToString();
+                result = e.Message.ToString();
             }
-            return param;
+            return result;
         }
 
         private string ExportEventSpans(string wavFileName, List<AudioEvents> audioEventList, string foldername)
