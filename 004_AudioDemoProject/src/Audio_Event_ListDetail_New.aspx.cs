@@ -314,7 +314,7 @@ namespace Audio_Demo_Project
         {
             if (HttpContext.Current.Session["UserId"] == null)
                 throw new Exception("Please sign in.");
-            string filename = string.Empty;
+            string filePath = string.Empty;
             string fileName = "";
 
             if (ExportPdf.Count > 0)
@@ -345,24 +345,24 @@ namespace Audio_Demo_Project
                 if (name != "")
                 {
                     fileName = name + "_" + DateTime.Now.ToString("HH.mm.ss") + ".pdf";                   
-                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                    filePath = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
                 }
                 else
                 {
                     fileName = "ExportPDF_" + DateTime.Now.ToString("HH.mm.ss") + ".pdf";
-                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                    filePath = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
                 }
 
                 if (foldername != "")
                 {
-                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
+                    filePath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
                 }
                 else
                 {
-                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
+                    filePath = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
                 }
 
-                PdfWriter.GetInstance(doc, new FileStream(filename, FileMode.Create));
+                PdfWriter.GetInstance(doc, new FileStream(filePath, FileMode.Create));
                 doc.Open();
                 iTextSharp.text.Font font5 = iTextSharp.text.FontFactory.GetFont(FontFactory.HELVETICA, 10);
                 PdfPTable table = new PdfPTable(exportTable.Columns.Count);
@@ -395,10 +395,10 @@ namespace Audio_Demo_Project
                     string ftpPath = FtpServer[0].Address;
                     string ftpUserName = FtpServer[0].Username;
                     string ftpPassword = FtpServer[0].Password;
-                    string fileToUpload = FtpServer[0].StartingDirectory;
-                    string FtpFilename = System.IO.Path.GetFileName(filename);
+                    string startingDirectory = FtpServer[0].StartingDirectory;
+                    string FtpFilename = System.IO.Path.GetFileName(filePath);
 
-                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + fileToUpload + "/" + FtpFilename);
+                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + startingDirectory + "/" + FtpFilename);
                     ftpreq.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
                     ftpreq.KeepAlive = true;
                     ftpreq.UseBinary = true;
@@ -406,7 +406,7 @@ namespace Audio_Demo_Project
                     ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
 
                     byte[] buffer;
-                    using (FileStream stream = File.OpenRead(filename))
+                    using (FileStream stream = File.OpenRead(filePath))
                     {
                         buffer = new byte[stream.Length];
                         stream.Read(buffer, 0, buffer.Length);
@@ -427,7 +427,7 @@ namespace Audio_Demo_Project
         {
             if (HttpContext.Current.Session["UserId"] == null)
                 throw new Exception("Please sign in.");
-            string filename = string.Empty;
+            string filePath = string.Empty;
             string fileName = "";
             if (ExportPdf.Count > 0)
             {
@@ -459,21 +459,21 @@ namespace Audio_Demo_Project
                 if (name != "")
                 {
                     fileName = name + "_" + DateTime.Now.ToString("HH.mm.ss") + ".csv";
-                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                    filePath = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
                 }
                 else
                 {
                     fileName = "ExportCSV_" + DateTime.Now.ToString("HH.mm.ss") + ".csv";
-                    filename = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
+                    filePath = HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/" + fileName);
                 }
 
                 if (foldername != "")
                 {
-                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
+                    filePath = GetPathWithin(HttpContext.Current.Server.MapPath("/FCC OPIF PORTAL/"), foldername + "/" + fileName);
                 }
                 else
                 {
-                    filename = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
+                    filePath = GetPathWithin(HttpContext.Current.Server.MapPath("/WebSideCAR/LocalFTPFiles/"), fileName);
                 }
 
                 string content = string.Empty;
@@ -490,17 +490,17 @@ namespace Audio_Demo_Project
                         }
                         content += "\r\n";
                     }
-                    System.IO.File.WriteAllText(filename, content);
+                    System.IO.File.WriteAllText(filePath, content);
 
                 if (FtpServer.Count > 0)
                 {
                     string ftpPath = FtpServer[0].Address;
                     string ftpUserName = FtpServer[0].Username;
                     string ftpPassword = FtpServer[0].Password;
-                    string fileToUpload = FtpServer[0].StartingDirectory;
-                    string FtpFilename = System.IO.Path.GetFileName(filename);
+                    string startingDirectory = FtpServer[0].StartingDirectory;
+                    string FtpFilename = System.IO.Path.GetFileName(filePath);
 
-                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + fileToUpload + "/" + FtpFilename);
+                    FtpWebRequest ftpreq = (FtpWebRequest)WebRequest.Create(ftpPath + "/" + startingDirectory + "/" + FtpFilename);
                     ftpreq.Credentials = new NetworkCredential(ftpUserName, ftpPassword);
                     ftpreq.KeepAlive = true;
                     ftpreq.UseBinary = true;
@@ -508,7 +508,7 @@ namespace Audio_Demo_Project
                     ftpreq.Method = WebRequestMethods.Ftp.UploadFile;
 
                     byte[] buffer;
-                    using (FileStream stream = File.OpenRead(filename))
+                    using (FileStream stream = File.OpenRead(filePath))
                     {
                         buffer = new byte[stream.Length];
                         stream.Read(buffer, 0, buffer.Length);
