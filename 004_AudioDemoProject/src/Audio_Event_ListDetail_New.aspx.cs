@@ -364,7 +364,7 @@ namespace Audio_Demo_Project
 
                 PdfWriter.GetInstance(doc, new FileStream(filePath, FileMode.Create));
                 doc.Open();
-                iTextSharp.text.Font font5 = iTextSharp.text.FontFactory.GetFont(FontFactory.HELVETICA, 10);
+                iTextSharp.text.Font font = iTextSharp.text.FontFactory.GetFont(FontFactory.HELVETICA, 10);
                 PdfPTable table = new PdfPTable(exportTable.Columns.Count);
                 float[] widths = new float[] { 4f, 4f, 4f, 4f, 4f, 4f };
                 table.SetWidths(widths);
@@ -373,19 +373,19 @@ namespace Audio_Demo_Project
                 cell.Colspan = exportTable.Columns.Count;
                 foreach (DataColumn c in exportTable.Columns)
                 {
-                    table.AddCell(new Phrase(c.ColumnName, font5));
+                    table.AddCell(new Phrase(c.ColumnName, font));
                 }
 
                 foreach (DataRow r in exportTable.Rows)
                 {
                     if (exportTable.Rows.Count > 0)
                     {
-                        table.AddCell(new Phrase(r[0].ToString(), font5));
-                        table.AddCell(new Phrase(r[1].ToString(), font5));
-                        table.AddCell(new Phrase(r[2].ToString(), font5));
-                        table.AddCell(new Phrase(r[3].ToString(), font5));
-                        table.AddCell(new Phrase(r[4].ToString(), font5));
-                        table.AddCell(new Phrase(r[5].ToString(), font5));
+                        table.AddCell(new Phrase(r[0].ToString(), font));
+                        table.AddCell(new Phrase(r[1].ToString(), font));
+                        table.AddCell(new Phrase(r[2].ToString(), font));
+                        table.AddCell(new Phrase(r[3].ToString(), font));
+                        table.AddCell(new Phrase(r[4].ToString(), font));
+                        table.AddCell(new Phrase(r[5].ToString(), font));
                     }
                 }
                 doc.Add(table);
@@ -482,11 +482,11 @@ namespace Audio_Demo_Project
                         content = content + exportTable.Columns[k].ColumnName + ",";
                     }
                     content += "\r\n";
-                    foreach (DataRow rows in exportTable.Rows)
+                    foreach (DataRow row in exportTable.Rows)
                     {
                         for (int i = 0; i < exportTable.Columns.Count; i++)
                         {
-                            content = content + rows[i].ToString().Replace(",", ";") + ",";
+                            content = content + row[i].ToString().Replace(",", ";") + ",";
                         }
                         content += "\r\n";
                     }
