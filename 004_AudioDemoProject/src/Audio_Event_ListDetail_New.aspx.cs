@@ -530,16 +530,16 @@ namespace Audio_Demo_Project
             if (HttpContext.Current.Session["UserId"] == null)
                 throw new Exception("Please sign in.");
             BO bo = new BO();
-            DataSet die = new DataSet();
+            DataSet dsData = new DataSet();
             try
             {
-                die = bo.GetAllowReName(Friendlyname);
+                dsData = bo.GetAllowReName(Friendlyname);
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message.ToString());
             }
-            return JsonConvert.SerializeObject(die);
+            return JsonConvert.SerializeObject(dsData);
         }
 
         [System.Web.Services.WebMethod(EnableSession = true)]
@@ -548,16 +548,16 @@ namespace Audio_Demo_Project
             if (HttpContext.Current.Session["UserId"] == null)
                 throw new Exception("Please sign in.");
             BO bo = new BO();
-            DataSet die = new DataSet();
+            DataSet dsData = new DataSet();
             try
             {
-                die = bo.GetFriendlyName();
+                dsData = bo.GetFriendlyName();
             }
             catch (Exception ex)
             {
                 throw new Exception(ex.Message.ToString());
             }
-            return JsonConvert.SerializeObject(die);
+            return JsonConvert.SerializeObject(dsData);
         }
     }
 
