@@ -84,9 +84,9 @@ namespace Audio_Demo_Project
                 foreach (XmlNode node in xmlDoc.SelectSingleNode("/sidecar").SelectSingleNode("Events").ChildNodes)
                 {
 
-                    dtFileInfo.Rows.Add((node["EventId"]).InnerText.ToString(), (node["EventId"]).InnerText.ToString(), (node["AudioEventType"]).InnerText.ToString(),
-                        (node["Pad1"]).InnerText.ToString(), (node["Pad2"]).InnerText.ToString(), (node["StartTime"]).InnerText.ToString(),
-                        (node["StartOffset"]).InnerText.ToString(), (node["EndOffset"]).InnerText.ToString());
+                    dtFileInfo.Rows.Add(node["EventId"].InnerText.ToString(), node["EventId"].InnerText.ToString(), node["AudioEventType"].InnerText.ToString(),
+                        node["Pad1"].InnerText.ToString(), node["Pad2"].InnerText.ToString(), node["StartTime"].InnerText.ToString(),
+                        node["StartOffset"].InnerText.ToString(), node["EndOffset"].InnerText.ToString());
                 }
 
                 DataTable dtcolumn = dtFileInfo.DefaultView.ToTable(true, "AudioEventType");
