@@ -107,11 +107,11 @@ namespace Audio_Demo_Project
                 {
                     if (col == 5)
                     {
-                        byte[] myByteArray = (byte[])result.Rows[row]["AudioFile"];
+                        byte[] audioBytes = (byte[])result.Rows[row]["AudioFile"];
                         try
                         {
                             FileStream stream = new FileStream(Server.MapPath("/UploadFiles/" + "Myfile" + row.ToString() + "_" + col.ToString() + ".mp3"), FileMode.Create, FileAccess.Write);
-                            stream.Write(myByteArray, 0, myByteArray.Length);
+                            stream.Write(audioBytes, 0, audioBytes.Length);
                             stream.Close();
                         }
                         catch (Exception e)
@@ -120,8 +120,8 @@ namespace Audio_Demo_Project
                         }
                         sb.Append("<td width=50%> <audio controls preload=none>");
                         string pathurl = System.Web.HttpContext.Current.Request.Url.PathAndQuery;
-                        string str = System.Web.HttpContext.Current.Request.Url.AbsoluteUri.Replace(pathurl, "/");
-                        sb.Append("<source class='audio_src' src=" + str + "UploadFiles/" + "Myfile" + row.ToString() + "_" + col.ToString() + ".mp3" + " type=audio/mpeg />");
+                        string rootUrl = System.Web.HttpContext.Current.Request.Url.AbsoluteUri.Replace(pathurl, "/");
+                        sb.Append("<source class='audio_src' src=" + rootUrl + "UploadFiles/" + "Myfile" + row.ToString() + "_" + col.ToString() + ".mp3" + " type=audio/mpeg />");
                         sb.Append("</audio></td>");
                     }
                     else
