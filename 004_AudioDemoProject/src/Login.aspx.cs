@@ -34,10 +34,10 @@ namespace Audio_Demo_Project
         private bool CheckUserLogin(CustomSearch objLogin)
         {
             BO businessLayer = new BO();
-            EmployeeInfo employee1 = new EmployeeInfo();
-            employee1.Username = objLogin.param1;
-            employee1.Password = objLogin.param2;
-            EmployeeInfo employee = businessLayer.ValidateUser(employee1);
+            EmployeeInfo credentials = new EmployeeInfo();
+            credentials.Username = objLogin.param1;
+            credentials.Password = objLogin.param2;
+            EmployeeInfo employee = businessLayer.ValidateUser(credentials);
             if (employee.HasError == false)
             { Session["UserId"] = employee.UserRole; return true; }
             else
