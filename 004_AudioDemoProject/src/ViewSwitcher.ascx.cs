@@ -14,9 +14,9 @@ namespace Audio_Demo_Project
 
         protected void Page_Load(object sender, EventArgs e)
         {
-            bool siteView = WebFormsFriendlyUrlResolver.IsMobileView(new HttpContextWrapper(Context));
-            CurrentView = siteView ? "Mobile" : "Desktop";
-            AlternateView = siteView ? "Desktop" : "Mobile";
+            bool isMobile = WebFormsFriendlyUrlResolver.IsMobileView(new HttpContextWrapper(Context));
+            CurrentView = isMobile ? "Mobile" : "Desktop";
+            AlternateView = isMobile ? "Desktop" : "Mobile";
             string switchRouteName = "AspNet.FriendlyUrls.SwitchView";
             if (RouteTable.Routes[switchRouteName] == null)
             {
