@@ -1,9 +1,9 @@
 <%@ Page Title="Recording events" Language="C#" MasterPageFile="~/SiteMaster.master" AutoEventWireup="true" CodeBehind="Audio_Event_ListDetail_New.aspx.cs" Inherits="Audio_Demo_Project.Audio_Event_ListDetail_New" %>
 <asp:Content ContentPlaceHolderID="MainBody" runat="server">
-    <h2>Events of <span id="Span1" runat="server"></span></h2>
-    <p>Event types: <span id="Span3" runat="server"></span></p>
-    <asp:HiddenField ID="HiddenField1" runat="server" />
-    <asp:HiddenField ID="input_hidden_field" runat="server" />
+    <h2>Events of <span id="spanReference" runat="server"></span></h2>
+    <p>Event types: <span id="spanEventTypes" runat="server"></span></p>
+    <asp:HiddenField ID="HdnReference" runat="server" />
+    <asp:HiddenField ID="HdnSelectedEvents" runat="server" />
     <asp:HiddenField ID="HdnFtpAddress" runat="server" />
     <asp:HiddenField ID="HdnUsername" runat="server" />
     <asp:HiddenField ID="HdnPassword" runat="server" />
@@ -20,11 +20,11 @@
     <button type="button" onclick="exportList('ExportCSVGenerate')">Export CSV</button>
     <script>
         var page = 'Audio_Event_ListDetail_New.aspx', rows = [];
-        $('HiddenField1').value = $('Span1').textContent = query('str');
+        $('HdnReference').value = $('spanReference').textContent = query('str');
         callPage(page, 'BindXMlDataToList', { refId: query('str') }, function (d) {
             rows = tableOf(d, 0);
             drawTable('events', rows, null, function (r) { return '<input type="checkbox" class="pick" value="' + esc(r.EventId) + '" />'; });
-            $('Span3').textContent = tableOf(d, 1).map(function (t) { return t.AudioEventType; }).join(', ');
+            $('spanEventTypes').textContent = tableOf(d, 1).map(function (t) { return t.AudioEventType; }).join(', ');
         });
         callPage(page, 'GetFriendlyName', {}, function (d) {
             tableOf(d).forEach(function (r) { var n = r.FriendlyName; $('ftp').add(new Option(n, n)); });
@@ -41,7 +41,7 @@
         }
         function picked() {
             var ids = Array.prototype.map.call(document.querySelectorAll('.pick:checked'), function (c) { return c.value; });
-            $('input_hidden_field').value = ids.join(',');
+            $('HdnSelectedEvents').value = ids.join(',');
             return rows.filter(function (r) { return ids.indexOf(String(r.EventId)) >= 0; });
         }
         function ftpServers() {
@@ -51,7 +51,7 @@
         function exportWav() {
             picked();
             var f = new URLSearchParams({
-                event: 'Export', Folder: $('folder').value, SelectedEvents: $('input_hidden_field').value, AudioEvent: $('HiddenField1').value,
+                event: 'Export', Folder: $('folder').value, SelectedEvents: $('HdnSelectedEvents').value, AudioEvent: $('HdnReference').value,
                 AllowRename: $('allowRename').value, FtpAddress: $('HdnFtpAddress').value, StartingDirectory: $('HdnStartingDirectory').value
             });
             if ($('HdnFtpAddress').value) { f.append('FtpUsername', $('HdnUsername').value); f.append('FtpPassword', $('HdnPassword').value); }
