@@ -8,17 +8,17 @@
 <body>
     <form id="form1" runat="server" onsubmit="return false">
         <div><a href="AudioList.aspx">Recordings</a> <span id="logUser" runat="server"></span></div>
-        <h2>Events of <span id="Span1" runat="server"></span></h2>
-        <p>Event types: <span id="Span2" runat="server"></span></p>
+        <h2>Events of <span id="spanReference" runat="server"></span></h2>
+        <p>Event types: <span id="spanEventTypes" runat="server"></span></p>
         <div id="message"></div>
         <div id="events"></div>
     </form>
     <script>
-        $('Span1').textContent = query('str');
+        $('spanReference').textContent = query('str');
         callPage('Audio_Event_ListDetail.aspx', 'BindXMlDataToList', { refId: query('str') }, function (d) {
             var rows = tableOf(d);
             drawTable('events', rows);
-            $('Span2').textContent = rows.map(function (r) { return r.AudioEventType; }).filter(function (t, i, a) { return a.indexOf(t) == i; }).join(', ');
+            $('spanEventTypes').textContent = rows.map(function (r) { return r.AudioEventType; }).filter(function (t, i, a) { return a.indexOf(t) == i; }).join(', ');
         });
     </script>
 </body>
