@@ -9,7 +9,7 @@
     <form id="form1" runat="server" onsubmit="return false">
         <div><a href="AudioList_New.aspx">Recordings</a> <span id="logUser" runat="server"></span></div>
         <h2>Stored recordings</h2>
-        <asp:PlaceHolder ID="PlaceHolder1" runat="server"></asp:PlaceHolder>
+        <asp:PlaceHolder ID="phStoredRecordings" runat="server"></asp:PlaceHolder>
         <div id="message"></div>
         <h2>Sidecar files in /Upload/</h2>
         <div id="recordings"></div>

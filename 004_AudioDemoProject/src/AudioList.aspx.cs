@@ -146,7 +146,7 @@ namespace Audio_Demo_Project
             sb.Append("</tbody>");
             sb.Append("</table>");
 
-            PlaceHolder1.Controls.Add(new Literal { Text = sb.ToString() });
+            phStoredRecordings.Controls.Add(new Literal { Text = sb.ToString() });
         }
         [System.Web.Services.WebMethod]
         public static string LoadXml_AudioData(string AudioId)

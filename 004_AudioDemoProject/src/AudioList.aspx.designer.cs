@@ -6,6 +6,6 @@ namespace Audio_Demo_Project
 
         protected global::System.Web.UI.HtmlControls.HtmlForm form1;
 
-        protected global::System.Web.UI.WebControls.PlaceHolder PlaceHolder1;
+        protected global::System.Web.UI.WebControls.PlaceHolder phStoredRecordings;
     }
 }

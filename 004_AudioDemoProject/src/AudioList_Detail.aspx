@@ -7,7 +7,7 @@
 <body>
     <form id="form1" runat="server">
         <h2>Sidecar files in /UploadFiles/</h2>
-        <asp:GridView ID="GridView1" runat="server"></asp:GridView>
+        <asp:GridView ID="gvSidecarFiles" runat="server"></asp:GridView>
         <asp:GridView ID="GridView2" runat="server"></asp:GridView>
     </form>
 </body>

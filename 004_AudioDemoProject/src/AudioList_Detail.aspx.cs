@@ -41,8 +41,8 @@ namespace Audio_Demo_Project
                     {
                         dtFileInfo.Rows.Add(new object[] { node["writeTime"].InnerText.ToString(), node["userDomain"].InnerText.ToString(), node["title"].InnerText.ToString(), node["artist"].InnerText.ToString(), node["album"].InnerText.ToString(), node["group"].InnerText.ToString(), node["reference"].InnerText.ToString(), node["expiration"].InnerText.ToString(), file.Name });
                     }
-                    GridView1.DataSource = dtFileInfo;
-                    GridView1.DataBind();
+                    gvSidecarFiles.DataSource = dtFileInfo;
+                    gvSidecarFiles.DataBind();
                 }
             }
             catch (Exception ex)

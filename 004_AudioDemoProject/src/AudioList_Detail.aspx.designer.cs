@@ -4,7 +4,7 @@ namespace Audio_Demo_Project
     {
         protected global::System.Web.UI.HtmlControls.HtmlForm form1;
 
-        protected global::System.Web.UI.WebControls.GridView GridView1;
+        protected global::System.Web.UI.WebControls.GridView gvSidecarFiles;
 
         protected global::System.Web.UI.WebControls.GridView GridView2;
     }
