@@ -1,7 +1,7 @@
 <%@ Page Title="FTP servers" Language="C#" MasterPageFile="~/SiteMaster.master" AutoEventWireup="true" CodeBehind="Settings.aspx.cs" Inherits="Audio_Demo_Project.Settings" %>
 <asp:Content ContentPlaceHolderID="MainBody" runat="server">
     <h2>FTP servers</h2>
-    <div id="divEmployee" runat="server"></div>
+    <div id="divServers" runat="server"></div>
     <h3 id="formTitle">Add an FTP server</h3>
     <div id="server">
         <input type="hidden" name="Id" value="0" />
@@ -21,7 +21,7 @@
         function serverForm() { return { elements: $('server').querySelectorAll('input') }; }
         function listServers() {
             callPage('Settings.aspx', 'GetServerSetting', {}, function (d) {
-                drawTable('divEmployee', tableOf(d), function (r, c) { return c == 'Password' ? '***' : null; },
+                drawTable('divServers', tableOf(d), function (r, c) { return c == 'Password' ? '***' : null; },
                     function (r) { return '<a href="#" onclick="editServer(' + r.Id + ')">Edit</a>'; });
             });
         }
