@@ -11,7 +11,7 @@ namespace AudioSuite.Tests
 {
     public class MetadataConsoleAppTests
     {
-        static readonly string Exe = Path.Combine(TestPaths.Root, "003_MetadataConsoleApp", "src", "bin", "MetadataConsoleApp.exe");
+        static readonly string Exe = Path.Combine(TestPaths.Root, "MetadataConsoleApp", "bin", "MetadataConsoleApp.exe");
 
         /// <summary>Runs the app as its own process with an 8 s limit (it writes 5 s early), sends the datagrams and returns the written events.</summary>
         static XElement[] Record(int port, params string[] datagrams)

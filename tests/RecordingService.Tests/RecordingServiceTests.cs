@@ -14,12 +14,12 @@ namespace AudioSuite.Tests
 {
     public class RecordingServiceTests
     {
-        static string Bin(string part) => Path.Combine(TestPaths.Root, part, "src", "bin");
+        static string Bin(string part) => Path.Combine(TestPaths.Root, part, "bin");
 
         [Fact]
         public void StartsFindsItselfUnlicensedLogsTheRefusalAndStops()
         {
-            var service = MonoService.Start(Bin("007_AudioRecordingWinService"), "AudioRecordingWinService.exe", c => c);
+            var service = MonoService.Start(Bin("007_AudioRecordingWinService/src"), "AudioRecordingWinService.exe", c => c);
             string log = service.WaitForLog("Task failed due to unlicensed state");
             bool stopped = service.Stop();
 
@@ -35,7 +35,7 @@ namespace AudioSuite.Tests
         {
             // A copy of the metadata app, so that its Logs/ (where it records its arguments) is ours alone.
             string app = TestPaths.NewTempDir();
-            foreach (var f in Directory.GetFiles(Bin("003_MetadataConsoleApp")))
+            foreach (var f in Directory.GetFiles(Bin("MetadataConsoleApp")))
                 File.Copy(f, Path.Combine(app, Path.GetFileName(f)));
             var settings = (ApplicationSettingsBase)typeof(Service).Assembly.GetType("AudioRecordingWinService.Properties.Settings")
                 .GetProperty("Default").GetValue(null);
