@@ -4,6 +4,6 @@
 #   .ci/start.d/40-webportal.sh [siteDir port fastcgiPort]   (another copy of the site elsewhere)
 set -e
 cd "$(dirname "$0")/../.."
-site=${1:-004_AudioDemoProject/src}
+site=${1:-Audio_Demo_Project}
 mkdir -p "$site/Upload/OutPutDir" "$site/UploadFiles" "$site/WebSideCAR/LocalFTPFiles" "$site/FCC OPIF PORTAL"
 bash scripts/host-site.sh "$site" "${2:-8004}" "${3:-9004}"

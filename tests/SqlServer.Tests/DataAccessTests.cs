@@ -33,7 +33,7 @@ namespace AudioSuite.Tests
             // As the portal's host runs a page: the site folder, whose Web.config holds DBCon, and a request.
             AppDomain.CurrentDomain.SetData(".:!MonoAspNetHostedApp!:.", "yes");
             AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(TestPaths.Root, "004_AudioDemoProject", "src") + "/");
+            AppDomain.CurrentDomain.SetData(".appPath", Path.Combine(TestPaths.Root, "Audio_Demo_Project") + "/");
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(new StringWriter()));
             dao = new Dao();
         }

@@ -32,7 +32,7 @@ namespace AudioSuite.Tests
             this.fastCgiPort = fastCgiPort;
             Dir = Path.Combine(Path.GetTempPath(), "audiosuite-webportal-tests-" + port);
             StopFastCgi();
-            string src = Path.Combine(TestPaths.Root, "004_AudioDemoProject", "src");
+            string src = Path.Combine(TestPaths.Root, "Audio_Demo_Project");
             Bash("rm -rf '" + Dir + "' && cp -r '" + src + "' '" + Dir + "' && cd '" + Dir
                 + "' && rm -rf obj Upload UploadFiles WebSideCAR 'FCC OPIF PORTAL'");
             if (dbCon != null)
