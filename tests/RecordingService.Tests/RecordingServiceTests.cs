@@ -19,7 +19,7 @@ namespace AudioSuite.Tests
         [Fact]
         public void StartsFindsItselfUnlicensedLogsTheRefusalAndStops()
         {
-            var service = MonoService.Start(Bin("007_AudioRecordingWinService/src"), "AudioRecordingWinService.exe", c => c);
+            var service = MonoService.Start(Bin("AudioRecordingWinService"), "AudioRecordingWinService.exe", c => c);
             string log = service.WaitForLog("Task failed due to unlicensed state");
             bool stopped = service.Stop();
 
