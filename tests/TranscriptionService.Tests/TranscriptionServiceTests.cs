@@ -13,7 +13,7 @@ namespace AudioSuite.Tests
 {
     public class TranscriptionServiceTests
     {
-        static readonly string Bin = Path.Combine(TestPaths.Root, "008_SideCARTranscriptionService", "src", "bin");
+        static readonly string Bin = Path.Combine(TestPaths.Root, "SideCAR_Transcription_Service", "bin");
 
         static XElement El(string name, object value) => new XElement(name, value);
 
