@@ -35,7 +35,7 @@ namespace AudioSuite.Tests
 
         /// <summary>Starts a copy of the service on scanDir against the AudioWcfService on 8011, scanning every scanInterval minutes.</summary>
         static MonoService Start(string scanDir, bool deleteAfterConverted, int scanInterval = 240) =>
-            MonoService.Start(Path.Combine(TestPaths.Root, "013_SideCARAutomatedConversionServic", "src", "bin"),
+            MonoService.Start(Path.Combine(TestPaths.Root, "SideCAR_Automated_Conversion_Service", "bin"),
                 "SideCAR_Automated_Conversion_Service.exe",
                 c => c.Replace("<value>/tmp/SideCAR/AUDIO</value>", "<value>" + scanDir + "</value>")
                       .Replace("<value>False</value>", "<value>" + deleteAfterConverted + "</value>")
